@@ -1,0 +1,14 @@
+using System;
+
+namespace MobileAppExercise
+{
+    /// <summary>
+    /// Height changes arrive through an event, so subscribers must detach to avoid leaks.
+    /// </summary>
+    public interface IKeyboardService
+    {
+        event EventHandler<KeyboardInfo> KeyboardHeightChanged;
+
+        void StartTracking();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace MobileAppExercise.Models
+{
+    public class PaymentType
+    {
+        public string Type { get; set; }
+    }
+
+}

@@ -1,0 +1,80 @@
+using MobileAppExercise.ViewModels;
+using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace MobileAppExercise.PopupViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class LineViewItemsPopupView : PopupPage
+    {
+        private LineItemViewModel lineItemViewModel;
+        public LineViewItemsPopupView(LineItemViewModel viewModel)
+        {
+            InitializeComponent();
+            lineItemViewModel = viewModel;
+            BindingContext = new LineViewItemsPopupViewModel(viewModel);
+        }
+        private async void Close_Clicked(object sender, EventArgs e)
+        {
+            lineItemViewModel.lineItemPage.SearchFocus();
+            await PopupNavigation.Instance.PopAsync();
+        }
+        private async void transactionListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            var f = e.SelectedItem as MobileAppExercise.Models.SlsLin;
+            if (f == null) { return; }
+
+
+            if (f.LineType == 0)
+            { lineItemViewModel.LineType = false; }
+            else { lineItemViewModel.LineType = true; }
+
+            MobileAppExercise.Models.Items i = new Models.Items();
+            i = (await App.ItemRepo.GetItemByItemCodeAsync(f.ItemCode))[0];
+            NavigationPage lineItemPage = new NavigationPage();
+
+            lineItemViewModel.SelectItem = i;
+            lineItemViewModel.searchItem = i;
+            lineItemViewModel.EntryItemVisible = false;
+            await PopupNavigation.RemovePageAsync(this);
+        }
+        private async void Complete_Clicked(object sender, EventArgs e)
+        {
+            
+        }
+        private async void OnDeleteSwipeItemInvoked(object sender, EventArgs e)
+        {
+            SwipeItem item = sender as SwipeItem;
+            var line = item.BindingContext as MobileAppExercise.Models.SlsLin;
+           
+               var r = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroError.wav", "Confirmation", "Are you sure you want to delete " + line.ItemDisplay + "?", 2);
+                if (r == true)
+                {
+                   var count = await lineItemViewModel.DeleteItem(line);
+                    if (count > 0)
+                    {
+                        var x = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", 1);
+                    await PopupNavigation.RemovePageAsync(this);
+                }
+                    else
+                    {
+                        var x = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+
+                    }
+                }
+            
+        }
+
+        private void ItemHeader_Tapped(object sender, EventArgs e)
+        {
+          
+        }
+    }
+
+
+}

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Input;
+using MobileAppExercise.Models;
+using System.Threading.Tasks;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using Xamarin.Forms;
+using Syncfusion.DataSource.Extensions;
+
+
+namespace MobileAppExercise.ViewModels
+{
+    public class ItemsPopupViewModel : BaseViewModel
+    {
+        LineItemViewModel viewModel;
+        InventoryLineItemViewModel invViewModel;
+        InventoryTransfersViewModel invTransferModel;
+        public ObservableCollection<Items> items = null;
+        public Items selectedItem;
+        string searchText;
+        bool inventory;
+
+        public ItemsPopupViewModel(LineItemViewModel vm)
+        {
+            inventory = false;
+            viewModel = vm;
+            this.viewModel.NoEdit();
+
+            SearchingCommand = new Command(_ => {
+                Searching(searchText);
+                });
+
+            Task.Run<ObservableCollection<Items>>(async () =>
+            {
+                var i = await App.ItemRepo.GetAllItemsAsync();
+                return items = new ObservableCollection<Items>(i);
+            }).Wait();
+            List<Items> itemsCast = items.ToList();
+            Items = new ObservableCollection<Items>(itemsCast);
+
+            SearchText = vm.EntryItem;
+            Searching(vm.EntryItem);
+        }
+
+        public ItemsPopupViewModel(InventoryLineItemViewModel vm)
+        {
+            inventory = true;
+            invViewModel = vm;
+
+            SearchingCommand = new Command(_ => {
+                Searching(searchText);
+                });
+
+            Task.Run<ObservableCollection<Items>>(async () =>
+            {
+                var i = await App.ItemRepo.GetAllItemsAsync();
+                return items = new ObservableCollection<Items>(i);
+            }).Wait();
+            List<Items> itemsCast = items.ToList();
+            Items = new ObservableCollection<Items>(itemsCast);
+
+            SearchText = vm.EntryItem;
+            Searching(vm.EntryItem);
+        }
+
+        public ItemsPopupViewModel(InventoryTransfersViewModel vm)
+        {
+            inventory = true;
+            invTransferModel = vm;
+
+            SearchingCommand = new Command(_ => {
+                Searching(searchText);
+                });
+
+            Task.Run<ObservableCollection<Items>>(async () =>
+            {
+                var i = await App.ItemRepo.GetAllItemsAsync();
+                return items = new ObservableCollection<Items>(i);
+            }).Wait();
+            List<Items> itemsCast = items.ToList();
+            Items = new ObservableCollection<Items>(itemsCast);
+
+            SearchText = vm.EntryItem;
+            Searching(vm.EntryItem);
+        }
+
+        public ICommand SearchingCommand { get; }
+
+        void Searching(string text)
+        {
+
+            if (!String.IsNullOrEmpty(text))
+            {
+                if(inventory)
+                {
+                    List<Items> itemsCast2 =
+                        items.Where(w => w.Description.ToLower().Contains(text.ToLower()) ||
+                                    w.ItemCode.ToString().Contains(text) ||
+                                    w.ItemDisplay.ToLower().Contains(text.ToLower())).ToList();
+                    Items = new ObservableCollection<Items>(itemsCast2);
+
+                    if (invViewModel != null)
+                    {
+                        var filteredTransferItems = invViewModel.Items.Where(
+                             x => x.Description.ToLower().Contains(text.ToLower()) ||
+                             x.ItemCode.ToString().ToLower().Contains(text.ToLower())).ToList();
+                    }
+
+                }
+                else
+                {
+                    List<Items> itemsCast2 =
+                items.Where(w => w.Description.ToLower().Contains(text.ToLower()) ||
+                            w.ItemCode.ToString().Contains(text) ||
+                            w.ItemDisplay.ToLower().Contains(text.ToLower())).ToList();
+                    Items = new ObservableCollection<Items>(itemsCast2);
+
+                    var filteredTransferItems = viewModel.items.Where(
+                         x => x.Description.ToLower().Contains(text.ToLower()) ||
+                         x.ItemCode.ToString().ToLower().Contains(text.ToLower())).ToList();
+            }
+
+                
+            }
+            else
+            {
+                
+                Task.Run<ObservableCollection<Items>>(async () =>
+                {
+                    var i = await App.ItemRepo.GetAllItemsAsync();
+                    return items = new ObservableCollection<Items>(i);
+                }).Wait();
+                OnPropertyChanged("Items");
+            }
+        }
+
+        public ObservableCollection<Items> Items
+        {
+            get { return items; }
+            set 
+            { 
+                items = value;
+                OnPropertyChanged("Items");
+            }
+        }
+        public Items SelectedItem
+        {
+            get { return selectedItem; }
+            set
+            {
+                selectedItem = value;
+                OnPropertyChanged("SelectedItem");
+                if(inventory)
+                {
+                    if (selectedItem != null && invViewModel != null)
+                    {
+                        invViewModel.SelectItem = selectedItem;
+                    }
+                }
+                else
+                {
+                    viewModel.EntryReadOnly = false;
+                    if (selectedItem != null)
+                    {
+                        viewModel.searchItem = selectedItem;
+                        viewModel.SelectItem = selectedItem;
+                        viewModel.EntryItemVisible = false;
+                    }
+                }
+            }
+        }
+        public string SearchText
+        {
+            get { return searchText; }
+            set
+            {
+                searchText = value;
+                OnPropertyChanged("SearchText");
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using MobileAppExercise.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MobileAppExercise.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TransactionsPage : ContentPage
+    {
+        void OnTransactionsChanged(object sender, string arg)
+        {
+            viewModel.LoadTransaction();
+        }
+	}
+}

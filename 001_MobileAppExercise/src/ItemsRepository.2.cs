@@ -10,7 +10,7 @@ using Xamarin.Forms;
 
 namespace MobileAppExercise
 {
-    public class ItemsRepository
+    public partial class ItemsRepository
     {
         SQLiteAsyncConnection conn; //datalayer api
         SQLiteConnection connection; //datalayer api
@@ -77,6 +77,9 @@ namespace MobileAppExercise
             return command.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// App inserts a Control row only when this returns none.
+        /// </summary>
         public async System.Threading.Tasks.Task<List<Control>> GetControlData()
         {
             var queryString = "SELECT * FROM Control";

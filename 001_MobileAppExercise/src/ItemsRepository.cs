@@ -7,25 +7,11 @@ using System.Linq;
 using SQLite;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using MobileAppExercise.Views;
 
 namespace MobileAppExercise
 {
-    /// <summary>
-    /// Holds only the path; every method opens its own SQLiteAsyncConnection, so no connection
-    /// state is shared between calls.
-    /// </summary>
-    public class ItemsRepository
+    public partial class ItemsRepository
     {
-        string _dbPath;
-
-        public string StatusMessage { get; set; }
-
-        public ItemsRepository(string dbPath)
-        {
-            _dbPath = dbPath;
-        }
-
         #region SearchHistory function
 
         /// <summary>
@@ -34,13 +20,13 @@ namespace MobileAppExercise
         /// <returns>Search history.</returns>
         public async Task<List<SearchHistory>> GetSearchHistoryAsync()
         {
-            var db = new SQLiteAsyncConnection(_dbPath);
+            var db = conn;
             return await db.Table<SearchHistory>().OrderByDescending(c => c.SearchId).Take(4).ToListAsync();
         }
 
         public async Task<int> InsertSearchHistoryAsync(SearchHistory searchHistory)
         {
-            var db = new SQLiteAsyncConnection(_dbPath);
+            var db = conn;
             // Get search id.
             var searchhist = await db.Table<SearchHistory>().OrderByDescending(c => c.SearchId).Take(1).ToListAsync();
 
@@ -62,25 +48,25 @@ namespace MobileAppExercise
 
         public async Task<List<PartnerLog>> GetPartnerLogAsync()
         {
-            var db = new SQLiteAsyncConnection(_dbPath);
+            var db = conn;
             return await db.Table<PartnerLog>().ToListAsync();
         }
 
         public async Task<int> InsertPartnerLogAsync(PartnerLog partnerLog)
         {
-            var db = new SQLiteAsyncConnection(_dbPath);
+            var db = conn;
             return await db.InsertAsync(partnerLog);
         }
 
         public async Task<int> UpdatePartnerLogAsync(PartnerLog partnerLog)
         {
-            var db = new SQLiteAsyncConnection(_dbPath);
+            var db = conn;
             return await db.UpdateAsync(partnerLog);
         }
 
         public async Task<int> DeletePartnerLogAsync(PartnerLog partnerLog)
         {
-            var db = new SQLiteAsyncConnection(_dbPath);
+            var db = conn;
             return await db.DeleteAsync(partnerLog);
         }
 
@@ -88,36 +74,15 @@ namespace MobileAppExercise
 
         #region Control function
 
-        /// <summary>
-        /// App inserts a Control row only when this returns none.
-        /// </summary>
-        public async Task<List<Control>> GetControlData()
-        {
-            var db = new SQLiteAsyncConnection(_dbPath);
-            return await db.Table<Control>().ToListAsync();
-        }
-
         public async Task<Control> GetMACAddressData()
         {
             // Returns the first Control row, or null when the table is empty.
             return (await GetControlData()).FirstOrDefault();
         }
 
-        public async Task<int> InsertControlAsync(Control control)
-        {
-            var db = new SQLiteAsyncConnection(_dbPath);
-            return await db.InsertAsync(control);
-        }
-
-        public async Task<int> UpdateControlAsync(Control control)
-        {
-            var db = new SQLiteAsyncConnection(_dbPath);
-            return await db.UpdateAsync(control);
-        }
-
         public async Task<int> UpdateControlZPLLogo(string zpl)
         {
-            var db = new SQLiteAsyncConnection(_dbPath);
+            var db = conn;
             // There is no WHERE clause, so this sets logoZPL on every Control row and returns the
             // number of rows changed.
             return await db.ExecuteAsync("UPDATE Control Set logoZPL = ?", zpl);
@@ -125,7 +90,7 @@ namespace MobileAppExercise
 
         public async Task<int> DeleteControlAsync(Control control)
         {
-            var db = new SQLiteAsyncConnection(_dbPath);
+            var db = conn;
             return await db.DeleteAsync(control);
         }
 

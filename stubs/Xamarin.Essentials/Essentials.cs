@@ -12,12 +12,7 @@ namespace Xamarin.Essentials
     {
         public static string AppDataDirectory
         {
-            get
-            {
-                var dir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-                Directory.CreateDirectory(dir);
-                return dir;
-            }
+            get { return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create); }
         }
     }
 

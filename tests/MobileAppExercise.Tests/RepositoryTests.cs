@@ -58,6 +58,24 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
+        public void Transaction_numbers_follow_NextRef_skip_numbers_in_use_and_wrap_to_StartRef_at_EndRef()
+        {
+            TestDevice.Start();
+            Xamarin.Forms.Platform.Android.DeviceScreen.Run(async () =>
+            {
+                Assert.Equal(100001, await repo.GetRefNo());
+                await repo.InsertSlsHdrAsync(new SlsHdr { RefNo = "100002", Type = "O" });
+                Assert.Equal(100003, await repo.GetRefNo());
+
+                var control = (await repo.GetControlData())[0];
+                control.NextRef = control.EndRef;
+                await repo.UpdateControlAsync(control);
+                Assert.Equal(100000, await repo.GetRefNo());
+                Assert.Equal(100000, (await repo.GetControlData())[0].NextRef);
+            });
+        }
+
+        [Fact]
         public async Task ClearDb_empties_every_table_the_settings_row_included()
         {
             await repo.InsertItemCategories(new List<ItemCategories> { new ItemCategories { ItemCatId = 1, CatCode = "DAI" } });

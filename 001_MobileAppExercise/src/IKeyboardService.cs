@@ -12,3 +12,12 @@ namespace MobileAppExercise
         void StartTracking();
     }
 }
+
+namespace MobileAppExercise
+{
+    public class KeyboardInfo : EventArgs
+    {
+        public bool IsVisible { get; set; }
+        public double KeyboardHeight { get; set; }
+    }
+}

@@ -18,3 +18,28 @@ namespace MobileAppExercise
         void SetConfig(IScannerConfig a_config);
     }
 }
+
+namespace MobileAppExercise
+{
+    public class StatusEventArgs : EventArgs
+    {
+        public string Data { get; set; }
+    }
+
+    public interface IScannerConfig
+    {
+    }
+
+    public class ZebraScannerConfig : IScannerConfig
+    {
+        public bool IsUPCE0 { get; set; }
+        public bool IsUPCE1 { get; set; }
+    }
+}
+
+namespace Plugin.Scanner.Zebra
+{
+    public class ZebraScannerConfig : MobileAppExercise.ZebraScannerConfig
+    {
+    }
+}

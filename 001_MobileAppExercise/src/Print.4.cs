@@ -18,7 +18,7 @@ namespace MobileAppExercise
 {
     public static partial class Print
     {
-        public static async Task<bool> MyPrint(int slshdrId, string transactionType, Page page)
+        public static async Task<bool> PrintDraft(ContentPage page, int slshdrId, string transactionType)
         {
             Shell.SetNavBarIsVisible(page, false);
             page.Content.IsEnabled = false;

@@ -16,7 +16,7 @@ namespace MobileAppExercise
 {
     public static partial class Print
     {
-        public static async Task<bool> PrintTransaction(Page page, int slshdrId, string transactionType)
+        public static async Task<bool> PrintTransaction(ContentPage page, int slshdrId, string transactionType)
         {
 
             Shell.SetNavBarIsVisible(page, false);

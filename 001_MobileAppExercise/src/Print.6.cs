@@ -14,7 +14,7 @@ namespace MobileAppExercise
 {
     public static partial class Print
     {
-        public async static Task<bool> PrintTransactionWithSignature(Page page, int slshdrId, string transactionType, string sigPath)
+        public async static Task<bool> PrintTransactionWithSignature(ContentPage page, int slshdrId, string transactionType, string sigPath)
         {
             Boolean printed = false;
             Boolean printSecondCopy = false;

@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
-using Android.Widget;
 using AndroidX.Core.Content;
 using Serilog;
 using Serilog.Formatting.Json;

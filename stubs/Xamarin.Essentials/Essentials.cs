@@ -8,6 +8,21 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
+    /// <summary>
+    /// The activity hand-over of the Android build. This device grants every permission when it is
+    /// asked, so there is no pending request to complete.
+    /// </summary>
+    public static class Platform
+    {
+        public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle)
+        {
+        }
+
+        public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+        }
+    }
+
     public static class FileSystem
     {
         public static string AppDataDirectory

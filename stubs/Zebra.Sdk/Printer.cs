@@ -58,19 +58,6 @@ namespace Zebra.Sdk.Printer
     }
 }
 
-namespace Zebra.Sdk.Printer.Discovery
-{
-    public class DiscoveredPrinter
-    {
-        public DiscoveredPrinter(string address)
-        {
-            Address = address;
-        }
-
-        public string Address { get; }
-    }
-}
-
 namespace Zebra.Sdk.Settings
 {
     /// <summary>Namespace placeholder: the app imports it and uses nothing from it.</summary>

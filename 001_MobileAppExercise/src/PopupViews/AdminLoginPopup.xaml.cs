@@ -20,9 +20,10 @@ namespace MobileAppExercise.PopupViews
 		Utility util;
 		string Token;
 
-		public AdminLoginPopup ()
+		public AdminLoginPopup (SettingsView page)
 		{
 			InitializeComponent ();
+			settingsPage = page;
 		}
 
 		async void btnLogin_Clicked(object sender, EventArgs e)
@@ -38,7 +39,7 @@ namespace MobileAppExercise.PopupViews
 
 				if (entryPassword.Text == Util.utilityCode)
 				{
-					await Navigation.PushAsync(new AdminPage());
+					await settingsPage.Navigation.PushAsync(new AdminPage());
 				}
 				else
 				{
@@ -64,7 +65,8 @@ namespace MobileAppExercise.PopupViews
 			{
 				client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-				var request = new HttpRequestMessage(HttpMethod.Post, "https://login.microsoftonline.com/<tenant-id>/oauth2/token");
+				var tokenUrl = Application.Current.Properties.ContainsKey("tokenUrl") ? Application.Current.Properties["tokenUrl"].ToString() : "https://login.microsoftonline.com/<tenant-id>/oauth2/token";
+				var request = new HttpRequestMessage(HttpMethod.Post, tokenUrl);
 				var grant_content = "grant_type=client_credentials&client_id=<client-id>&client_secret=<client-secret>";
 
 				request.Content = new StringContent(grant_content, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
@@ -89,7 +91,8 @@ namespace MobileAppExercise.PopupViews
 				client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
 				client.DefaultRequestHeaders.Add("dbServer", controlData[0].ServerName);
 				client.DefaultRequestHeaders.Add("dbName", controlData[0].DbName);
-				using (var response = await client.GetAsync("https://backend-api.example/api-dev/utility"))
+				var utilityUrl = Application.Current.Properties.ContainsKey("utilityUrl") ? Application.Current.Properties["utilityUrl"].ToString() : "https://backend-api.example/api-dev/utility";
+				using (var response = await client.GetAsync(utilityUrl))
 				{
 					using (HttpContent content = response.Content)
 					{

@@ -1,5 +1,4 @@
 using FreshMvvm;
-using MobileAppExercise.Helpers;
 using MobileAppExercise.Models;
 using MobileAppExercise.ViewModels;
 using MobileAppExercise.Views;

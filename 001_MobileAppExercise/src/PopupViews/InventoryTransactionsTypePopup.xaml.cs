@@ -59,6 +59,14 @@ namespace MobileAppExercise.PopupViews
 
             var transactionType = e.SelectedItem as Models.InventoryTransaction;
 
+            // Opened from NewInventoryPage, the choice goes to its view model.
+            if (invLineItemViewModel == null)
+            {
+                newInventoryViewModel.SelectedTransactionType = transactionType.Type;
+                await PopupNavigation.Instance.PopAsync();
+                return;
+            }
+
             // These comparisons are ordinal and case-sensitive, so they must match the Type
             // strings the view model supplies exactly.
             if (transactionType.Type == "Receive")

@@ -112,7 +112,7 @@ namespace MobileAppExercise.PopupViews
                 await App.ItemRepo.EditingTransaction(transaction.SlsHdrId);
             }
 
-            await Navigation.PushAsync(new NewTransactionPage(transaction.SlsHdrId));
+            this.page.Edit(transaction.SlsHdrId);
             await PopupNavigation.Instance.PopAsync();
         }
 

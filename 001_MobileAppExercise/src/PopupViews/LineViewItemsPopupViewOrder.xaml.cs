@@ -29,7 +29,7 @@ namespace MobileAppExercise.PopupViews
         private async void Close_Clicked(object sender, EventArgs e)
         {
             // Return focus to the entry screen's search field before the popup closes.
-            lineItemViewModel.page.SearchFocus();
+            lineItemViewModel.lineItemPage.SearchFocus();
 
             await PopupNavigation.Instance.PopAsync();
             
@@ -78,7 +78,7 @@ namespace MobileAppExercise.PopupViews
                 {
                     await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", 1);
 
-                    lineItemViewModel.page.SearchFocus();
+                    lineItemViewModel.lineItemPage.SearchFocus();
 
                     await PopupNavigation.Instance.PopAsync();
                 }

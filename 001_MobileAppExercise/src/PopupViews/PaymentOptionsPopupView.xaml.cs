@@ -1,13 +1,10 @@
-using MobileAppExercise.Helper;
 using MobileAppExercise.Models;
-using MobileAppExercise.Repository;
 using MobileAppExercise.Views;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using XPS.Models;
 
 namespace MobileAppExercise.PopupViews
 {
@@ -51,7 +48,7 @@ namespace MobileAppExercise.PopupViews
             {
                 await PopupNavigation.Instance.PushAsync(new SignaturePopup(transaction.SlsHdrId, transaction.Type, page, true));
             }
-            else if (await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Attention", "Would you like to print transaction?"))
+            else if (await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Attention", "Would you like to print transaction?", 2))
             {               
                 page.IsEnabled = false;
                 transactionsViewModel.Processing(true);

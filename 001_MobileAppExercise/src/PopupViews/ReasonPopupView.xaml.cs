@@ -46,8 +46,9 @@ namespace MobileAppExercise.PopupViews
             // to lineItemViewModel, and only the second constructor sets that.
             if (fromNewTransactionPage)
             {
-                // This branch opens the new page without popping this popup.
-                await Navigation.PushAsync(new LineItemPage(slshdrId, reason));
+                // A popup has no navigation stack of its own, so it closes and the main page pushes.
+                await PopupNavigation.Instance.PopAsync(true);
+                await Application.Current.MainPage.Navigation.PushAsync(new LineItemPage(slshdrId, reason));
             }
             else
             {

@@ -53,11 +53,11 @@ namespace MobileAppExercise.PopupViews
             });
         }
 
-        void StartDate_Changed(object sender, TextChangedEventArgs e)
+        void StartDate_Changed(object sender, DateChangedEventArgs e)
         {
         }
 
-        void EndDate_Changed(object sender, TextChangedEventArgs e)
+        void EndDate_Changed(object sender, DateChangedEventArgs e)
         {
         }
 

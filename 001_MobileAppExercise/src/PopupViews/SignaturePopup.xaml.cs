@@ -143,10 +143,10 @@ namespace MobileAppExercise.PopupViews
             {
                 await PopupNavigation.Instance.PopAsync(true);
 
-                var popup = new SignaturePopup(slshdrId, transactionType, lineItemPage, dup)
-                {
-                    IsAnimationEnabled = false
-                };
+                var popup = paymentPage != null ? new SignaturePopup(slshdrId, transactionType, paymentPage, dup)
+                    : transactionsPage != null ? new SignaturePopup(slshdrId, transactionType, transactionsPage, dup)
+                    : new SignaturePopup(slshdrId, transactionType, lineItemPage, dup);
+                popup.IsAnimationEnabled = false;
 
                 await PopupNavigation.Instance.PushAsync(popup, true);
             }

@@ -5,7 +5,6 @@
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MobileAppExercise.Interfaces;
 using MobileAppExercise.Models;
 using MobileAppExercise.Services;
 using System.Net.NetworkInformation;

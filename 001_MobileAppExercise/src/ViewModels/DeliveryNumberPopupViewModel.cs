@@ -54,7 +54,10 @@ namespace MobileAppExercise.ViewModels
             await PopupNavigation.Instance.PopAsync();
             var ftpFiles = new List<FtpFile>();
 
-            var connNfo = new ConnectionInfo("files.example", "svc_sync",
+            // Host and port are settings that default to the company's SFTP server.
+            var sftpHost = Application.Current.Properties.ContainsKey("sftpHost") ? Application.Current.Properties["sftpHost"].ToString() : "files.example";
+            var sftpPort = Application.Current.Properties.ContainsKey("sftpPort") ? Convert.ToInt32(Application.Current.Properties["sftpPort"]) : 22;
+            var connNfo = new ConnectionInfo(sftpHost, sftpPort, "svc_sync",
                     new PasswordAuthenticationMethod("svc_sync", "PASSWORD_PLACEHOLDER"), 
                     new PrivateKeyAuthenticationMethod("rsa.key")
                 );
@@ -275,7 +278,7 @@ namespace MobileAppExercise.ViewModels
 
             if (ftpFiles.Count > 0)
             {
-                await Shell.Current.GoToAsync($"InventoryPage");
+                await Xamarin.Forms.Shell.Current.GoToAsync($"InventoryPage");
             }
             else
             {

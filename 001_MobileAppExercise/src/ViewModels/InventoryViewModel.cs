@@ -45,6 +45,12 @@ namespace MobileAppExercise.ViewModels
             {
                 Init();
             });
+
+            // The dock interface sends "RefreshInv" as well, after importing receive lines.
+            MessagingCenter.Subscribe<DeliveryNumberPopupViewModel>(this, "RefreshInv", (sender) =>
+            {
+                Init();
+            });
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using MobileAppExercise.Models;
-using MobileAppExercise.SqlDbAccess;
 using Serilog;
 using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using System.Linq;
-using MobileAppExercise.DependencyInterfaces;
 using MobileAppExercise.Models;
 using MobileAppExercise.PopupViews;
 using MobileAppExercise.Views;

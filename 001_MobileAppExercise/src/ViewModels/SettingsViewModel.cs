@@ -81,7 +81,7 @@ namespace MobileAppExercise.ViewModels
             try
             {
                 Control control = new Control();
-                App.TruckCode = control.TruckCode;
+                App.TruckCode = control.TruckCode = TruckCode;
                 control.SignatureRequired = Toggled;
                 control.PrintLogo = PrintLogoToggled;
                 int result;
@@ -100,6 +100,7 @@ namespace MobileAppExercise.ViewModels
                 if (c.Count > 0)
                 {
                     control = c[0];
+                    control.TruckCode = TruckCode;
                     control.SignatureRequired = Toggled;
                     control.PrintLogo = PrintLogoToggled;
                     control.OrderView = view;
@@ -108,11 +109,13 @@ namespace MobileAppExercise.ViewModels
                 }
                 else
                 {
+                    control.OrderView = view;
                     result = await App.ItemRepo.InsertControlAsync(control);
                 }
 
                 if (result > 0)
                 {
+                    Application.Current.Properties["truckCode"] = TruckCode;
                     Application.Current.Properties["signatureRequired"] = Toggled;
                     Application.Current.Properties["printLogo"] = PrintLogoToggled;
                     Application.Current.Properties["orderView"] = view;

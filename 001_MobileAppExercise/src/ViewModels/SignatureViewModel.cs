@@ -1,8 +1,5 @@
 using FreshMvvm;
 using MobileAppExercise;
-using MobileAppExercise.Constants;
-using MobileAppExercise.Flows;
-using MobileAppExercise.PageModels.BaseModels;
 using MobileAppExercise.PopupViews;
 using MobileAppExercise.Services;
 using Syncfusion.XForms.SignaturePad;

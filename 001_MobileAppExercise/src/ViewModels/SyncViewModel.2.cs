@@ -14,7 +14,6 @@ using MobileAppExercise.Services;
 using System.Net;
 using System.Linq;
 using System.Text;
-using XamarinPrintStation;
 
 namespace MobileAppExercise.ViewModels
 {

@@ -4,9 +4,7 @@ namespace MobileAppExercise.ViewModels
     using System.Data;
     using System.IO;
     using System.Threading.Tasks;
-    using MobileAppExercise.Events;
     using MobileAppExercise.Models;
-    using MobileAppExercise.Validations;
     using Rg.Plugins.Popup.Pages;
     using Rg.Plugins.Popup.Services;
     using Serilog;
@@ -16,7 +14,6 @@ namespace MobileAppExercise.ViewModels
     using Syncfusion.Pdf.Grid;
     using Syncfusion.Pdf.Graphics;
     using Syncfusion.XForms.ListView;
-    using MobileAppExercise.Helpers;
     using Syncfusion.Data;
     using Xamarin.Forms;
 
@@ -28,7 +25,7 @@ namespace MobileAppExercise.ViewModels
             {
                 var controlData = await App.ItemRepo.GetControlData();
                 var pdfDocument = new PdfDocument();
-                var folder = new DirectoryInfo(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryDownloads));
+                var folder = new DirectoryInfo(DownloadsFolder);
 
 
                 pdfDocument.PageSettings.Orientation = PdfPageOrientation.Portrait;

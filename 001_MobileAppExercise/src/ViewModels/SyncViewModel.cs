@@ -1,17 +1,1091 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using System.Text;
+using MailKit.Net.Smtp;
+using MailKit.Security;
+using MimeKit;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Services;
+using Serilog;
 using Xamarin.Forms;
 using MobileAppExercise.Models;
+using MobileAppExercise.PopupViews;
 
 namespace MobileAppExercise.ViewModels
 { 
     public partial class SyncViewModel : BaseViewModel
     {
+        public Views.Sync page;
+
+        public ICommand StartDayCommand { get; }
+        public ICommand EndDayCommand { get; }
+        public ICommand UpdateCommand { get; }
+        public ICommand RestoreDataCommand { get; }
+        public ICommand CreateSettlementCommand { get; }
+        public ICommand PaymentConfirmationCommand { get; }
+
+        public SyncViewModel()
+        {
+            Opacity = 1;
+            StartDayOpacity = 1;
+            EndDayOpacity = 1;
+            UpdateOpacity = 1;
+            IsEntryEnabled = true;
+
+            StartDayCommand = new Command(async () => await StartDay());
+            EndDayCommand = new Command(async () => await EndDay());
+            RestoreDataCommand = new Command(async () => await Restore());
+            CreateSettlementCommand = new Command(async () => await CreateSettlementPdf());
+            PaymentConfirmationCommand = new Command(async () => await PaymentConfirmation());
+
+            LoadItemsCommand = new Command(async () => await LoadItems());
+            LoadItemPricingCommand = new Command(async () => await LoadItemPricing());
+            LoadItemCatCommand = new Command(async () => await LoadItemCat());
+            LoadChainsCommand = new Command(async () => await LoadChains());
+            LoadOrdersCommand = new Command(async () => await LoadOrders());
+            LoadPromotionsCommand = new Command(async () => await LoadPromotions());
+            LoadSettingsCommand = new Command(async () => await LoadSettings());
+            LoadTruckItemsCommand = new Command(async () => await LoadTruckItems());
+        }
+
+        public async Task InitializeAsync()
+        {
+            await LoadControl();
+            await page.CheckConnection();
+        }
+
+        async Task LoadControl()
+        {
+            List<Control> control = await App.ItemRepo.GetControlData();
+            if (control.Count > 0)
+            {
+                Settings = control[0];
+                if (control[0].LastSyncTime == null)
+                {
+                    LastSync = "No initial sync";
+                }
+                else
+                {
+                    LastSync = "Last sync: " + control[0].LastSyncTime;
+                }
+            }
+        }
+
+        public void IsProcessing(bool processing)
+        {
+            Processing = processing;
+            if (processing)
+            {
+                Opacity = 0.3;
+            }
+            else
+            {
+                Opacity = 1;
+            }
+        }
+
+        void ResetProgress()
+        {
+            Progress = 0;
+            SettingsFinishedLoading = false;
+            CustomersFinishedLoading = false;
+            ItemsFinishedLoading = false;
+            TransactionsFinishedLoading = false;
+            InventoryFinishedLoading = false;
+            BackupFinishedLoading = false;
+            SettingsFinishedSending = false;
+            InventoryFinishedSending = false;
+            TransactionsFinishedSending = false;
+            BackupProgressIcon = null;
+            SettingsProgressIcon = null;
+            InvTransactionsProgressIcon = null;
+            TransactionsProgressIcon = null;
+        }
+
+        async Task GetToken()
+        {
+            TokenStatus = "Getting token...";
+            await page.GetToken();
+            Token = page.strToken;
+            if (string.IsNullOrEmpty(Token))
+            {
+                throw new InvalidOperationException("Couldn't get a token.");
+            }
+            TokenStatus = "";
+        }
+
+        async Task StartDay()
+        {
+            if (!StartDayEnabled || Processing || !await page.CheckConnection())
+            {
+                return;
+            }
+
+            ResetProgress();
+            PopupHeaderText = "Start of Day";
+            ShowProgressBar = true;
+            Uploading = false;
+            Downloading = true;
+            await PopupNavigation.Instance.PushAsync(new SyncProgressPopup(this));
+            try
+            {
+                await GetToken();
+                await LoadControl();
+                string lastSyncTime = Settings?.LastSyncTime;
+                await LoadSettings();
+                await LoadControl();
+                if (Settings == null || Settings.LastSyncTime == lastSyncTime)
+                {
+                    // Settings were refused; LoadSettings has told the user.
+                    return;
+                }
+                await LoadItemCat();
+                await LoadReasons();
+                await LoadCustomers();
+                await LoadChains();
+                await LoadChainItems();
+                await LoadDepts();
+                await LoadOpenAR();
+                await LoadSurcharges();
+                await LoadInvoiceStyles();
+                Progress = 50;
+                CustomersFinishedLoading = true;
+                await LoadItems();
+                await LoadItemPricing();
+                await LoadOrders();
+                await LoadTransactions();
+                await LoadPromotions();
+                await LoadTruckItems();
+                await App.ItemRepo.SetLastSyncOperation("Start of Day");
+                Log.Information("Start of day finished");
+
+                await ClosePopups();
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Start of Day complete.", 1);
+                page.GoHome();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("{@Error} during start of day", ex);
+                IsProcessing(false);
+                await ClosePopups();
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error during Start of Day.\n\n" + ex.Message, 1);
+            }
+            finally
+            {
+                Downloading = false;
+                TokenStatus = "";
+                await LoadControl();
+            }
+        }
+
+        async Task ClosePopups()
+        {
+            while (PopupNavigation.PopupStack.Count > 0)
+            {
+                await PopupNavigation.Instance.PopAsync(true);
+            }
+        }
+
+        async Task LoadCustomers()
+        {
+            await LoadList<Customers>("customers", "Loading customers...", App.ItemRepo.InsertCustomersAsync);
+            await LoadList<Terms>("terms", "Loading terms...", App.ItemRepo.InsertTermsAsync);
+            await LoadList<Salesmen>("salesmen", "Loading salesmen...", App.ItemRepo.InsertSalesmenAsync);
+            await LoadList<CustPar>("custPars", "Loading customer pars...", App.ItemRepo.InsertCustPars);
+            await LoadList<CustRoutes>("custRoutes", "Loading customer routes...", App.ItemRepo.InsertCustRoutes);
+            Progress = 40;
+        }
+
+        async Task LoadList<T>(string path, string status, Func<List<T>, Task<int>> insert)
+        {
+            IsProcessing(true);
+            Status = "Connecting to Galtaro API...";
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
+                client.DefaultRequestHeaders.Add("dbServer", Settings.ServerName);
+                client.DefaultRequestHeaders.Add("dbName", Settings.DbName);
+
+                using (var response = await client.GetAsync(Application.Current.Properties["baseUrl"].ToString() + path))
+                {
+                    using (var content = response.Content)
+                    {
+                        Status = status;
+                        string strContent = await content.ReadAsStringAsync();
+
+                        JArray json;
+                        try
+                        {
+                            json = JArray.Parse(strContent);
+                        }
+                        catch (Exception)
+                        {
+                            json = JArray.Parse("[" + strContent + "]");
+                        }
+
+                        List<T> result = new List<T>();
+                        foreach (JObject obj in json.Children<JObject>())
+                        {
+                            try
+                            {
+                                result.Add(obj.ToObject<T>());
+                            }
+                            catch (Exception)
+                            {
+
+                            }
+                        }
+
+                        await insert(result);
+                    }
+                }
+            }
+            IsProcessing(false);
+        }
+
+        async Task EndDay()
+        {
+            if (!EndDayEnabled || Processing || !await page.CheckConnection())
+            {
+                return;
+            }
+
+            Hundreds = 0;
+            Fifties = 0;
+            Twenties = 0;
+            Tens = 0;
+            Fives = 0;
+            Ones = 0;
+            Coins = 0;
+            ExpenseAmount = 0;
+            Expense = null;
+
+            double checks = 0;
+            foreach (Check payment in await App.ItemRepo.GetAllCheckPayments())
+            {
+                checks += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
+            }
+            double cash = 0;
+            foreach (Check payment in await App.ItemRepo.GetAllCashPayments())
+            {
+                cash += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
+            }
+            Checks = Math.Round(checks, 2, MidpointRounding.AwayFromZero);
+            Expected = Math.Round(checks + cash, 2, MidpointRounding.AwayFromZero);
+            EntryChanged();
+
+            await PopupNavigation.Instance.PushAsync(new EndOfDayPopup(this));
+        }
+
+        public void EntryChanged()
+        {
+            // Expense receipts stand for cash spent on the road.
+            var total = Hundreds * 100 + Fifties * 50 + Twenties * 20 + Tens * 10 + Fives * 5 + Ones + Coins + Checks + ExpenseAmount;
+            Total = Math.Round(total, 2, MidpointRounding.AwayFromZero);
+        }
+
+        async Task PaymentConfirmation()
+        {
+            await ClosePopups();
+
+            ResetProgress();
+            PopupHeaderText = "End of Day";
+            ShowProgressBar = true;
+            Downloading = false;
+            Uploading = true;
+            IsProcessing(true);
+            await PopupNavigation.Instance.PushAsync(new SyncProgressPopup(this));
+            try
+            {
+                await GetToken();
+                await LoadControl();
+
+                Status = "Backing up database...";
+                await Backup.DoBackup();
+                BackupProgressIcon = "green_check_icon.png";
+                BackupFinishedLoading = true;
+
+                if (await SendSettings())
+                {
+                    SettingsProgressIcon = "green_check_icon.png";
+                }
+                await SendInvTransactions();
+                if ((await App.ItemRepo.GetAllInventory()).Count == 0)
+                {
+                    InvTransactionsProgressIcon = "green_check_icon.png";
+                }
+                if (await SendTransactions())
+                {
+                    TransactionsProgressIcon = "green_check_icon.png";
+                }
+                await App.ItemRepo.SetLastSyncOperation("End of Day");
+                Log.Information("End of day finished");
+
+                IsProcessing(false);
+                await ClosePopups();
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "End of Day complete.", 1);
+                page.GoHome();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("{@Error} during end of day", ex);
+                IsProcessing(false);
+                await ClosePopups();
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error during End of Day.\n\n" + ex.Message, 1);
+            }
+            finally
+            {
+                Uploading = false;
+                TokenStatus = "";
+            }
+        }
+
+        public async Task<bool> SendTransactions()
+        {
+            Status = "Sending transactions...";
+            var sent = true;
+            // Every transaction not yet locked by an earlier end of day.
+            var startDate = DateTime.MinValue.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            var endDate = DateTime.MaxValue.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            List<SlsHdrDisplay> transactions = await App.ItemRepo.GetTransactionsByShipDate(startDate, endDate);
+            foreach (var transaction in transactions)
+            {
+                transaction.Lines = await App.ItemRepo.GetSlsLinAsyncInvoices(transaction.SlsHdrId);
+                transaction.Pmts = await App.ItemRepo.GetSlsPayBySlshdrId(transaction.SlsHdrId);
+            }
+            var body = JsonConvert.SerializeObject(transactions);
+
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
+                client.DefaultRequestHeaders.Add("dbServer", Settings.ServerName);
+                client.DefaultRequestHeaders.Add("dbName", Settings.DbName);
+                client.DefaultRequestHeaders.Add("route", Settings.TruckCode);
+                var request = new HttpRequestMessage
+                {
+                    Method = HttpMethod.Post,
+                    RequestUri = new Uri(Application.Current.Properties["baseUrl"].ToString() + "Transactions"),
+                };
+
+                request.Content = new StringContent(body, Encoding.UTF8, "application/json");
+                using (var response = await client.SendAsync(request, HttpCompletionOption.ResponseContentRead))
+                using (HttpContent content = response.Content)
+                {
+                    var statusCode = response.StatusCode.ToString();
+                    var result = await content.ReadAsStringAsync();
+                    if (statusCode != "OK")
+                    {
+                        Log.Warning("Failed to send {Transactions} to PC", body);
+                        sent = false;
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error trying to send transactions.", 1);
+                    }
+                    else
+                    {
+                        await App.ItemRepo.LockTransactions(startDate, endDate);
+                        Log.Information("Sent {Transactions} to PC", body);
+                    }
+                }
+            }
+
+            Progress = 100;
+            TransactionsFinishedSending = true;
+            return sent;
+        }
+
+        async Task Restore()
+        {
+            if (!StartDayEnabled || Processing)
+            {
+                return;
+            }
+
+            await PopupNavigation.Instance.PushAsync(new BackupSelectionPopup());
+        }
+
+        /// <summary>
+        /// Mails the settlement PDF that CreateSettlementPdf saved under this name to the company.
+        /// </summary>
+        public async Task<bool> EmailSettlementReport(string filename)
+        {
+            SendingEmail = true;
+            try
+            {
+                var control = await App.ItemRepo.GetControlData();
+                var supportEmail = "support@vendor.example";
+
+                if (control[0].companyEmail != null && control[0].companyEmail != "")
+                {
+                    supportEmail = control[0].companyEmail;
+                }
+
+                var message = new MimeMessage();
+                message.From.Add(new MailboxAddress(control[0].Name, control[0].RptMailEmail));
+                message.To.Add(new MailboxAddress(control[0].Name, supportEmail));
+                message.Subject = $"Settlement Report {control[0].TruckCode} {DateTime.Now:MM/dd/yyyy}";
+
+                var fullPath = "";
+                DirectoryInfo d = new DirectoryInfo(DownloadsFolder);
+                if (d.Exists)
+                {
+                    foreach (var file in d.GetFiles())
+                    {
+                        if (file.FullName.Contains(filename))
+                        {
+                            fullPath = file.FullName;
+                        }
+                    }
+                }
+
+                BodyBuilder bodyBuilder = new BodyBuilder();
+                bodyBuilder.TextBody = "Please see attached settlement report from " + control[0].Name + ".";
+                bodyBuilder.Attachments.Add(filename + ".pdf", File.ReadAllBytes(fullPath));
+                message.Body = bodyBuilder.ToMessageBody();
+
+                string response;
+                using (SmtpClient client = new SmtpClient())
+                {
+                    client.Connect(control[0].RptMailServer, Convert.ToInt32(control[0].RptMailPort), SecureSocketOptions.Auto);
+                    client.Authenticate(control[0].RptMailEmail, control[0].RptMailPwd);
+                    response = client.Send(message);
+
+                    client.Disconnect(true);
+                }
+
+                if (response.Contains("2.0.0 OK"))
+                {
+                    if (File.Exists(fullPath)) { File.Delete(fullPath); }
+
+                    Log.Information("Settlement report emailed to {EmailAddress}", supportEmail);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Settlement report sent.", 1);
+                    return true;
+                }
+
+                Log.Warning("{StatusCode} Failed to email settlement report", response);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error sending email.", 1);
+                return false;
+            }
+            catch (Exception ex)
+            {
+                Log.Error("{@Error} trying to email settlement report", ex);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error sending email.", 1);
+                return false;
+            }
+            finally
+            {
+                SendingEmail = false;
+            }
+        }
+
+        /// <summary>
+        /// Where ISave.SaveAndView writes the PDFs (the device's Download folder).
+        /// </summary>
+        public static string DownloadsFolder
+        {
+            get
+            {
+                return Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "Download");
+            }
+        }
+
+        private bool startDayEnabled;
+        public bool StartDayEnabled
+        {
+            get
+            {
+                return startDayEnabled;
+            }
+            set
+            {
+                startDayEnabled = value;
+                StartDayOpacity = value ? 1 : 0.3;
+                OnPropertyChanged("StartDayEnabled");
+            }
+        }
+        private bool endDayEnabled;
+        public bool EndDayEnabled
+        {
+            get
+            {
+                return endDayEnabled;
+            }
+            set
+            {
+                endDayEnabled = value;
+                EndDayOpacity = value ? 1 : 0.3;
+                OnPropertyChanged("EndDayEnabled");
+            }
+        }
+        private string token;
+        public string Token
+        {
+            get
+            {
+                return token;
+            }
+            set
+            {
+                token = value;
+                OnPropertyChanged("Token");
+            }
+        }
+        private Control settings;
+        public Control Settings
+        {
+            get
+            {
+                return settings;
+            }
+            set
+            {
+                settings = value;
+                OnPropertyChanged("Settings");
+            }
+        }
+        private string tokenStatus;
+        public string TokenStatus
+        {
+            get
+            {
+                return tokenStatus;
+            }
+            set
+            {
+                tokenStatus = value;
+                OnPropertyChanged("TokenStatus");
+            }
+        }
+        private string status;
+        public string Status
+        {
+            get
+            {
+                return status;
+            }
+            set
+            {
+                status = value;
+                OnPropertyChanged("Status");
+            }
+        }
+        private string lastSync;
+        public string LastSync
+        {
+            get
+            {
+                return lastSync;
+            }
+            set
+            {
+                lastSync = value;
+                OnPropertyChanged("LastSync");
+            }
+        }
+        private bool processing;
+        public bool Processing
+        {
+            get
+            {
+                return processing;
+            }
+            set
+            {
+                processing = value;
+                OnPropertyChanged("Processing");
+            }
+        }
+        private double opacity;
+        public double Opacity
+        {
+            get
+            {
+                return opacity;
+            }
+            set
+            {
+                opacity = value;
+                OnPropertyChanged("Opacity");
+            }
+        }
+        private double startDayOpacity;
+        public double StartDayOpacity
+        {
+            get
+            {
+                return startDayOpacity;
+            }
+            set
+            {
+                startDayOpacity = value;
+                OnPropertyChanged("StartDayOpacity");
+            }
+        }
+        private double endDayOpacity;
+        public double EndDayOpacity
+        {
+            get
+            {
+                return endDayOpacity;
+            }
+            set
+            {
+                endDayOpacity = value;
+                OnPropertyChanged("EndDayOpacity");
+            }
+        }
+        private double updateOpacity;
+        public double UpdateOpacity
+        {
+            get
+            {
+                return updateOpacity;
+            }
+            set
+            {
+                updateOpacity = value;
+                OnPropertyChanged("UpdateOpacity");
+            }
+        }
+        private string popupHeaderText;
+        public string PopupHeaderText
+        {
+            get
+            {
+                return popupHeaderText;
+            }
+            set
+            {
+                popupHeaderText = value;
+                OnPropertyChanged("PopupHeaderText");
+            }
+        }
+        private double progress;
+        public double Progress
+        {
+            get
+            {
+                return progress;
+            }
+            set
+            {
+                progress = value;
+                OnPropertyChanged("Progress");
+            }
+        }
+        private bool showProgressBar;
+        public bool ShowProgressBar
+        {
+            get
+            {
+                return showProgressBar;
+            }
+            set
+            {
+                showProgressBar = value;
+                OnPropertyChanged("ShowProgressBar");
+            }
+        }
+        private bool downloading;
+        public bool Downloading
+        {
+            get
+            {
+                return downloading;
+            }
+            set
+            {
+                downloading = value;
+                OnPropertyChanged("Downloading");
+            }
+        }
+        private bool uploading;
+        public bool Uploading
+        {
+            get
+            {
+                return uploading;
+            }
+            set
+            {
+                uploading = value;
+                OnPropertyChanged("Uploading");
+            }
+        }
+        private bool printing;
+        public bool Printing
+        {
+            get
+            {
+                return printing;
+            }
+            set
+            {
+                printing = value;
+                OnPropertyChanged("Printing");
+            }
+        }
+        private bool sendingEmail;
+        public bool SendingEmail
+        {
+            get
+            {
+                return sendingEmail;
+            }
+            set
+            {
+                sendingEmail = value;
+                OnPropertyChanged("SendingEmail");
+            }
+        }
+        private bool settingsFinishedLoading;
+        public bool SettingsFinishedLoading
+        {
+            get
+            {
+                return settingsFinishedLoading;
+            }
+            set
+            {
+                settingsFinishedLoading = value;
+                OnPropertyChanged("SettingsFinishedLoading");
+            }
+        }
+        private bool customersFinishedLoading;
+        public bool CustomersFinishedLoading
+        {
+            get
+            {
+                return customersFinishedLoading;
+            }
+            set
+            {
+                customersFinishedLoading = value;
+                OnPropertyChanged("CustomersFinishedLoading");
+            }
+        }
+        private bool itemsFinishedLoading;
+        public bool ItemsFinishedLoading
+        {
+            get
+            {
+                return itemsFinishedLoading;
+            }
+            set
+            {
+                itemsFinishedLoading = value;
+                OnPropertyChanged("ItemsFinishedLoading");
+            }
+        }
+        private bool transactionsFinishedLoading;
+        public bool TransactionsFinishedLoading
+        {
+            get
+            {
+                return transactionsFinishedLoading;
+            }
+            set
+            {
+                transactionsFinishedLoading = value;
+                OnPropertyChanged("TransactionsFinishedLoading");
+            }
+        }
+        private bool inventoryFinishedLoading;
+        public bool InventoryFinishedLoading
+        {
+            get
+            {
+                return inventoryFinishedLoading;
+            }
+            set
+            {
+                inventoryFinishedLoading = value;
+                OnPropertyChanged("InventoryFinishedLoading");
+            }
+        }
+        private bool backupFinishedLoading;
+        public bool BackupFinishedLoading
+        {
+            get
+            {
+                return backupFinishedLoading;
+            }
+            set
+            {
+                backupFinishedLoading = value;
+                OnPropertyChanged("BackupFinishedLoading");
+            }
+        }
+        private bool settingsFinishedSending;
+        public bool SettingsFinishedSending
+        {
+            get
+            {
+                return settingsFinishedSending;
+            }
+            set
+            {
+                settingsFinishedSending = value;
+                OnPropertyChanged("SettingsFinishedSending");
+            }
+        }
+        private bool inventoryFinishedSending;
+        public bool InventoryFinishedSending
+        {
+            get
+            {
+                return inventoryFinishedSending;
+            }
+            set
+            {
+                inventoryFinishedSending = value;
+                OnPropertyChanged("InventoryFinishedSending");
+            }
+        }
+        private bool transactionsFinishedSending;
+        public bool TransactionsFinishedSending
+        {
+            get
+            {
+                return transactionsFinishedSending;
+            }
+            set
+            {
+                transactionsFinishedSending = value;
+                OnPropertyChanged("TransactionsFinishedSending");
+            }
+        }
+        private string backupProgressIcon;
+        public string BackupProgressIcon
+        {
+            get
+            {
+                return backupProgressIcon;
+            }
+            set
+            {
+                backupProgressIcon = value;
+                OnPropertyChanged("BackupProgressIcon");
+            }
+        }
+        private string settingsProgressIcon;
+        public string SettingsProgressIcon
+        {
+            get
+            {
+                return settingsProgressIcon;
+            }
+            set
+            {
+                settingsProgressIcon = value;
+                OnPropertyChanged("SettingsProgressIcon");
+            }
+        }
+        private string invTransactionsProgressIcon;
+        public string InvTransactionsProgressIcon
+        {
+            get
+            {
+                return invTransactionsProgressIcon;
+            }
+            set
+            {
+                invTransactionsProgressIcon = value;
+                OnPropertyChanged("InvTransactionsProgressIcon");
+            }
+        }
+        private int hundreds;
+        public int Hundreds
+        {
+            get
+            {
+                return hundreds;
+            }
+            set
+            {
+                hundreds = value;
+                OnPropertyChanged("Hundreds");
+            }
+        }
+        private int fifties;
+        public int Fifties
+        {
+            get
+            {
+                return fifties;
+            }
+            set
+            {
+                fifties = value;
+                OnPropertyChanged("Fifties");
+            }
+        }
+        private int twenties;
+        public int Twenties
+        {
+            get
+            {
+                return twenties;
+            }
+            set
+            {
+                twenties = value;
+                OnPropertyChanged("Twenties");
+            }
+        }
+        private int tens;
+        public int Tens
+        {
+            get
+            {
+                return tens;
+            }
+            set
+            {
+                tens = value;
+                OnPropertyChanged("Tens");
+            }
+        }
+        private int fives;
+        public int Fives
+        {
+            get
+            {
+                return fives;
+            }
+            set
+            {
+                fives = value;
+                OnPropertyChanged("Fives");
+            }
+        }
+        private int ones;
+        public int Ones
+        {
+            get
+            {
+                return ones;
+            }
+            set
+            {
+                ones = value;
+                OnPropertyChanged("Ones");
+            }
+        }
+        private double coins;
+        public double Coins
+        {
+            get
+            {
+                return coins;
+            }
+            set
+            {
+                coins = value;
+                OnPropertyChanged("Coins");
+            }
+        }
+        private double checks;
+        public double Checks
+        {
+            get
+            {
+                return checks;
+            }
+            set
+            {
+                checks = value;
+                OnPropertyChanged("Checks");
+            }
+        }
+        private double expenseAmount;
+        public double ExpenseAmount
+        {
+            get
+            {
+                return expenseAmount;
+            }
+            set
+            {
+                expenseAmount = value;
+                OnPropertyChanged("ExpenseAmount");
+            }
+        }
+        private double total;
+        public double Total
+        {
+            get
+            {
+                return total;
+            }
+            set
+            {
+                total = value;
+                OnPropertyChanged("Total");
+            }
+        }
+        private double expected;
+        public double Expected
+        {
+            get
+            {
+                return expected;
+            }
+            set
+            {
+                expected = value;
+                OnPropertyChanged("Expected");
+            }
+        }
+        private string expense;
+        public string Expense
+        {
+            get
+            {
+                return expense;
+            }
+            set
+            {
+                expense = value;
+                OnPropertyChanged("Expense");
+            }
+        }
+        private bool isEntryEnabled;
+        public bool IsEntryEnabled
+        {
+            get
+            {
+                return isEntryEnabled;
+            }
+            set
+            {
+                isEntryEnabled = value;
+                OnPropertyChanged("IsEntryEnabled");
+            }
+        }
+
+        private string transactionsProgressIcon;
+        public string TransactionsProgressIcon
+        {
+            get
+            {
+                return transactionsProgressIcon;
+            }
+            set
+            {
+                transactionsProgressIcon = value;
+                OnPropertyChanged("TransactionsProgressIcon");
+            }
+        }
+
         async Task LoadInvoiceStyles()
         {
             //Get all invoice styles info

@@ -49,7 +49,7 @@ namespace MobileAppExercise.Views
                 case 1: Log.Information("Entered {Page} page", "Transactions"); break;
                 case 2: Log.Information("New {Transaction} {SlsHdrId} RefNo {RefNo} created", "Transactions", 1, "465350"); break;
                 case 3: Log.Information("{Item} {ItemCode} {ItemDesc} added", "Item Added", "102", "Deluxe Baby HAM"); break;
-                case 4: Log.Information("Invoice {Printed}", "pritned"); break;
+                case 4: Log.Information("Invoice {Printed}", "printed"); break;
                 default: break;
             }
         }

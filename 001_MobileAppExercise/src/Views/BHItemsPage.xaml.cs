@@ -22,11 +22,12 @@ namespace MobileAppExercise.Views
             BindingContext = this.viewModel = new BHItemsViewModel();
         }
 
-        private async void itemsList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        private async void itemsList_ItemSelected(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
-            var item = e.SelectedItem as Models.Items;
-            if (item == null)
+            var row = e.ItemData as Models.ItemsDisplay;
+            if (row == null)
                 return;
+            var item = (await App.ItemRepo.GetItemByItemIdAsync(row.ItemId))[0];
 
             await Navigation.PushAsync(new BHItemDetailsPage(new BHItemsViewModel(item)));
         }

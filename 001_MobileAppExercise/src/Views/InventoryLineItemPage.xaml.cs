@@ -10,8 +10,6 @@ using MobileAppExercise.ViewModels;
 using MobileAppExercise.PopupViews;
 using Rg.Plugins.Popup.Services;
 using Plugin.Scanner;
-using Zebra.Scanner.Wrappers;
-using Plugin.Scanner.Scanner;
 using Xamarin.Essentials;
 
 namespace MobileAppExercise.Views

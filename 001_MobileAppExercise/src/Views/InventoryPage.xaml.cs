@@ -12,6 +12,11 @@ namespace MobileAppExercise.Views
         MobileAppExercise.ViewModels.InventoryViewModel viewModel;
         bool bTransfers;
 
+        // Shell builds the page from its route, which needs a constructor without parameters.
+        public InventoryPage() : this(false)
+        {
+        }
+
         public InventoryPage(bool Transfers = false)
         {
             InitializeComponent();
@@ -80,7 +85,7 @@ namespace MobileAppExercise.Views
             await Navigation.PushAsync(new InventoryLineItemPage(inventory.TrxDate, inventory.Type, inventory.InvoiceRef, inventory, ItemInfo[0]));
         }
 
-        async void transactionsListView_SwipeEnded(object sender, SwipeEndedEventArgs e)
+        async void transactionsListView_SwipeEnded(object sender, Syncfusion.ListView.XForms.SwipeEndedEventArgs e)
         {
             var invTrx = e.ItemData as Models.InvTrxDisplay;
 

@@ -6,7 +6,6 @@ using Syncfusion.DataSource.Extensions;
 
 using System.Reflection;
 using System.Threading.Tasks;
-using MobileAppExercise.Utilities;
 using MobileAppExercise.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 using MobileAppExercise.Models;
 using MobileAppExercise.Services;
-using MobileAppExercise.Services.Logging;
 using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -8,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileAppExercise.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LineItemPage : ContentPage
     {
         public LineItemPage()

@@ -382,7 +382,7 @@ namespace MobileAppExercise.Views
 
                 // The reason passed to the constructor is applied only to a new line. A line being
                 // edited keeps its own reason.
-                if (viewModel.SelectItem == null)
+                if (viewModel.SelectItem == null && reason != null)
                 {
                     viewModel.SelectedReasonText = reason.Description;
                     viewModel.SelectedReason = reason;

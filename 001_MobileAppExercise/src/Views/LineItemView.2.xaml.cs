@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileAppExercise.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class LineItemView : ContentPage
 	{
         public LineItemView ()

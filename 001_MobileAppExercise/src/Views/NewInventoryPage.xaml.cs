@@ -1,4 +1,3 @@
-using MobileAppExercise.ApiRoutes;
 using MobileAppExercise.Models;
 using MobileAppExercise.PopupViews;
 using MobileAppExercise.Services;

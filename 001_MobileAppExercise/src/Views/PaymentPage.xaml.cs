@@ -74,7 +74,7 @@ namespace MobileAppExercise.Views
                 (new PaymentTypePopupView(viewModel, this));
         }
 
-        private async void slsPayGrid_SwipeEnded(object sender, SwipeEndedEventArgs e)
+        private async void slsPayGrid_SwipeEnded(object sender, Syncfusion.SfDataGrid.XForms.SwipeEndedEventArgs e)
         {
             bool response = await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile
                 ("GaltaroError.wav", "Confirmation",

@@ -37,7 +37,7 @@ namespace MobileAppExercise.Views
                 new MobileAppExercise.PopupViews.RptOptionsPopup(viewModel, ((Reports)this.ReportsListView.SelectedItem).ReportID), true);
 
             }
-        
+            ReportsListView.SelectedItem = null;
         }
 
 

@@ -64,7 +64,8 @@ namespace MobileAppExercise.Views
             {
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-                var message = new HttpRequestMessage(HttpMethod.Post, "https://login.microsoftonline.com/YOUR_TENANT_ID/oauth2/token");
+                var tokenUrl = Application.Current.Properties.ContainsKey("tokenUrl") ? Application.Current.Properties["tokenUrl"].ToString() : "https://login.microsoftonline.com/YOUR_TENANT_ID/oauth2/token";
+                var message = new HttpRequestMessage(HttpMethod.Post, tokenUrl);
                 var content = "grant_type=client_credentials&client_id=YOUR_CLIENT_ID&client_secret=YOUR_CLIENT_SECRET";
                 message.Content = new StringContent(content, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
 

@@ -27,7 +27,6 @@ namespace MobileAppExercise.Views
         public async Task CreateInvoicePdf(int slshdrId)
         {
             PdfDocument pdfdoc = new PdfDocument();
-            var envDir = Android.OS.Environment.ExternalStorageDirectory;
 
             var slshdr = await App.ItemRepo.GetSlsHdrById(slshdrId);
             var slslins = await App.ItemRepo.GetSlsLinAsync(slshdrId);
@@ -38,10 +37,10 @@ namespace MobileAppExercise.Views
             var chain = await App.ItemRepo.GetChainByChainId(customer[0].ChainId);
             var invoicestyle = await App.ItemRepo.GetInvoiceStylesById(chain[0].InvoiceStyle);
 
-            string path = envDir.AbsolutePath;
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "storage");
             bool generateNewPdf = true;
 
-            DirectoryInfo appFolder = new DirectoryInfo(Path.Combine(path, Android.OS.Environment.DirectoryDownloads));
+            DirectoryInfo appFolder = new DirectoryInfo(Path.Combine(path, "Download"));
 
             if (appFolder.Exists)
             {

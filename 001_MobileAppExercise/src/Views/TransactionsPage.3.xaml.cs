@@ -1,4 +1,3 @@
-using MobileAppExercise.Views.FormControls;
 using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Forms;
@@ -7,14 +6,12 @@ namespace MobileAppExercise.Views
 {
     public partial class TransactionsPage : ContentPage
     {
-        int enterKeyPressCount = 0;
-
         #region Overridden Methods
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<App, string>(Application.Current, "RefreshTransactions");
+            MessagingCenter.Unsubscribe<object, string>(Application.Current, "RefreshTransactions");
         }
         #endregion
 

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MobileAppExercise.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TransactionsPage : ContentPage
     {
         void OnTransactionsChanged(object sender, string arg)

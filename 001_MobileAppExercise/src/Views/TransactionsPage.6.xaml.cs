@@ -5,8 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace MobileAppExercise.Views
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Views\\TransactionsPage.xaml")]
-    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class TransactionsPage : Xamarin.Forms.ContentPage
     {
         private DataTemplate CreateGroupHeaderTemplate()
@@ -16,7 +14,7 @@ namespace MobileAppExercise.Views
                 var grid = new Grid { HeightRequest = 25 };
                 grid.SetBinding(VisualElement.BackgroundColorProperty,
                     new Binding("Level", converter: (IValueConverter)FindStaticResource("TemplateConverter")));
-                grid.SetBinding(Layout.PaddingProperty,
+                grid.SetBinding(Xamarin.Forms.Layout.PaddingProperty,
                     new Binding("Level", converter: (IValueConverter)FindStaticResource("TemplateConverter")));
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });

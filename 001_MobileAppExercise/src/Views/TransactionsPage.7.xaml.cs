@@ -1,27 +1,16 @@
 using FreshMvvm;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MobileAppExercise.Interfaces;
 using MobileAppExercise.Models;
-using MobileAppExercise.Views.UserControlViews;
 using Syncfusion.XForms.EffectsView;
-using MobileAppExercise.ApiResponses;
 using System.Linq.Expressions;
-using XamarinPrintStation.Communication;
-using XamarinPrintStation.Models;
 using Syncfusion.XForms.SignaturePad;
 using Syncfusion.ListView.XForms;
 
 namespace MobileAppExercise.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class TransactionsPage : ContentPage
 	{
-		public TransactionsPage()
-		{
-			InitializeComponent();
-		}
-
 		private DataTemplate CreateDeleteSwipeTemplate()
 		{
 			return new DataTemplate(() =>

@@ -6,6 +6,8 @@ namespace MobileAppExercise.Views
     {
         private sealed partial class TransactionCellTemplate
         {
+            internal TransactionsPage root;
+
             /// <summary>
             /// Builds the cell that shows one transaction in the list.
             /// </summary>
@@ -121,8 +123,13 @@ namespace MobileAppExercise.Views
                 return cell;
             }
 
-            private static T GetResource<T>(string key) where T : class
+            private T GetResource<T>(string key) where T : class
             {
+                if (root != null && root.Resources.TryGetValue(key, out object pageValue))
+                {
+                    return pageValue as T;
+                }
+
                 if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out object value))
                 {
                     return value as T;

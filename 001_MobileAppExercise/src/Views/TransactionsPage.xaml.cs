@@ -20,14 +20,12 @@ using Syncfusion.XForms.Picker;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Android.OS;
 using Syncfusion.SfPullToRefresh.XForms;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Services;
 using Serilog;
 using Serilog.Events;
-using Microsoft.WindowsAzure.Storage.Blob;
 
 namespace MobileAppExercise.Views
 {
@@ -44,6 +42,9 @@ namespace MobileAppExercise.Views
         {
             InitializeComponent();
             BindingContext = viewModel = new TransactionsViewModel(this);
+            transactionsListView.GroupHeaderTemplate = CreateGroupHeaderTemplate();
+            transactionsListView.RightSwipeTemplate = CreateDeleteSwipeTemplate();
+            transactionsListView.ItemTemplate = new DataTemplate(new TransactionCellTemplate { root = this }.LoadDataTemplate);
             MessagingCenter.Subscribe<System.Object, System.String>((System.Object)Xamarin.Forms.Application.Current, "RefreshTransactions", (sender, arg) =>
             {
 
@@ -201,7 +202,7 @@ namespace MobileAppExercise.Views
             transactionsListView.SelectedItem = null;
         }
 
-        async private void transactionsListView_SwipeEnded(object sender, SwipeEndedEventArgs e)
+        async private void transactionsListView_SwipeEnded(object sender, Syncfusion.ListView.XForms.SwipeEndedEventArgs e)
         {
             var transaction = e.ItemData as SlsHdrDisplay;
 
@@ -238,13 +239,13 @@ namespace MobileAppExercise.Views
 
                 if (await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Confirmation", $"Are you sure you want to delete {transactionType} #{transaction.RefNo}?", 2))
                 {
+                    var slsHdr = await App.ItemRepo.GetSlsHdrById(transaction.SlsHdrId);
                     if (await App.ItemRepo.DeleteTransactionAsync(transaction.SlsHdrId) > 0)
                     {
                         Log.Information("{@Transaction} deleted", transaction);
 
-                        if (transactionType == "P")
+                        if (transactionType == "Payment")
                         {
-                            var slsHdr = await App.ItemRepo.GetSlsHdrById(transaction.SlsHdrId);
                             await App.ItemRepo.UpdateCustomerBalance(slsHdr[0].TrxBalance, transaction.CustomerId, transaction.Type, true);
                         }
 
@@ -311,6 +312,11 @@ namespace MobileAppExercise.Views
             {
                 var customerEmail = await DisplayPromptAsync($"Enter Customer's Email Address", "Send invoice to:", "OK", "Cancel", initialValue: customer.custEmail1);
 
+                if (customerEmail == null)
+                {
+                    return false;
+                }
+
                 if (IsValidEmail(customerEmail))
                 {
                     var control = await App.ItemRepo.GetControlData();
@@ -327,7 +333,7 @@ namespace MobileAppExercise.Views
                     message.Cc.Add(new MailboxAddress("", supportEmail));
                     message.Subject = $"Invoice {refNo}";
 
-                    System.IO.DirectoryInfo d = new DirectoryInfo(Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryDownloads));
+                    System.IO.DirectoryInfo d = new DirectoryInfo(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "storage", "Download"));
                     var fullPath = "";
 
                     if (d.Exists)

@@ -16,10 +16,8 @@ string uploadsDir = builder.Configuration["uploads"] ?? Path.Combine(AppContext.
 Directory.CreateDirectory(uploadsDir);
 var seed = JsonNode.Parse(File.ReadAllText(seedPath)).AsObject();
 
-// The client id and secret that the app's Sync page and admin sign-in send.
-const string ClientId = "YOUR_CLIENT_ID";
-const string ClientSecret = "YOUR_CLIENT_SECRET";
-var tokens = new ConcurrentDictionary<string, bool>();
+// The client ids and secrets that the app's Sync page and admin sign-in send.
+var clients = new Dictionary<string, string> { ["YOUR_CLIENT_ID"] = "YOUR_CLIENT_SECRET", ["<client-id>"] = "<client-secret>" };
 var requests = new ConcurrentQueue<JsonObject>();
 var uploadCount = 0;
 
@@ -68,12 +66,11 @@ app.MapGet("/uploads/{name}", (string name) =>
 app.MapPost("/{tenant}/oauth2/token", async (HttpRequest request) =>
 {
     var form = await request.ReadFormAsync();
-    if (form["grant_type"] != "client_credentials" || form["client_id"] != ClientId || form["client_secret"] != ClientSecret)
+    if (form["grant_type"] != "client_credentials" || !clients.TryGetValue(form["client_id"].ToString(), out var secret) || form["client_secret"] != secret)
     {
         return Results.Json(new { error = "invalid_client", error_description = "Unknown client id or secret." }, statusCode: 401);
     }
     var token = Guid.NewGuid().ToString("N");
-    tokens[token] = true;
     var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
     return Results.Json(new
     {

@@ -141,6 +141,10 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (app == null)
                 return;
+            // A new app starts on an empty screen: what the last one showed is gone.
+            lock (alerts)
+                alerts.Clear();
+            UiThread.Main.ForgetOperations();
             app.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage))

@@ -46,7 +46,37 @@ namespace Xamarin.Forms.Platform.Android
             if (page == null)
                 return;
             DeviceScreen.MarkShown(page);
+            if (page is Shell shell)
+                Track(shell);
             ((IPageController)page).SendAppearing();
+        }
+
+        /// <summary>
+        /// A Shell's pages are made by its renderer when their item is shown: the current content is
+        /// made before the Shell appears and after each navigation, and the page left behind
+        /// disappears.
+        /// </summary>
+        static void Track(Shell shell)
+        {
+            ShowContent(shell, false);
+            shell.Navigating += (sender, e) =>
+            {
+                if (shell.CurrentPage != null)
+                    ((IPageController)shell.CurrentPage).SendDisappearing();
+            };
+            shell.Navigated += (sender, e) => ShowContent(shell, true);
+        }
+
+        static void ShowContent(Shell shell, bool appear)
+        {
+            var content = shell.CurrentItem?.CurrentItem?.CurrentItem;
+            if (content != null)
+                ((IShellContentController)content).GetOrCreateContent();
+            if (appear && shell.CurrentPage != null)
+            {
+                DeviceScreen.MarkShown(shell.CurrentPage);
+                ((IPageController)shell.CurrentPage).SendAppearing();
+            }
         }
 
         /// <summary>Appearing and Disappearing for the pages a NavigationPage pushes and pops.</summary>

@@ -82,9 +82,17 @@ namespace Xamarin.Forms.Platform.Android
         {
             lock (queue)
             {
-                operations--;
+                if (operations > 0)
+                    operations--;
                 Monitor.PulseAll(queue);
             }
+        }
+
+        /// <summary>A new app starts with nothing in flight: the work the last one left waiting is gone.</summary>
+        public void ForgetOperations()
+        {
+            lock (queue)
+                operations = 0;
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace MobileAppExercise.Tests
         [Fact]
         public void Transaction_numbers_follow_NextRef_skip_numbers_in_use_and_wrap_to_StartRef_at_EndRef()
         {
-            TestDevice.Start();
+            TestDevice.Launch();
             Xamarin.Forms.Platform.Android.DeviceScreen.Run(async () =>
             {
                 Assert.Equal(100001, await repo.GetRefNo());

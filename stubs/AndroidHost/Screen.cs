@@ -228,10 +228,15 @@ namespace AndroidHost
             }
         });
 
-        /// <summary>Picks the item with this text in a Picker, SfComboBox, SfSegmentedControl or SfTabView.</summary>
+        /// <summary>Picks the item with this text in a Picker, SfComboBox, SfSegmentedControl or SfTabView, or the date (yyyy-MM-dd) in a DatePicker.</summary>
         public static void Pick(string choice, string item) => OnScreen(look =>
         {
             var view = Find(look, choice, IsChoice, "to pick from").Element;
+            if (view is DatePicker date)
+            {
+                date.Date = DateTime.Parse(item, System.Globalization.CultureInfo.InvariantCulture);
+                return;
+            }
             List<string> items;
             switch (view)
             {
@@ -461,7 +466,7 @@ namespace AndroidHost
         static bool IsField(Spot spot) => spot.Element is InputView;
 
         static bool IsChoice(Spot spot) =>
-            spot.Element is Picker || spot.Element is SfComboBox || spot.Element is SfSegmentedControl || spot.Element is SfTabView;
+            spot.Element is Picker || spot.Element is SfComboBox || spot.Element is SfSegmentedControl || spot.Element is SfTabView || spot.Element is DatePicker;
 
         /// <summary>
         /// Splits "target words rest" where the target may hold spaces: the longest leading words that

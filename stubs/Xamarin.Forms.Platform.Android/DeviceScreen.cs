@@ -144,6 +144,8 @@ namespace Xamarin.Forms.Platform.Android
             // A new app starts on an empty screen: what the last one showed is gone.
             lock (alerts)
                 alerts.Clear();
+            foreach (var popup in PopupNavigation.PopupStack.Reverse())
+                PopupNavigation.RemovePageAsync(popup, false);
             UiThread.Main.ForgetOperations();
             app.PropertyChanged += (sender, e) =>
             {

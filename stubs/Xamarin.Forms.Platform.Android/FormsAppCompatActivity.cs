@@ -65,6 +65,13 @@ namespace Xamarin.Forms.Platform.Android
                     ((IPageController)shell.CurrentPage).SendDisappearing();
             };
             shell.Navigated += (sender, e) => ShowContent(shell, true);
+            // Shell raises Navigated only once the new item's page has appeared, so a page not
+            // made yet is made and shown as its item becomes current.
+            shell.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Shell.CurrentItem))
+                    ShowContent(shell, true);
+            };
         }
 
         static void ShowContent(Shell shell, bool appear)

@@ -26,6 +26,14 @@ namespace MobileAppExercise.Tests
 
         public static void Launch()
         {
+            // The app launched before is closed: its scanner stops listening.
+            try
+            {
+                FreshMvvm.FreshIOC.Container.Resolve<IScanner>().Disable();
+            }
+            catch (Exception)
+            {
+            }
             NewDataFolder();
             Forms.Init(new Android.App.Activity(), null);
             var context = Android.App.Application.Context;
@@ -59,13 +67,27 @@ namespace MobileAppExercise.Tests
             Activate();
             Answer("OK");
             var sync = Assert.IsType<Sync>(Top);
-            DeviceScreen.Run(() => ((ViewModels.SyncViewModel)sync.BindingContext).StartDayCommand.Execute(null));
+            var viewModel = (ViewModels.SyncViewModel)sync.BindingContext;
+            // As a driver waits for the page to enable its Start of Day button.
+            Until(() => viewModel.StartDayEnabled);
+            DeviceScreen.Run(() => viewModel.StartDayCommand.Execute(null));
             Idle();
             Assert.Equal("Start of Day complete.", DeviceScreen.Alert?.Message);
             Answer("OK");
         }
 
         public static Page Top => DeviceScreen.TopPage;
+
+        /// <summary>Waits for what the screen shows to meet the condition, as a person waits to see it.</summary>
+        public static void Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !DeviceScreen.Run(condition); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+            }
+            Assert.True(DeviceScreen.Run(condition), "The screen never showed what was waited for.");
+            Idle();
+        }
 
         public static void Idle() => Assert.True(DeviceScreen.WaitIdle(TimeSpan.FromSeconds(30)), "The app did not settle.");
 

@@ -276,16 +276,16 @@ namespace MobileAppExercise.ViewModels
         }
 
         // Deftype "E" items are sold by the piece, so the case entry is off; catch weight items
-        // ("Y") take a weight, fixed weight items ("S") compute it from the quantities.
+        // ("C") take a weight, fixed weight items ("S") compute it from the quantities.
         public void CheckDefType(string deftype)
         {
             CsQtyEnabled = deftype != "E";
             CsQtyReadOnly = deftype == "E";
             if (SelectItem != null)
             {
-                WeightEnabled = SelectItem.Catch == "Y";
-                WeightReadOnly = SelectItem.Catch != "Y";
-                WgtReadOnly = SelectItem.Catch != "Y";
+                WeightEnabled = SelectItem.Catch == "C";
+                WeightReadOnly = SelectItem.Catch != "C";
+                WgtReadOnly = SelectItem.Catch != "C";
             }
         }
 
@@ -372,7 +372,7 @@ namespace MobileAppExercise.ViewModels
             Weight = ReadDouble(WeightDisplay, Weight);
 
             var item = SelectItem;
-            string unitType = item.deftype == "E" ? "E" : "W";
+            string unitType = item.Catch == "E" ? "E" : "W";
             double tare = item.TarePerFlag ? item.TareWgt * (CsQty + PcQty) : 0;
             double extPrice;
             if (unitType == "E")

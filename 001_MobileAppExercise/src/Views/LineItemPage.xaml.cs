@@ -341,6 +341,7 @@ namespace MobileAppExercise.Views
         protected async override void OnAppearing()
         {
             base.OnAppearing();
+            lvItems.ItemTemplate = CreateItemTemplate();
 
             var keyboardService = DependencyService.Get<IKeyboardService>();
             if (keyboardService != null)

@@ -58,8 +58,6 @@ namespace MobileAppExercise.Views
 
         public async Task GetToken()
         {
-            lblStatus.Text = "Getting token...";
-
             using (var client = new HttpClient())
             {
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

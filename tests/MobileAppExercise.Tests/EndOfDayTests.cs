@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using MobileAppExercise.Models;
+using MobileAppExercise.PopupViews;
+using MobileAppExercise.ViewModels;
+using MobileAppExercise.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace MobileAppExercise.Tests
+{
+    public class EndOfDayTests
+    {
+        /// <summary>A printed cash payment of $40 and one truck inventory transaction, as the day leaves them.</summary>
+        static void TheDaysWork()
+        {
+            TestDevice.Query(async repo =>
+            {
+                var today = DateTime.Today.ToString("yyyy-MM-dd");
+                await repo.InsertSlsHdrAsync(new SlsHdr { RefNo = "100001", Type = "P", CustomerId = 1, PrtFlag = "Y", ShipDate = today });
+                var payment = (await repo.GetSlsHdrId("100001"))[0];
+                await repo.InsertSlsPay(new SlsPay(payment.SlsHdrId, 1, "C", 40, "", 0, "$40.00"));
+                return await repo.InsertInventoryTransactionAsync(new InvTrx { ItemId = 1, TruckRteWhseId = 3, Type = "A", Qty = 2, TrxDate = today });
+            });
+        }
+
+        static SlsHdr Header(string refNo) => TestDevice.Query(async repo => (await repo.GetSlsHdrById((await repo.GetSlsHdrId(refNo))[0].SlsHdrId))[0]);
+
+        static SyncViewModel OpenSync()
+        {
+            Screen.Navigate("//sync");
+            var sync = (SyncViewModel)Assert.IsType<Sync>(TestDevice.Top).BindingContext;
+            TestDevice.Until(() => sync.EndDayEnabled);
+            return sync;
+        }
+
+        [Fact]
+        public void End_of_day_counts_the_cash_uploads_the_day_locks_printed_transactions_and_clears_inventory()
+        {
+            TestDevice.StartOfDay();
+            TheDaysWork();
+            var sync = OpenSync();
+            int transactionUploads = Screen.Uploads("transactions").Count;
+
+            DeviceScreen.Run(() => sync.EndDayCommand.Execute(null));
+            TestDevice.Idle();
+            var popup = Assert.IsType<EndOfDayPopup>(TestDevice.Top);
+            Assert.Equal(40, sync.Expected);
+            DeviceScreen.Run(() => Screen.All(popup).OfType<Entry>().First().Text = "1");
+            Assert.Equal(100, sync.Total);
+            Screen.Tap(Screen.Button(popup, "OK"));
+
+            Assert.Equal("End of Day complete.", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("OK");
+            Assert.IsType<TransactionsPage>(TestDevice.Top);
+            var sent = Screen.Uploads("transactions");
+            Assert.Equal(transactionUploads + 1, sent.Count);
+            Assert.Contains("\"RefNo\":\"100001\"", sent.Last());
+            Assert.Contains("\"RefNo\":\"90001\"", sent.Last());
+            Assert.Contains("\"ItemId\": 1", Screen.Uploads("inventoryTrx").Last());
+            Assert.Contains("\"TruckCode\": \"T01\"", Screen.Uploads("settings").Last());
+            Assert.Equal(1, Header("100001").Locked);
+            Assert.Empty(TestDevice.Query(repo => repo.GetAllInventory()));
+            Assert.Equal("End of Day", TestDevice.Query(repo => repo.GetControlData())[0].LastSyncOperation);
+            Assert.Equal("", DeviceScreen.Run(() => sync.page.FindByName<Label>("lblStatus").Text));
+        }
+
+        [Fact]
+        public void End_of_day_that_cannot_reach_the_server_says_so_and_keeps_the_days_rows()
+        {
+            TestDevice.StartOfDay();
+            TheDaysWork();
+            var sync = OpenSync();
+            DeviceScreen.Run(() => Application.Current.Properties["baseUrl"] = "http://127.0.0.1:9/api/");
+
+            DeviceScreen.Run(() => sync.EndDayCommand.Execute(null));
+            TestDevice.Idle();
+            Screen.Tap(Screen.Button(TestDevice.Top, "OK"));
+
+            Assert.StartsWith("There was an error during End of Day.", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("OK");
+            Assert.IsType<Sync>(TestDevice.Top);
+            Assert.Equal(0, Header("100001").Locked);
+            Assert.Single(TestDevice.Query(repo => repo.GetAllInventory()));
+        }
+    }
+}

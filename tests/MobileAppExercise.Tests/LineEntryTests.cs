@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MobileAppExercise.Models;
+using MobileAppExercise.PopupViews;
+using MobileAppExercise.Views;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace MobileAppExercise.Tests
+{
+    /// <summary>Line entry (#5) and printing (#6), from the transactions list as a driver goes.</summary>
+    public class LineEntryTests
+    {
+        const string Mac = "AC3FA4000001";
+
+        static IEnumerable<Element> Walk(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Walk));
+
+        /// <summary>The "+" button, a customer, a type from the type popup, then Next.</summary>
+        internal static LineItemPage NewTransaction(string customerCode, string type)
+        {
+            var list = Assert.IsType<TransactionsPage>(TestDevice.Top);
+            DeviceScreen.Run(() => ((IButtonController)Walk(list).OfType<Button>().First(b => b.Text == "\uf067")).SendClicked());
+            TestDevice.Idle();
+            var page = Assert.IsType<NewTransactionPage>(TestDevice.Top);
+            var customer = TestDevice.Query(repo => repo.GetAllCustomersAsync()).Single(c => c.CustomerCode == customerCode);
+            DeviceScreen.Run(() =>
+            {
+                page.FindByName<ListView>("CustomersListView").SelectedItem = customer;
+                var frame = Walk(page).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                frame.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(frame);
+            });
+            TestDevice.Idle();
+            DeviceScreen.Run(() => ((TransactionsTypePopupView)PopupNavigation.PopupStack.Last())
+                .FindByName<ListView>("transactionTypesListView").SelectedItem = type);
+            TestDevice.Idle();
+            DeviceScreen.Run(() => ((IButtonController)page.FindByName<Button>("btnConfirm")).SendClicked());
+            TestDevice.Idle();
+            return Assert.IsType<LineItemPage>(TestDevice.Top);
+        }
+
+        /// <summary>Types an item code key by key, taps its row in the list and enters pieces.</summary>
+        internal static void AddLine(LineItemPage page, string itemCode, int pieces)
+        {
+            for (int i = 1; i <= itemCode.Length; i++)
+                DeviceScreen.Run(() => page.FindByName<Entry>("entryItem").Text = itemCode.Substring(0, i));
+            TestDevice.Idle();
+            DeviceScreen.Run(() =>
+            {
+                var lv = page.FindByName<ListView>("lvItems");
+                lv.SelectedItem = ((IEnumerable<Items>)lv.ItemsSource).Single(i => i.ItemCode == itemCode);
+            });
+            TestDevice.Idle();
+            DeviceScreen.Run(() =>
+            {
+                var pc = page.FindByName<Entry>("entryPcQty");
+                pc.Text = pieces.ToString();
+                ((IEntryController)pc).SendCompleted();
+            });
+            TestDevice.Idle();
+        }
+
+        static List<SlsLin> Lines(LineItemPage page) => TestDevice.Query(repo => repo.GetSlsLinAsync(page.viewModel.SlshdrId));
+
+        static void ToolbarItem(Page page, string text)
+        {
+            DeviceScreen.Run(() => ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == text)).Activate());
+            TestDevice.Idle();
+        }
+
+        static string PrinterText() => File.ReadAllText(Path.Combine(TestDevice.DataFolder, "storage", Mac + ".txt"));
+
+        [Fact]
+        public void A_typed_item_code_and_its_row_add_a_priced_invoice_line()
+        {
+            TestDevice.StartOfDay();
+            var page = NewTransaction("C002", "Invoice");
+
+            AddLine(page, "200001", 3);
+
+            var line = Assert.Single(Lines(page));
+            Assert.Equal(3, line.PickQty);
+            Assert.Equal(2.69, line.GrossPrice, 2);          // C002's customer price
+            Assert.Equal(8.07, line.ExtPrice, 2);            // sold by the each
+            Assert.Equal("", DeviceScreen.Run(() => page.FindByName<Entry>("entryItem").Text));
+            var row = DeviceScreen.Run(() => page.FindByName<ListView>("lvItems").ItemTemplate.CreateContent());
+            Assert.IsType<ViewCell>(row);                  // rows show through their template
+        }
+
+        [Fact]
+        public void A_return_line_needs_a_reason_and_keeps_it()
+        {
+            TestDevice.StartOfDay();
+            var page = NewTransaction("C002", "Invoice");
+            DeviceScreen.Run(() => ((IButtonController)page.FindByName<Button>("btnType")).SendClicked());
+            TestDevice.Idle();
+            DeviceScreen.Run(() => PopupNavigation.Instance.PopAsync());   // the driver cancels the reason list
+            TestDevice.Idle();
+
+            AddLine(page, "200001", 2);
+            Assert.Equal("Select a reason for the return.", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("OK");
+            Assert.Empty(Lines(page));
+
+            DeviceScreen.Run(() => ((IButtonController)page.FindByName<Button>("btnType")).SendClicked());   // back to sale
+            DeviceScreen.Run(() => ((IButtonController)page.FindByName<Button>("btnType")).SendClicked());   // return again
+            TestDevice.Idle();
+            DeviceScreen.Run(() =>
+            {
+                var lv = ((ReasonPopupView)PopupNavigation.PopupStack.Last()).FindByName<ListView>("reasonListView");
+                lv.SelectedItem = ((IEnumerable<Reason>)lv.ItemsSource).Single(r => r.ReasonCode == "DMG");
+            });
+            TestDevice.Idle();
+            AddLine(page, "200001", 2);
+
+            var line = Assert.Single(Lines(page));
+            Assert.Equal(1, line.LineType);
+            Assert.Equal(1, line.ReasonId);
+        }
+
+        [Fact]
+        public void Printing_an_invoice_from_line_entry_writes_it_to_the_printer_and_marks_it_printed()
+        {
+            TestDevice.StartOfDay();
+            DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            var page = NewTransaction("C001", "Invoice");
+            AddLine(page, "200001", 3);
+            int id = page.viewModel.SlshdrId;
+
+            ToolbarItem(page, "Print Invoice");
+            Assert.Equal("Would you like to print transaction?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("Yes");
+            Assert.Contains("Transaction print OK?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("No");                         // not OK: it prints again
+            TestDevice.Answer("Yes");
+
+            var text = PrinterText();
+            Assert.Equal(2, text.Split("Swiss Cheese").Length - 1);
+            Assert.Contains("Corner Deli", text);
+            Assert.Equal("Y", TestDevice.Query(repo => repo.GetSlsHdrById(id))[0].PrtFlag);
+            Assert.IsType<TransactionsPage>(TestDevice.Top);
+        }
+    }
+}

@@ -1,0 +1,80 @@
+using System.IO;
+using System.Linq;
+using MobileAppExercise.PopupViews;
+using MobileAppExercise.Views;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace MobileAppExercise.Tests
+{
+    /// <summary>Printing (#6) from the review page.</summary>
+    public class PrintTests
+    {
+        const string Mac = "AC3FA4000002";
+
+        static string PrinterText() => File.ReadAllText(Path.Combine(TestDevice.DataFolder, "storage", Mac + ".txt"));
+
+        [Fact]
+        public void Printing_from_review_for_C003_prints_a_second_copy_and_marks_it_printed()
+        {
+            TestDevice.StartOfDay();
+            DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            var page = LineEntryTests.NewTransaction("C003", "Invoice");
+            LineEntryTests.AddLine(page, "200001", 2);
+            int id = page.viewModel.SlshdrId;
+            var review = ReviewTests.OpenReview(page, "Review Invoice");
+
+            DeviceScreen.Run(() => ((IMenuItemController)review.ToolbarItems.Single(t => t.Text == "Print Invoice")).Activate());
+            TestDevice.Idle();
+            Assert.Equal("Would you like to print transaction?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("Yes");
+            Assert.Contains("Second copy will print next", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("Yes");
+            Assert.Null(DeviceScreen.Alert?.Message);
+
+            Assert.Equal(2, PrinterText().Split("Swiss Cheese").Length - 1);
+            Assert.Equal("Y", TestDevice.Query(repo => repo.GetSlsHdrById(id))[0].PrtFlag);
+            Assert.IsType<TransactionsPage>(TestDevice.Top);
+        }
+    
+        [Fact]
+        public void With_a_signature_required_a_draft_prints_first_then_the_signed_invoice()
+        {
+            TestDevice.StartOfDay();
+            TestDevice.Query(async repo =>
+            {
+                var control = (await repo.GetControlData())[0];
+                control.MacAddress = Mac;
+                control.SignatureRequired = true;
+                return await repo.UpdateControlAsync(control);
+            });
+            var page = LineEntryTests.NewTransaction("C001", "Invoice");
+            LineEntryTests.AddLine(page, "200001", 2);
+            int id = page.viewModel.SlshdrId;
+            var review = ReviewTests.OpenReview(page, "Review Invoice");
+
+            DeviceScreen.Run(() => ((IMenuItemController)review.ToolbarItems.Single(t => t.Text == "Print Invoice")).Activate());
+            TestDevice.Idle();
+            TestDevice.Answer("Yes");                                  // the popup asks first, then prints the draft
+            Assert.Contains("INVOICE - DRAFT", PrinterText());
+            var popup = DeviceScreen.Run(() => Assert.IsType<SignaturePopup>(PopupNavigation.PopupStack.Last()));
+            DeviceScreen.Run(() =>
+            {
+                popup.FindByName<SignaturePad>("sigPad").AddStroke(new[] { new Point(10, 10), new Point(200, 60) });
+                ((IButtonController)popup.FindByName<Button>("btnSave")).SendClicked();
+            });
+            TestDevice.Idle();
+            TestDevice.Answer("Yes");
+            Assert.Contains("Transaction print OK?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("Yes");
+
+            Assert.Equal(2, PrinterText().Split("Swiss Cheese").Length - 1);   // draft and signed copy
+            var hdr = TestDevice.Query(repo => repo.GetSlsHdrById(id))[0];
+            Assert.Equal("Y", hdr.PrtFlag);
+            Assert.NotEmpty(hdr.Signature);
+            Assert.IsType<TransactionsPage>(TestDevice.Top);
+        }
+    }
+}

@@ -114,6 +114,27 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
+        public void A_transfer_out_line_is_entered_by_picking_the_item_from_the_list()
+        {
+            TestDevice.StartOfDay();
+            var page = Assert.IsType<InventoryTransferPage>(OpenFromLanding("Transfers"));
+            ChooseType(page, "Transfer Out");
+
+            TcFinger.Type(Entry(page, "entryItem"), "", complete: true);
+            TcFinger.Do(() => ((IButtonController)TcFinger.Find<Button>(Assert.IsType<ItemsPopupView>(TestDevice.Top))).SendClicked());
+            Assert.Same(page, TestDevice.Top);
+
+            TcFinger.Type(Entry(page, "entryItem"), "", complete: true);
+            var list = TcFinger.Find<SfListView>(Assert.IsType<ItemsPopupView>(TestDevice.Top));
+            TcFinger.Do(() => list.TapItem(TcFinger.Rows<Items>(list).Single(i => i.ItemCode == "100002")));
+            Assert.Same(page, TestDevice.Top);
+            TcFinger.Type(Entry(page, "entryPcQty"), "2");
+            TcFinger.Type(Entry(page, "entryWeight"), "16", complete: true);
+
+            Assert.Equal("O 2 0 2 16", Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty} {l.Weight}").Single());
+        }
+
+        [Fact]
         public void A_line_needs_a_type_a_known_item_and_a_quantity_but_a_count_may_be_zero()
         {
             TestDevice.StartOfDay();

@@ -79,7 +79,11 @@ namespace MobileAppExercise.PopupViews
 
         async void Cancel_Clicked(System.Object sender, System.EventArgs e)
         {
-            if (inventory)
+            if (invTransferPage != null)
+            {
+                invTransferPage.EntryFocus();
+            }
+            else if (inventory)
             {
                 invPage.EntryFocus();
             }
@@ -168,7 +172,11 @@ namespace MobileAppExercise.PopupViews
         {
             await PopupNavigation.Instance.PopAsync();
 
-            if (inventory)
+            if (invTransferPage != null)
+            {
+                invTransferPage.CaseFocus();
+            }
+            else if (inventory)
             {
                 invPage.CaseFocus();
             }

@@ -158,6 +158,10 @@ namespace MobileAppExercise.ViewModels
                     {
                         invViewModel.SelectItem = selectedItem;
                     }
+                    if (selectedItem != null && invTransferModel != null)
+                    {
+                        invTransferModel.SelectItem = selectedItem;
+                    }
                 }
                 else
                 {

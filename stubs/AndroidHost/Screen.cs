@@ -60,6 +60,7 @@ namespace AndroidHost
             dataFolder = Path.GetFullPath(dataFolder);
             Directory.CreateDirectory(dataFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
+            Com.Vms.Android.VersatileDex.DexApp.Install();   // the DEX app installed on this device
             var launcher = typeof(MainActivity).Assembly.GetTypes().Single(t =>
                 typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Crashes(() => DeviceScreen.Run(() =>

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using MobileAppExercise.Models;
 using MobileAppExercise.PopupViews;
 using MobileAppExercise.Views;
 using Rg.Plugins.Popup.Services;
@@ -13,6 +15,9 @@ namespace MobileAppExercise.Tests
     public class PrintTests
     {
         const string Mac = "AC3FA4000002";
+
+        static IEnumerable<Element> Walk(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Walk));
 
         static string PrinterText() => File.ReadAllText(Path.Combine(TestDevice.DataFolder, "storage", Mac + ".txt"));
 
@@ -74,6 +79,52 @@ namespace MobileAppExercise.Tests
             var hdr = TestDevice.Query(repo => repo.GetSlsHdrById(id))[0];
             Assert.Equal("Y", hdr.PrtFlag);
             Assert.NotEmpty(hdr.Signature);
+            Assert.IsType<TransactionsPage>(TestDevice.Top);
+        }
+
+        [Fact]
+        public void A_return_printed_from_review_lands_in_the_printer_file_as_a_return_and_is_marked_printed()
+        {
+            TestDevice.StartOfDay();
+            DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            var list = Assert.IsType<TransactionsPage>(TestDevice.Top);
+            DeviceScreen.Run(() => ((IButtonController)Walk(list).OfType<Button>().First(b => b.Text == "\uf067")).SendClicked());
+            TestDevice.Idle();
+            var newPage = Assert.IsType<NewTransactionPage>(TestDevice.Top);
+            var customer = TestDevice.Query(repo => repo.GetAllCustomersAsync()).Single(c => c.CustomerCode == "C001");
+            DeviceScreen.Run(() =>
+            {
+                newPage.FindByName<ListView>("CustomersListView").SelectedItem = customer;
+                var frame = Walk(newPage).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                frame.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(frame);
+            });
+            TestDevice.Idle();
+            DeviceScreen.Run(() => ((TransactionsTypePopupView)PopupNavigation.PopupStack.Last())
+                .FindByName<ListView>("transactionTypesListView").SelectedItem = "Return");
+            TestDevice.Idle();
+            DeviceScreen.Run(() => ((IButtonController)newPage.FindByName<Button>("btnConfirm")).SendClicked());
+            TestDevice.Idle();
+            DeviceScreen.Run(() =>
+            {
+                var lv = ((ReasonPopupView)PopupNavigation.PopupStack.Last()).FindByName<ListView>("reasonListView");
+                lv.SelectedItem = ((IEnumerable<Reason>)lv.ItemsSource).Single(r => r.ReasonCode == "DMG");
+            });
+            TestDevice.Idle();
+            var page = Assert.IsType<LineItemPage>(TestDevice.Top);
+            LineEntryTests.AddLine(page, "200001", 2);
+            int id = page.viewModel.SlshdrId;
+            var review = ReviewTests.OpenReview(page, "Review Return");
+
+            DeviceScreen.Run(() => ((IMenuItemController)review.ToolbarItems.Single(t => t.Text == "Print Return")).Activate());
+            TestDevice.Idle();
+            Assert.Equal("Would you like to print transaction?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("Yes");
+            Assert.Contains("Transaction print OK?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("Yes");
+
+            Assert.Contains("! U1 X 350 RETURN! U1", PrinterText());     // the heading names a return, not an invoice
+            Assert.Contains("Swiss Cheese", PrinterText());
+            Assert.Equal("Y", TestDevice.Query(repo => repo.GetSlsHdrById(id))[0].PrtFlag);
             Assert.IsType<TransactionsPage>(TestDevice.Top);
         }
     }

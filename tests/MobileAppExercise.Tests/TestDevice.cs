@@ -35,6 +35,7 @@ namespace MobileAppExercise.Tests
             {
             }
             NewDataFolder();
+            Com.Vms.Android.VersatileDex.DexApp.Install();
             Forms.Init(new Android.App.Activity(), null);
             var context = Android.App.Application.Context;
             DeviceScreen.Run(() => context.StartActivity(new Intent(context, typeof(SplashActivity))));

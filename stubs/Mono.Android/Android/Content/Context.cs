@@ -1,7 +1,8 @@
 // Stand-in for Android.Content.Context (Mono.Android): the base of every activity and of the
 // application. It starts activities (the activity named by the intent is created and taken through
-// its life cycle; an intent no activity here handles throws ActivityNotFoundException, as on a
-// device without that app), and it keeps the broadcast receivers registered in this process and
+// its life cycle; an intent whose package names an app installed here (InstallPackage) is handed
+// to that app; any other intent throws ActivityNotFoundException, as on a device without that
+// app), and it keeps the broadcast receivers registered in this process and
 // delivers SendBroadcast to those whose filter matches.
 using System;
 using System.Collections.Generic;
@@ -22,8 +23,26 @@ namespace Android.Content
 
         public virtual Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
 
+        static readonly Dictionary<string, Action<Intent>> installedPackages = new Dictionary<string, Action<Intent>>();
+
+        /// <summary>Installs another app on this device: intents aimed at its package go to the handler.</summary>
+        public static void InstallPackage(string packageName, Action<Intent> handler)
+        {
+            lock (installedPackages)
+                installedPackages[packageName] = handler;
+        }
+
         public virtual void StartActivity(Intent intent)
         {
+            Action<Intent> app = null;
+            lock (installedPackages)
+                if (intent.Package != null)
+                    installedPackages.TryGetValue(intent.Package, out app);
+            if (app != null)
+            {
+                app(intent);
+                return;
+            }
             if (intent.ComponentType == null || !typeof(Activity).IsAssignableFrom(intent.ComponentType))
                 throw new ActivityNotFoundException("No Activity found to handle " + intent);
             var activity = (Activity)Activator.CreateInstance(intent.ComponentType);

@@ -1,0 +1,61 @@
+using System.IO;
+using System.Linq;
+using MobileAppExercise.Views;
+using SQLite;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace MobileAppExercise.Tests
+{
+    /// <summary>DEX (#6): a printed invoice for a DEX customer goes to the DEX app as route text.</summary>
+    public class DexTests
+    {
+        static string RouteFile => Path.Combine(TestDevice.DataFolder, "storage", "dex", "route.txt");
+
+        /// <summary>Marks C001 as DEX with a chain UPC for item 3, prints an invoice and answers "Dex Invoice?".</summary>
+        static void PrintDexInvoice(string answer)
+        {
+            TestDevice.StartOfDay();
+            var db = new SQLiteAsyncConnection(FileAccessHelper.GetLocalFilePath("manchego.db3"));
+            TestDevice.Query(async repo =>
+            {
+                // As the server's data would mark C001 and give its chain a UPC for item 3.
+                await db.ExecuteAsync("UPDATE Customers SET Dex = 1 WHERE CustomerCode = ?", "C001");
+                await db.ExecuteAsync("INSERT INTO ChainItems (ChainId, ItemId, ChainItem) VALUES (?, ?, ?)", 1, 3, "099999000031");
+                return repo.SetMacAddress("AC3FA4000002");
+            });
+            var page = LineEntryTests.NewTransaction("C001", "Invoice");
+            LineEntryTests.AddLine(page, "200001", 2);
+            var review = ReviewTests.OpenReview(page, "Review Invoice");
+
+            DeviceScreen.Run(() => ((IMenuItemController)review.ToolbarItems.Single(t => t.Text == "Print Invoice")).Activate());
+            TestDevice.Idle();
+            TestDevice.Answer("Yes");                                  // print the transaction
+            Assert.Contains("Transaction print OK?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("Yes");
+            Assert.Contains("Dex Invoice?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer(answer);
+        }
+
+        [Fact]
+        public void Printing_an_invoice_for_a_DEX_customer_sends_the_route_to_the_DEX_app()
+        {
+            PrintDexInvoice("Yes");
+
+            var route = File.ReadAllText(RouteFile);
+            Assert.Contains("CUST_NUMBER C001\r\n", route);
+            Assert.Contains("CUST_NAME \"Corner Deli\"", route);
+            Assert.Contains("PRODUCT 200001\r\nUPC 099999000031", route);
+        }
+
+        [Fact]
+        public void Answering_No_to_Dex_Invoice_sends_nothing_to_the_DEX_app()
+        {
+            PrintDexInvoice("No");
+
+            Assert.False(File.Exists(RouteFile));
+            Assert.IsType<TransactionsPage>(TestDevice.Top);
+        }
+    }
+}

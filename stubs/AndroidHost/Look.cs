@@ -1,6 +1,6 @@
 // Stand-in for the Android device's screen as a person reads it: one look at the page on top,
 // taken on the UI thread. It holds the printed lines, the numbered list rows and the views a
-// finger can reach (by text, x:Name, placeholder or title).
+// finger can reach (by text, x:Name, placeholder or title; a view in list row N also as N.<x:Name or StyleId>).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,7 +42,8 @@ namespace AndroidHost
         public Row Row;
 
         public bool Matches(string key, StringComparison comparison) =>
-            !string.IsNullOrEmpty(key) && (string.Equals(Name, key, comparison) || string.Equals(Text, key, comparison) || string.Equals(Hint, key, comparison));
+            !string.IsNullOrEmpty(key) && (string.Equals(Name, key, comparison) || string.Equals(Text, key, comparison) || string.Equals(Hint, key, comparison) ||
+                (Row != null && Name != null && string.Equals(Row.Number + "." + Name, key, comparison)));
     }
 
     sealed class Look
@@ -113,7 +114,7 @@ namespace AndroidHost
         {
             if (element is VisualElement visual && !visual.IsVisible)
                 return;
-            var name = NameOf(element);
+            var name = NameOf(element) ?? (row != null ? element.StyleId : null);
             switch (element)
             {
                 case Label label:

@@ -1,7 +1,7 @@
 // Stand-in for Syncfusion.SfDataGrid.XForms (Syncfusion.Xamarin.SfDataGrid), namespace
 // Syncfusion.SfDataGrid.XForms: SfDataGrid, its columns, event arguments, enums and DataGridStyle.
 // The grid is a Xamarin.Forms Grid: row 0 holds a header cell per column, rows 1..n one row of cells
-// per item of ItemsSource (a Label bound to the column's DisplayBinding or MappingName). A tap selects
+// per item of ItemsSource (a Label bound to the column's DisplayBinding or MappingName, or a GridTemplateColumn's CellTemplate). A tap selects
 // as SelectionMode says and raises SelectionChanged; a swipe raises SwipeEnded when AllowSwiping.
 using System;
 using System.Collections;
@@ -64,6 +64,19 @@ namespace Syncfusion.SfDataGrid.XForms
     {
         // A plain property, so that XAML stores the Binding here instead of binding this property.
         public BindingBase DisplayBinding { get; set; }
+    }
+
+    // A column whose cells are made from CellTemplate (a View, or a ViewCell whose View is taken).
+    public class GridTemplateColumn : GridColumn
+    {
+        public static readonly BindableProperty CellTemplateProperty = BindableProperty.Create(
+            nameof(CellTemplate), typeof(DataTemplate), typeof(GridTemplateColumn), null);
+
+        public DataTemplate CellTemplate
+        {
+            get { return (DataTemplate)GetValue(CellTemplateProperty); }
+            set { SetValue(CellTemplateProperty, value); }
+        }
     }
 
     public class GridColumnCollection : ObservableCollection<GridColumn>
@@ -237,7 +250,12 @@ namespace Syncfusion.SfDataGrid.XForms
             RowSpacing = 0;
             ColumnSpacing = 0;
             Columns = new GridColumnCollection();
-            Columns.CollectionChanged += (s, e) => BuildRows();
+            Columns.CollectionChanged += (s, e) =>
+            {
+                foreach (GridColumn column in e.NewItems ?? new GridColumn[0])
+                    column.PropertyChanged += (c, a) => BuildRows();
+                BuildRows();
+            };
             CurrentCellManager = new CurrentCellManager();
             RowGenerator = new RowGenerator();
             View = new CollectionViewAdv(null);
@@ -420,12 +438,21 @@ namespace Syncfusion.SfDataGrid.XForms
                 });
                 var dataColumn = new DataColumnBase(row, gridColumn, c);
                 row.VisibleColumns.Add(dataColumn);
-                var label = new Label();
+                View content;
+                var template = (gridColumn as GridTemplateColumn)?.CellTemplate;
                 if (rowData == null)
-                    label.Text = gridColumn.HeaderText ?? gridColumn.MappingName;
+                    content = new Label { Text = gridColumn.HeaderText ?? gridColumn.MappingName };
+                else if (template != null)
+                {
+                    var made = template.CreateContent();
+                    content = made as View ?? ((ViewCell)made).View;
+                }
                 else
-                    label.SetBinding(Label.TextProperty, CellBinding(gridColumn));
-                var cell = new GridCell { Content = label, DataColumn = dataColumn };
+                {
+                    content = new Label();
+                    content.SetBinding(Label.TextProperty, CellBinding(gridColumn));
+                }
+                var cell = new GridCell { Content = content, DataColumn = dataColumn };
                 Grid.SetColumn(cell, c);
                 element.Children.Add(cell);
             }

@@ -127,6 +127,28 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
+        public void The_sort_popup_orders_each_type_by_the_chosen_field_and_direction()
+        {
+            TestDevice.StartOfDay();
+            var first = PrintedInvoice();
+            var second = PrintedInvoice();
+            var page = List;
+
+            Click((View)Shell.GetTitleView(page), "\uf160");
+            var popup = Assert.IsType<SortPopup>(TestDevice.Top);
+            Do(() =>
+            {
+                popup.FindByName<Syncfusion.XForms.Buttons.SfSegmentedControl>("sort").SelectedIndex = 1;
+                var list = popup.FindByName<ListView>("transactionTypesListView");
+                list.SelectedItem = list.ItemsSource.Cast<Sort>().Single(s => s.SortBy == "RefNo");
+                list.NotifyRowTapped(1, null);
+            });
+            Assert.Same(page, TestDevice.Top);
+            var rows = page.FindByName<SfListView>("transactionsListView").DataSource.DisplayItems.OfType<SlsHdrDisplay>().Select(t => t.RefNo);
+            Assert.Equal(new[] { second.RefNo, first.RefNo, "90001" }, rows);
+        }
+
+        [Fact]
         public void Voiding_a_printed_invoice_restores_truck_stock_and_balance_and_copies_it_unprinted()
         {
             TestDevice.StartOfDay();

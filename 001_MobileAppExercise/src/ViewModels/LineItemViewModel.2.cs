@@ -393,7 +393,10 @@ namespace MobileAppExercise.ViewModels
             }
             else
             {
-                App.ItemRepo.UpdateSlsLin(TransactionType, slslinId, extPrice, CentsOff, CsQty, PcQty, Weight, GrossPrice, tare, reasonId, Discount);
+                if (TransactionType == "O" && !Picking)
+                    App.ItemRepo.UpdateSlsLin(TransactionType, slslinId, extPrice, CentsOff, CsQty, PcQty, Weight, GrossPrice, tare, Discount);
+                else
+                    App.ItemRepo.UpdateSlsLin(TransactionType, slslinId, extPrice, CentsOff, CsQty, PcQty, Weight, GrossPrice, tare, reasonId, Discount);
                 if (Picking)
                     await App.ItemRepo.PickItem(slslinId);
             }
@@ -485,19 +488,21 @@ namespace MobileAppExercise.ViewModels
         // Grid order view: the row's quantities become an order line (or update it).
         public void AddGridItemsToOrder(ItemsDisplay item, int pcs, int cases)
         {
+            // The grid's rows may hold only the item's code, name and par: the rest comes from Items.
+            var full = items.First(i => i.ItemId == item.ItemId);
             var existing = Task.Run(async () => await App.ItemRepo.GetSlsLinBySlsLinByItem(SlshdrId, item.ItemId)).Result.FirstOrDefault();
             SetGrossPrice(item.ItemCode);
             SetCentsOff(item.ItemCode);
-            double extPrice = (GrossPrice - CentsOff) * ((cases * item.CaseCnt) + pcs);
+            double extPrice = (GrossPrice - CentsOff) * ((cases * full.CaseCnt) + pcs);
             if (existing == null)
             {
                 var lines = Task.Run(async () => await App.ItemRepo.GetSlsLinAsync(SlshdrId)).Result;
                 int lineNum = lines.Count == 0 ? 1 : lines.Max(l => l.LineNum) + 1;
-                App.ItemRepo.InsertSlsLin(SlshdrId, item.ItemId, item.LastCost, GrossPrice, extPrice, CentsOff, cases, pcs, item.StdWgt * ((cases * item.CaseCnt) + pcs), 0, false, TransactionType, lineNum, item.Catch, item.deftype == "E" ? "E" : "W", Discount);
+                App.ItemRepo.InsertSlsLin(SlshdrId, item.ItemId, full.LastCost, GrossPrice, extPrice, CentsOff, cases, pcs, full.StdWgt * ((cases * full.CaseCnt) + pcs), 0, false, TransactionType, lineNum, full.Catch, full.Catch == "E" ? "E" : "W", Discount);
             }
             else
             {
-                App.ItemRepo.UpdateSlsLin(TransactionType, existing.SlsLinId, extPrice, CentsOff, cases, pcs, item.StdWgt * ((cases * item.CaseCnt) + pcs), GrossPrice, 0, Discount);
+                App.ItemRepo.UpdateSlsLin(TransactionType, existing.SlsLinId, extPrice, CentsOff, cases, pcs, full.StdWgt * ((cases * full.CaseCnt) + pcs), GrossPrice, 0, Discount);
             }
             Task.Run(async () => await App.ItemRepo.SetItemOrdQty(item.ItemId, pcs, cases)).Wait();
             Task.Run(async () => await App.ItemRepo.SlsHdrRecalc(SlshdrId)).Wait();

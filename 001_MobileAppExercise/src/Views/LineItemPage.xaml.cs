@@ -342,6 +342,8 @@ namespace MobileAppExercise.Views
         {
             base.OnAppearing();
             lvItems.ItemTemplate = CreateItemTemplate();
+            ordQtyColumn.CellTemplate = CreateOrderQuantityTemplate();
+            caseQtyColumn.CellTemplate = new DataTemplate(CreateCaseQtyCell);
 
             var keyboardService = DependencyService.Get<IKeyboardService>();
             if (keyboardService != null)

@@ -286,6 +286,21 @@ namespace MobileAppExercise.Views
             await PopupNavigation.Instance.PushAsync(new TransactionsFilterPopup(viewModel), true);
         }
 
+        private async void Sort_Clicked(object sender, EventArgs e)
+        {
+            await PopupNavigation.Instance.PushAsync(new SortPopup(this));
+        }
+
+        public void Sort(string sortBy, string direction)
+        {
+            transactionsListView.DataSource.SortDescriptors.Clear();
+            transactionsListView.DataSource.SortDescriptors.Add(new Syncfusion.DataSource.SortDescriptor
+            {
+                PropertyName = sortBy,
+                Direction = direction == "asc" ? Syncfusion.DataSource.ListSortDirection.Ascending : Syncfusion.DataSource.ListSortDirection.Descending
+            });
+        }
+
         private bool IsValidEmail(string email)
         {
             string trimmedEmail = email.Trim();

@@ -143,5 +143,83 @@ namespace MobileAppExercise.Tests
             Assert.Equal("Y", TestDevice.Query(repo => repo.GetSlsHdrById(id))[0].PrtFlag);
             Assert.IsType<TransactionsPage>(TestDevice.Top);
         }
+
+        [Fact]
+        public void The_item_list_popup_sorts_and_searches_and_hands_the_tapped_item_with_its_customer_price_to_the_line()
+        {
+            TestDevice.StartOfDay();
+            var page = NewTransaction("C002", "Invoice");
+            TaFinger.Click(page, "...");
+            var popup = Assert.IsType<ItemsPopupView>(TestDevice.Top);
+            var list = DeviceScreen.Run(() => popup.FindByName<Syncfusion.ListView.XForms.SfListView>("itemsListView"));
+            IEnumerable<string> Shown() => DeviceScreen.Run(() => list.DataSource.DisplayItems.OfType<Items>().Select(i => i.ItemCode).ToList());
+
+            TaFinger.Do(() => ((IButtonController)Walk(popup).OfType<ImageButton>().Single()).SendClicked());
+            var sort = Assert.IsType<SortPopup>(TestDevice.Top);
+            TaFinger.Do(() =>
+            {
+                sort.FindByName<Syncfusion.XForms.Buttons.SfSegmentedControl>("sort").SelectedIndex = 1;
+                var fields = sort.FindByName<ListView>("transactionTypesListView");
+                fields.SelectedItem = fields.ItemsSource.Cast<Sort>().Single(f => f.SortBy == "Description");
+                fields.NotifyRowTapped(0, null);
+            });
+            Assert.Equal(new[] { "200001", "100001", "100002" }, Shown());
+
+            TaFinger.Type(popup, "entrySearch", "swiss");
+            Assert.Equal(new[] { "200001" }, Shown());
+            TaFinger.Do(() => list.TapItem(list.DataSource.DisplayItems.OfType<Items>().Single()));
+            Assert.Same(page, TestDevice.Top);
+            Assert.Equal(("200001", 2.69), (page.viewModel.SelectItem.ItemCode, page.viewModel.GrossPrice));
+        }
+
+        static List<Entry> GridEntries(LineItemPage page, string styleId) =>
+            DeviceScreen.Run(() => Walk(page.FindByName<View>("itemsDataGrid")).OfType<Entry>().Where(e => e.StyleId == styleId).ToList());
+
+        /// <summary>Types a quantity into a grid cell's entry as a finger does: focus, text, enter.</summary>
+        static void TypeInGrid(Entry entry, string text)
+        {
+            TaFinger.Do(() => entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true));
+            TaFinger.Do(() =>
+            {
+                entry.Text = text;
+                ((IEntryController)entry).SendCompleted();
+            });
+        }
+
+        [Fact]
+        public void Quantities_typed_in_the_order_grid_become_order_lines_priced_by_the_case_count()
+        {
+            TestDevice.StartOfDay();
+            var page = NewTransaction("C002", "Order");
+            ToolbarItem(page, "Grid View");
+            Assert.True(page.viewModel.GridViewVisible);
+
+            TypeInGrid(GridEntries(page, "gridEntry")[0], "3");        // 100001
+            TypeInGrid(GridEntries(page, "gridCaseEntry")[2], "2");    // 200001, 12 to the case, 2.69 for C002
+
+            var lines = Lines(page).OrderBy(l => l.ItemId).ToList();
+            Assert.Equal(new[] { (1, 3, 0, 0.0), (3, 0, 2, 64.56) }, lines.Select(l => (l.ItemId, l.OrdQty, l.CaseOrdQty, l.ExtPrice)));
+        }
+
+        [Fact]
+        public void A_category_shows_the_customers_par_items_of_it_and_enter_on_its_last_row_moves_to_the_next_category()
+        {
+            TestDevice.StartOfDay();
+            var page = NewTransaction("C001", "Order");
+            ToolbarItem(page, "Grid View");
+            TaFinger.Tap(page, "Category");
+            var categories = Assert.IsType<CategorySelectionPopup>(TestDevice.Top);
+            TaFinger.Do(() =>
+            {
+                var list = Walk(categories).OfType<ListView>().Single();
+                list.SelectedItem = list.ItemsSource.Cast<ItemCategories>().Single(c => c.Description == "Cheeses");
+            });
+            Assert.Same(page, TestDevice.Top);
+            Assert.Equal(new[] { ("200001", 6) }, page.viewModel.DisplayItems.Select(i => (i.ItemCode, i.Par)));
+
+            TypeInGrid(GridEntries(page, "gridEntry").Single(), "4");
+            Assert.Equal(4, Assert.Single(Lines(page)).OrdQty);
+            Assert.Equal(new[] { ("100001", 4) }, page.viewModel.DisplayItems.Select(i => (i.ItemCode, i.Par)));
+        }
     }
 }

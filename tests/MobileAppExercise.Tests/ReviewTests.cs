@@ -1,4 +1,5 @@
 using System.Linq;
+using MobileAppExercise.Models;
 using MobileAppExercise.Views;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
@@ -65,6 +66,88 @@ namespace MobileAppExercise.Tests
             var line = Assert.Single(TestDevice.Query(repo => repo.GetSlsLinAsync(page.viewModel.SlshdrId)));
             Assert.Equal("200001", line.ItemCode);
             Assert.Equal(4, line.PickQty);
+        }
+
+        static SfListView Lines(ReviewPage review, string name) => DeviceScreen.Run(() => review.FindByName<SfListView>(name));
+
+        static SlsLin Row(SfListView list, string itemCode) =>
+            DeviceScreen.Run(() => list.DataSource.DisplayItems.OfType<SlsLin>().Single(l => l.ItemCode == itemCode));
+
+        [Fact]
+        public void A_line_tapped_on_review_opens_for_edit_and_an_order_keeps_the_new_quantity_as_ordered()
+        {
+            TestDevice.StartOfDay();
+            var page = LineEntryTests.NewTransaction("C001", "Order");
+            LineEntryTests.AddLine(page, "200001", 3);
+            var review = OpenReview(page, "Review Order");
+
+            TaFinger.Do(() => Lines(review, "ordersListView").TapItem(Row(Lines(review, "ordersListView"), "200001")));
+            var edit = Assert.IsType<LineItemPage>(TestDevice.Top);
+            Assert.NotSame(page, edit);
+            Assert.Equal(3, edit.viewModel.PcQty);
+            TaFinger.Type(edit, "entryPcQty", "5", true);
+
+            var line = Assert.Single(TestDevice.Query(repo => repo.GetSlsLinAsync(page.viewModel.SlshdrId)));
+            Assert.Equal((5, 0), (line.OrdQty, line.PickQty));
+        }
+
+        [Fact]
+        public void Lines_held_on_review_are_deleted_together()
+        {
+            TestDevice.StartOfDay();
+            var page = LineEntryTests.NewTransaction("C001", "Invoice");
+            LineEntryTests.AddLine(page, "200001", 3);
+            LineEntryTests.AddLine(page, "100002", 2);
+            var review = OpenReview(page, "Review Invoice");
+            var list = Lines(review, "listView");
+
+            TaFinger.Do(() => list.HoldItem(Row(list, "200001")));
+            TaFinger.Do(() => list.HoldItem(Row(list, "100002")));
+            TaFinger.Do(() => ((IButtonController)review.FindByName<Button>("btnDelete")).SendClicked());
+            TestDevice.Answer("Yes");
+            Assert.Equal("2 item(s) were deleted.", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("OK");
+            Assert.Empty(TestDevice.Query(repo => repo.GetSlsLinAsync(page.viewModel.SlshdrId)));
+        }
+
+        [Fact]
+        public void The_sort_popup_orders_the_review_lines()
+        {
+            TestDevice.StartOfDay();
+            var page = LineEntryTests.NewTransaction("C001", "Invoice");
+            LineEntryTests.AddLine(page, "100002", 1);
+            LineEntryTests.AddLine(page, "200001", 3);
+            var review = OpenReview(page, "Review Invoice");
+
+            TaFinger.Do(() => ((IButtonController)Screen.Find<ImageButton>(review)).SendClicked());
+            var sort = Assert.IsType<PopupViews.SortPopup>(TestDevice.Top);
+            TaFinger.Do(() =>
+            {
+                sort.FindByName<Syncfusion.XForms.Buttons.SfSegmentedControl>("sort").SelectedIndex = 1;
+                var fields = sort.FindByName<ListView>("transactionTypesListView");
+                fields.SelectedItem = fields.ItemsSource.Cast<Sort>().Single(f => f.SortBy == "ItemDisplay");
+                fields.NotifyRowTapped(1, null);
+            });
+            var shown = DeviceScreen.Run(() => Lines(review, "listView").DataSource.DisplayItems.OfType<SlsLin>().Select(l => l.ItemCode).ToList());
+            Assert.Equal(new[] { "200001", "100002" }, shown);
+        }
+
+        [Fact]
+        public void Picking_an_order_keeps_the_shipped_quantity_beside_the_ordered_one_and_flags_the_line()
+        {
+            TestDevice.StartOfDay();
+            var page = LineEntryTests.NewTransaction("C001", "Order");
+            LineEntryTests.AddLine(page, "200001", 3);
+            TaFinger.Toolbar(page, "Pick Order");
+            var picking = Assert.IsType<LineItemPage>(TestDevice.Top);
+            Assert.NotSame(page, picking);
+            var review = OpenReview(picking, "Review Order");
+
+            TaFinger.Do(() => Lines(review, "ordersListView").TapItem(Row(Lines(review, "ordersListView"), "200001")));
+            TaFinger.Type(Assert.IsType<LineItemPage>(TestDevice.Top), "entryPcQty", "2", true);
+
+            var line = Assert.Single(TestDevice.Query(repo => repo.GetSlsLinAsync(page.viewModel.SlshdrId)));
+            Assert.Equal((3, 2, "Y"), (line.OrdQty, line.PickQty, line.PickFlag));
         }
 
         /// <summary>The broadcast DataWedge sends on a scan, which the head's Scanner_Android receives.</summary>

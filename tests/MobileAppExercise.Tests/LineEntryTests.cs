@@ -91,6 +91,17 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
+        public void A_chain_promotion_running_on_the_ship_date_replaces_the_price()
+        {
+            TestDevice.StartOfDay();
+            var page = NewTransaction("C001", "Invoice");   // Fresh Chain: 100002 at 5.79 until 2030
+
+            AddLine(page, "100002", 1);
+
+            Assert.Equal(5.79, Assert.Single(Lines(page)).GrossPrice, 2);
+        }
+
+        [Fact]
         public void A_return_line_needs_a_reason_and_keeps_it()
         {
             TestDevice.StartOfDay();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -98,7 +99,7 @@ namespace MobileAppExercise.ViewModels
             items = Task.Run(async () => await App.ItemRepo.GetAllItemsAsync()).Result;
             ItemCategories = Task.Run(async () => await App.ItemRepo.GetAllItemCategories()).Result;
             Reasons = new ObservableCollection<Reason>(Task.Run(async () => await App.ItemRepo.GetReasonsAsync()).Result);
-            Promotions = Task.Run(async () => await App.ItemRepo.GetPromotionsByDate(Transaction[0].ShipDate, customer?.ChainId ?? 0)).Result;
+            Promotions = Task.Run(async () => await App.ItemRepo.GetPromotionsByDate(DateTime.Parse(Transaction[0].ShipDate).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), customer?.ChainId ?? 0)).Result;
             if (TransactionType == "O" && customer != null)
             {
                 DisplayItems = Task.Run(async () => await App.ItemRepo.GetItemsWithPars(customer.CustomerId)).Result;

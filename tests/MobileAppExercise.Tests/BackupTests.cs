@@ -19,7 +19,7 @@ namespace MobileAppExercise.Tests
         {
             TestDevice.StartOfDay();
             TestDevice.Query(repo => repo.InsertSlsHdrAsync(new SlsHdr { RefNo = "100001", Type = "I", CustomerId = 1 }));
-            Screen.Navigate("//sync");
+            Finger.Navigate("//sync");
             var sync = (SyncViewModel)Assert.IsType<Sync>(TestDevice.Top).BindingContext;
             TestDevice.Until(() => sync.StartDayEnabled);
             DeviceScreen.Run(() => sync.RestoreDataCommand.Execute(null));
@@ -31,11 +31,11 @@ namespace MobileAppExercise.Tests
         public void Restoring_the_chosen_backup_replaces_the_data_with_the_backed_up_data()
         {
             var popup = OpenBackupsAfterANewInvoice();
-            var newest = Screen.Find<SfRadioButton>(popup);
+            var newest = Finger.Find<SfRadioButton>(popup);
             Assert.Matches(@"^manchego_\d{8}_\d{6}\.db3$", newest.Text);
 
             DeviceScreen.Run(() => newest.SendClicked());
-            Screen.Tap(Screen.Button(popup, "Restore Data"));
+            Finger.Click(popup, "Restore Data");
             TestDevice.Answer("Yes");
 
             Assert.Equal("Data restored from " + newest.Text + ".", DeviceScreen.Alert?.Message);
@@ -51,11 +51,11 @@ namespace MobileAppExercise.Tests
         {
             var popup = OpenBackupsAfterANewInvoice();
 
-            Screen.Tap(Screen.Button(popup, "Restore Data"));
+            Finger.Click(popup, "Restore Data");
             Assert.Equal("Please select a backup.", DeviceScreen.Alert?.Message);
             TestDevice.Answer("OK");
-            DeviceScreen.Run(() => Screen.Find<SfRadioButton>(popup).SendClicked());
-            Screen.Tap(Screen.Button(popup, "Restore Data"));
+            DeviceScreen.Run(() => Finger.Find<SfRadioButton>(popup).SendClicked());
+            Finger.Click(popup, "Restore Data");
             TestDevice.Answer("No");
 
             Assert.Same(popup, TestDevice.Top);

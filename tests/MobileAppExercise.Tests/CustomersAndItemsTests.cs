@@ -11,24 +11,24 @@ namespace MobileAppExercise.Tests
 {
     public class CustomersAndItemsTests
     {
-        static string[] Customers(SfListView list) => TcFinger.Rows<Customers>(list).Select(c => c.CustomerCode).OrderBy(c => c).ToArray();
+        static string[] Customers(SfListView list) => Finger.Rows<Customers>(list).Select(c => c.CustomerCode).OrderBy(c => c).ToArray();
 
-        static string[] Items(SfListView list) => TcFinger.Rows<ItemsDisplay>(list).Select(i => i.ItemCode).OrderBy(c => c).ToArray();
+        static string[] Items(SfListView list) => Finger.Rows<ItemsDisplay>(list).Select(i => i.ItemCode).OrderBy(c => c).ToArray();
 
-        static void Search(Page page, string text) => TcFinger.Do(() => TcFinger.Find<SearchBar>(page).Text = text);
+        static void Search(Page page, string text) => Finger.Do(() => Finger.Find<SearchBar>(page).Text = text);
 
         /// <summary>Opens the title bar's filter, picks the row whose text is shown, and taps a button.</summary>
         static void Filter(Page page, string pick, string button)
         {
-            TcFinger.Click(page, "\uf0b0");
+            Finger.Click(page, "\uf0b0");
             var popup = Assert.IsAssignableFrom<Rg.Plugins.Popup.Pages.PopupPage>(TestDevice.Top);
             if (pick != null)
-                TcFinger.Do(() =>
+                Finger.Do(() =>
                 {
-                    var combo = TcFinger.Find<SfComboBox>(popup);
+                    var combo = Finger.Find<SfComboBox>(popup);
                     combo.SelectedItem = combo.DataSource.Cast<object>().First(o => (o as Chains)?.Name == pick || (o as ItemCategories)?.Description == pick);
                 });
-            TcFinger.Click(popup, button);
+            Finger.Click(popup, button);
             Assert.Same(page, TestDevice.Top);
         }
 
@@ -36,9 +36,9 @@ namespace MobileAppExercise.Tests
         public void The_driver_browses_searches_and_filters_customers_by_chain()
         {
             TestDevice.StartOfDay();
-            TcFinger.Navigate("//customers");
+            Finger.Navigate("//customers");
             var page = Assert.IsType<CustomersPage>(TestDevice.Top);
-            var list = TcFinger.Find<SfListView>(page);
+            var list = Finger.Find<SfListView>(page);
             Assert.Equal(new[] { "C001", "C002", "C003" }, Customers(list));
 
             Search(page, "LAKE");
@@ -56,9 +56,9 @@ namespace MobileAppExercise.Tests
         public void Resetting_the_chain_filter_shows_every_chain_again()
         {
             TestDevice.StartOfDay();
-            TcFinger.Navigate("//customers");
+            Finger.Navigate("//customers");
             var page = TestDevice.Top;
-            var list = TcFinger.Find<SfListView>(page);
+            var list = Finger.Find<SfListView>(page);
             Filter(page, "Fresh Chain", "APPLY");
             Assert.Equal(2, Customers(list).Length);
 
@@ -71,13 +71,13 @@ namespace MobileAppExercise.Tests
         public void The_driver_browses_items_by_category_with_stock_searches_filters_and_opens_one()
         {
             TestDevice.StartOfDay();
-            TcFinger.Navigate("//items");
+            Finger.Navigate("//items");
             var page = Assert.IsType<BHItemsPage>(TestDevice.Top);
-            var list = TcFinger.Find<SfListView>(page);
-            Assert.Equal(new[] { "Cheeses", "Meats" }, TcFinger.Groups(list).OrderBy(g => g));
+            var list = Finger.Find<SfListView>(page);
+            Assert.Equal(new[] { "Cheeses", "Meats" }, Finger.Groups(list).OrderBy(g => g));
             Assert.Equal(new[] { "100001", "100002", "200001" }, Items(list));
-            Assert.Equal(48, TcFinger.Rows<ItemsDisplay>(list).Single(i => i.ItemCode == "200001").totQoh);
-            Assert.Contains("Qoh: 48", TcFinger.Texts(list));
+            Assert.Equal(48, Finger.Rows<ItemsDisplay>(list).Single(i => i.ItemCode == "200001").totQoh);
+            Assert.Contains("Qoh: 48", Finger.Texts(list));
 
             Search(page, "TURKEY");
             Assert.Equal(new[] { "100002" }, Items(list));
@@ -87,13 +87,13 @@ namespace MobileAppExercise.Tests
             Search(page, "ham");
             Assert.Empty(Items(list));
             Search(page, "2000");
-            var swiss = TcFinger.Rows<ItemsDisplay>(list).Single();
+            var swiss = Finger.Rows<ItemsDisplay>(list).Single();
 
-            TcFinger.Do(() => list.TapItem(swiss));
+            Finger.Do(() => list.TapItem(swiss));
             var details = Assert.IsType<BHItemDetailsPage>(TestDevice.Top);
             Assert.Equal("Swiss Cheese 8oz", details.Title);
-            Assert.Contains(TcFinger.All(details).OfType<Label>(), l => l.Text == "Cheeses");
-            Assert.Contains(TcFinger.All(details).OfType<Entry>(), e => e.Text == "200001");
+            Assert.Contains(Finger.All(details).OfType<Label>(), l => l.Text == "Cheeses");
+            Assert.Contains(Finger.All(details).OfType<Entry>(), e => e.Text == "200001");
         }
     }
 }

@@ -53,11 +53,11 @@ namespace MobileAppExercise.Tests
                 Application.Current.Properties["sftpHost"] = "127.0.0.1";
                 Application.Current.Properties["sftpPort"] = SftpFactAttribute.Port.ToString();
             });
-            TcFinger.Navigate("//InventoryLandingPage");
-            TcFinger.SfClick(TestDevice.Top, "Dock Interface");
+            Finger.Navigate("//InventoryLandingPage");
+            Finger.SfClick(TestDevice.Top, "Dock Interface");
             var popup = Assert.IsType<DeliveryNumberPopup>(TestDevice.Top);
-            TcFinger.Type(DeviceScreen.Run(() => popup.FindByName<Entry>("entryDeliveryNum")), deliveryNumber);
-            TcFinger.Click(popup, "OK");
+            Finger.Type(DeviceScreen.Run(() => popup.FindByName<Entry>("entryDeliveryNum")), deliveryNumber);
+            Finger.Click(popup, "OK");
 
             Assert.IsType<InventoryPage>(TestDevice.Top);
             var lines = TestDevice.Query(repo => repo.GetAllInventoryDisplay()).OrderBy(l => l.ItemId).ToArray();

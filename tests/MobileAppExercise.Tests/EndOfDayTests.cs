@@ -29,7 +29,7 @@ namespace MobileAppExercise.Tests
 
         static SyncViewModel OpenSync()
         {
-            Screen.Navigate("//sync");
+            Finger.Navigate("//sync");
             var sync = (SyncViewModel)Assert.IsType<Sync>(TestDevice.Top).BindingContext;
             TestDevice.Until(() => sync.EndDayEnabled);
             return sync;
@@ -41,25 +41,25 @@ namespace MobileAppExercise.Tests
             TestDevice.StartOfDay();
             TheDaysWork();
             var sync = OpenSync();
-            int transactionUploads = Screen.Uploads("transactions").Count;
+            int transactionUploads = Finger.Uploads("transactions").Count;
 
             DeviceScreen.Run(() => sync.EndDayCommand.Execute(null));
             TestDevice.Idle();
             var popup = Assert.IsType<EndOfDayPopup>(TestDevice.Top);
             Assert.Equal(40, sync.Expected);
-            DeviceScreen.Run(() => Screen.All(popup).OfType<Entry>().First().Text = "1");
+            DeviceScreen.Run(() => Finger.All(popup).OfType<Entry>().First().Text = "1");
             Assert.Equal(100, sync.Total);
-            Screen.Tap(Screen.Button(popup, "OK"));
+            Finger.Click(popup, "OK");
 
             Assert.Equal("End of Day complete.", DeviceScreen.Alert?.Message);
             TestDevice.Answer("OK");
             Assert.IsType<TransactionsPage>(TestDevice.Top);
-            var sent = Screen.Uploads("transactions");
+            var sent = Finger.Uploads("transactions");
             Assert.Equal(transactionUploads + 1, sent.Count);
             Assert.Contains("\"RefNo\":\"100001\"", sent.Last());
             Assert.Contains("\"RefNo\":\"90001\"", sent.Last());
-            Assert.Contains("\"ItemId\": 1", Screen.Uploads("inventoryTrx").Last());
-            Assert.Contains("\"TruckCode\": \"T01\"", Screen.Uploads("settings").Last());
+            Assert.Contains("\"ItemId\": 1", Finger.Uploads("inventoryTrx").Last());
+            Assert.Contains("\"TruckCode\": \"T01\"", Finger.Uploads("settings").Last());
             Assert.Equal(1, Header("100001").Locked);
             Assert.Empty(TestDevice.Query(repo => repo.GetAllInventory()));
             Assert.Equal("End of Day", TestDevice.Query(repo => repo.GetControlData())[0].LastSyncOperation);
@@ -76,7 +76,7 @@ namespace MobileAppExercise.Tests
 
             DeviceScreen.Run(() => sync.EndDayCommand.Execute(null));
             TestDevice.Idle();
-            Screen.Tap(Screen.Button(TestDevice.Top, "OK"));
+            Finger.Click(TestDevice.Top, "OK");
 
             Assert.StartsWith("There was an error during End of Day.", DeviceScreen.Alert?.Message);
             TestDevice.Answer("OK");

@@ -19,19 +19,19 @@ namespace MobileAppExercise.Tests
     {
         static Page OpenFromLanding(string button)
         {
-            TcFinger.Navigate("//InventoryLandingPage");
-            TcFinger.SfClick(TestDevice.Top, button);
+            Finger.Navigate("//InventoryLandingPage");
+            Finger.SfClick(TestDevice.Top, button);
             return TestDevice.Top;
         }
 
         /// <summary>Taps the type frame and picks the type; Receive asks for the delivery number.</summary>
         static void ChooseType(Page page, string type, string deliveryNumber = null)
         {
-            TcFinger.Tap(TcFinger.All(page).OfType<Frame>().First(f => f.GestureRecognizers.Count > 0));
+            Finger.Tap(Finger.All(page).OfType<Frame>().First(f => f.GestureRecognizers.Count > 0));
             var popup = Assert.IsAssignableFrom<PopupPage>(TestDevice.Top);
-            TcFinger.Do(() =>
+            Finger.Do(() =>
             {
-                var list = TcFinger.Find<ListView>(popup);
+                var list = Finger.Find<ListView>(popup);
                 list.SelectedItem = list.ItemsSource.Cast<InventoryTransaction>().First(t => t.Type == type);
             });
             if (deliveryNumber != null)
@@ -45,7 +45,7 @@ namespace MobileAppExercise.Tests
 
         static Entry Entry(Page page, string name) => DeviceScreen.Run(() => page.FindByName<Entry>(name));
 
-        static void Scan(string barcode) => TcFinger.Do(() =>
+        static void Scan(string barcode) => Finger.Do(() =>
         {
             var intent = new Intent(Scanner_Android.ScanAction);
             intent.PutExtra(Scanner_Android.DataExtra, barcode);
@@ -68,24 +68,24 @@ namespace MobileAppExercise.Tests
             var page = Assert.IsType<InventoryLineItemPage>(OpenFromLanding("Transactions"));
 
             ChooseType(page, "Receive", "555");
-            TcFinger.Type(Entry(page, "entryItem"), "100001", complete: true);
-            TcFinger.Type(Entry(page, "entryCaseQty"), "2");
-            TcFinger.Type(Entry(page, "entryPcQty"), "1", complete: true);
+            Finger.Type(Entry(page, "entryItem"), "100001", complete: true);
+            Finger.Type(Entry(page, "entryCaseQty"), "2");
+            Finger.Type(Entry(page, "entryPcQty"), "1", complete: true);
 
             ChooseType(page, "Adjustment");
             Scan("012345678912");
-            TcFinger.Type(Entry(page, "entryPcQty"), "3");
-            TcFinger.Do(() => ((InventoryLineItemViewModel)page.BindingContext).SignCommand.Execute("PcQty"));
-            TcFinger.Do(() => ((IEntryController)Entry(page, "entryPcQty")).SendCompleted());
+            Finger.Type(Entry(page, "entryPcQty"), "3");
+            Finger.Do(() => ((InventoryLineItemViewModel)page.BindingContext).SignCommand.Execute("PcQty"));
+            Finger.Do(() => ((IEntryController)Entry(page, "entryPcQty")).SendCompleted());
 
             ChooseType(page, "Physical Count");
-            TcFinger.Type(Entry(page, "entryItem"), "", complete: true);
+            Finger.Type(Entry(page, "entryItem"), "", complete: true);
             var popup = Assert.IsType<ItemsPopupView>(TestDevice.Top);
-            var list = TcFinger.Find<SfListView>(popup);
-            TcFinger.Do(() => list.TapItem(TcFinger.Rows<Items>(list).Single(i => i.ItemCode == "200001")));
+            var list = Finger.Find<SfListView>(popup);
+            Finger.Do(() => list.TapItem(Finger.Rows<Items>(list).Single(i => i.ItemCode == "200001")));
             Assert.Same(page, TestDevice.Top);
-            TcFinger.Type(Entry(page, "entryCaseQty"), "4");
-            TcFinger.Type(Entry(page, "entryPcQty"), "0", complete: true);
+            Finger.Type(Entry(page, "entryCaseQty"), "4");
+            Finger.Type(Entry(page, "entryPcQty"), "0", complete: true);
 
             var lines = Lines();
             Assert.Equal(new[] { "R 1 2 1", "A 2 0 -3", "P 3 4 0" }, lines.Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty}"));
@@ -101,14 +101,14 @@ namespace MobileAppExercise.Tests
             var page = Assert.IsType<InventoryTransferPage>(OpenFromLanding("Transfers"));
 
             ChooseType(page, "Transfer Out");
-            TcFinger.Type(Entry(page, "entryItem"), "100002", complete: true);
-            TcFinger.Type(Entry(page, "entryPcQty"), "2");
-            TcFinger.Type(Entry(page, "entryWeight"), "16", complete: true);
+            Finger.Type(Entry(page, "entryItem"), "100002", complete: true);
+            Finger.Type(Entry(page, "entryPcQty"), "2");
+            Finger.Type(Entry(page, "entryWeight"), "16", complete: true);
 
             ChooseType(page, "Transfer In");
             Scan("012345678929");
-            TcFinger.Type(Entry(page, "entryCaseQty"), "1");
-            TcFinger.Do(() => ((IEntryController)Entry(page, "entryWeight")).SendCompleted());
+            Finger.Type(Entry(page, "entryCaseQty"), "1");
+            Finger.Do(() => ((IEntryController)Entry(page, "entryWeight")).SendCompleted());
 
             Assert.Equal(new[] { "O 2 0 2 16", "I 3 1 0 0" }, Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty} {l.Weight}"));
         }
@@ -120,16 +120,16 @@ namespace MobileAppExercise.Tests
             var page = Assert.IsType<InventoryTransferPage>(OpenFromLanding("Transfers"));
             ChooseType(page, "Transfer Out");
 
-            TcFinger.Type(Entry(page, "entryItem"), "", complete: true);
-            TcFinger.Do(() => ((IButtonController)TcFinger.Find<Button>(Assert.IsType<ItemsPopupView>(TestDevice.Top))).SendClicked());
+            Finger.Type(Entry(page, "entryItem"), "", complete: true);
+            Finger.Do(() => ((IButtonController)Finger.Find<Button>(Assert.IsType<ItemsPopupView>(TestDevice.Top))).SendClicked());
             Assert.Same(page, TestDevice.Top);
 
-            TcFinger.Type(Entry(page, "entryItem"), "", complete: true);
-            var list = TcFinger.Find<SfListView>(Assert.IsType<ItemsPopupView>(TestDevice.Top));
-            TcFinger.Do(() => list.TapItem(TcFinger.Rows<Items>(list).Single(i => i.ItemCode == "100002")));
+            Finger.Type(Entry(page, "entryItem"), "", complete: true);
+            var list = Finger.Find<SfListView>(Assert.IsType<ItemsPopupView>(TestDevice.Top));
+            Finger.Do(() => list.TapItem(Finger.Rows<Items>(list).Single(i => i.ItemCode == "100002")));
             Assert.Same(page, TestDevice.Top);
-            TcFinger.Type(Entry(page, "entryPcQty"), "2");
-            TcFinger.Type(Entry(page, "entryWeight"), "16", complete: true);
+            Finger.Type(Entry(page, "entryPcQty"), "2");
+            Finger.Type(Entry(page, "entryWeight"), "16", complete: true);
 
             Assert.Equal("O 2 0 2 16", Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty} {l.Weight}").Single());
         }
@@ -141,24 +141,24 @@ namespace MobileAppExercise.Tests
             var page = OpenFromLanding("Transactions");
             var pieces = Entry(page, "entryPcQty");
 
-            TcFinger.Do(() => ((IEntryController)pieces).SendCompleted());
-            TcFinger.Answer("Please select a transaction type.", "OK");
+            Finger.Do(() => ((IEntryController)pieces).SendCompleted());
+            Finger.Answer("Please select a transaction type.", "OK");
 
             ChooseType(page, "Adjustment");
-            TcFinger.Type(Entry(page, "entryItem"), "999999", complete: true);
-            TcFinger.Answer("No item found.", "OK");
+            Finger.Type(Entry(page, "entryItem"), "999999", complete: true);
+            Finger.Answer("No item found.", "OK");
             Scan("000000000000");
-            TcFinger.Answer("No item found.", "OK");
-            TcFinger.Do(() => ((IEntryController)pieces).SendCompleted());
-            TcFinger.Answer("Please select an item.", "OK");
+            Finger.Answer("No item found.", "OK");
+            Finger.Do(() => ((IEntryController)pieces).SendCompleted());
+            Finger.Answer("Please select an item.", "OK");
 
-            TcFinger.Type(Entry(page, "entryItem"), "200001", complete: true);
-            TcFinger.Do(() => ((IEntryController)pieces).SendCompleted());
-            TcFinger.Answer("Please enter a quantity.", "OK");
+            Finger.Type(Entry(page, "entryItem"), "200001", complete: true);
+            Finger.Do(() => ((IEntryController)pieces).SendCompleted());
+            Finger.Answer("Please enter a quantity.", "OK");
             Assert.Empty(Lines());
 
             ChooseType(page, "Physical Count");
-            TcFinger.Do(() => ((IEntryController)pieces).SendCompleted());
+            Finger.Do(() => ((IEntryController)pieces).SendCompleted());
             Assert.Null(DeviceScreen.Alert);
             Assert.Equal("P 3 0 0", Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty}").Single());
         }
@@ -170,48 +170,48 @@ namespace MobileAppExercise.Tests
             Add("R", 1, 1, 0);
             Add("A", 2, 0, -1);
             var entry = OpenFromLanding("Transactions");
-            TcFinger.Do(() => ((InventoryLineItemViewModel)entry.BindingContext).ReviewCommand.Execute(null));
+            Finger.Do(() => ((InventoryLineItemViewModel)entry.BindingContext).ReviewCommand.Execute(null));
             var review = Assert.IsType<InventoryPage>(TestDevice.Top);
-            var list = TcFinger.Find<SfListView>(review);
-            Assert.Equal(new[] { "A", "R" }, TcFinger.Groups(list).OrderBy(g => g));
-            Assert.Contains("Receive", TcFinger.Texts(list));
+            var list = Finger.Find<SfListView>(review);
+            Assert.Equal(new[] { "A", "R" }, Finger.Groups(list).OrderBy(g => g));
+            Assert.Contains("Receive", Finger.Texts(list));
 
-            TcFinger.Do(() => list.TapItem(TcFinger.Rows<InvTrxDisplay>(list).Single(l => l.Type == "R")));
+            Finger.Do(() => list.TapItem(Finger.Rows<InvTrxDisplay>(list).Single(l => l.Type == "R")));
             var edit = Assert.IsType<InventoryLineItemPage>(TestDevice.Top);
-            TcFinger.Type(Entry(edit, "entryCaseQty"), "5");
-            TcFinger.Type(Entry(edit, "entryPcQty"), "1", complete: true);
+            Finger.Type(Entry(edit, "entryCaseQty"), "5");
+            Finger.Type(Entry(edit, "entryPcQty"), "1", complete: true);
             Assert.Null(DeviceScreen.Alert?.Message);
             Assert.Equal("R 1 5 1", Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty}").First());
             Assert.Same(review, TestDevice.Top);
 
-            TcFinger.Do(() => list.SwipeItem(TcFinger.Rows<InvTrxDisplay>(list).Single(l => l.Type == "A")));
-            TcFinger.Answer("Are you sure you want to delete inventory transaction?", "Yes");
-            TcFinger.Answer("Inventory transaction was deleted.", "OK");
+            Finger.Do(() => list.SwipeItem(Finger.Rows<InvTrxDisplay>(list).Single(l => l.Type == "A")));
+            Finger.Answer("Are you sure you want to delete inventory transaction?", "Yes");
+            Finger.Answer("Inventory transaction was deleted.", "OK");
 
             Assert.Equal("R 1 5 1", Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty}").Single());
-            Assert.Single(TcFinger.Rows<InvTrxDisplay>(list));
+            Assert.Single(Finger.Rows<InvTrxDisplay>(list));
         }
 
         [Fact]
         public void Posting_shows_the_count_adjustments_prints_the_journal_and_updates_the_truck()
         {
             TestDevice.StartOfDay();
-            TestDevice.Query(async repo => repo.SetMacAddress(TcFinger.Printer));
+            TestDevice.Query(async repo => repo.SetMacAddress(Finger.Printer));
             Add("R", 1, 1, 1);
             Add("P", 3, 2, 6);
             var landing = OpenFromLanding("Post");
             var adjustments = Assert.IsType<AdjustmentsPopup>(landing);
             var adjs = ((AdjustmentsPopupViewModel)adjustments.BindingContext).Adjs;
             Assert.Equal("On truck: 48   Counted: 30   Adjustment: -18", adjs.Single().AdjustmentMsg);
-            TcFinger.Click(adjustments, "OK");
+            Finger.Click(adjustments, "OK");
 
             var sequence = Assert.IsType<InvPrintSequencePopup>(TestDevice.Top);
-            TcFinger.Do(() => ((InvPrintSequencePopupViewModel)sequence.BindingContext).ItemChecked = true);
-            TcFinger.Click(sequence, "OK");
-            TcFinger.Answer("Post inventory transactions?", "Yes");
-            TcFinger.Answer("Your transaction(s) have been posted.", "OK");
+            Finger.Do(() => ((InvPrintSequencePopupViewModel)sequence.BindingContext).ItemChecked = true);
+            Finger.Click(sequence, "OK");
+            Finger.Answer("Post inventory transactions?", "Yes");
+            Finger.Answer("Your transaction(s) have been posted.", "OK");
 
-            var journal = File.ReadAllText(Path.Combine(TestDevice.DataFolder, "storage", TcFinger.Printer + ".txt"));
+            var journal = File.ReadAllText(Path.Combine(TestDevice.DataFolder, "storage", Finger.Printer + ".txt"));
             Assert.Contains("Inventory Transaction Journal", journal);
             Assert.Contains("Delivery Number: 0", journal);
             Assert.Contains("Smoked Ham", journal);
@@ -226,11 +226,11 @@ namespace MobileAppExercise.Tests
         {
             TestDevice.StartOfDay();
             OpenFromLanding("Post");
-            TcFinger.Answer("There are no inventory transactions on device.", "OK");
+            Finger.Answer("There are no inventory transactions on device.", "OK");
 
             Add("A", 1, 0, 2);
-            TcFinger.SfClick(TestDevice.Top, "Post");
-            TcFinger.Click(Assert.IsType<InvPrintSequencePopup>(TestDevice.Top), "OK");
+            Finger.SfClick(TestDevice.Top, "Post");
+            Finger.Click(Assert.IsType<InvPrintSequencePopup>(TestDevice.Top), "OK");
             Assert.StartsWith("You are not connected to a printer.", DeviceScreen.Alert?.Message);
             TestDevice.Answer("OK");
 

@@ -16,21 +16,18 @@ namespace MobileAppExercise.Tests
     {
         const string Mac = "AC3FA4000001";
 
-        static IEnumerable<Element> Walk(Element e) =>
-            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Walk));
-
         /// <summary>The "+" button, a customer, a type from the type popup, then Next.</summary>
         internal static LineItemPage NewTransaction(string customerCode, string type)
         {
             var list = Assert.IsType<TransactionsPage>(TestDevice.Top);
-            DeviceScreen.Run(() => ((IButtonController)Walk(list).OfType<Button>().First(b => b.Text == "\uf067")).SendClicked());
+            DeviceScreen.Run(() => ((IButtonController)Finger.All(list).OfType<Button>().First(b => b.Text == "\uf067")).SendClicked());
             TestDevice.Idle();
             var page = Assert.IsType<NewTransactionPage>(TestDevice.Top);
             var customer = TestDevice.Query(repo => repo.GetAllCustomersAsync()).Single(c => c.CustomerCode == customerCode);
             DeviceScreen.Run(() =>
             {
                 page.FindByName<ListView>("CustomersListView").SelectedItem = customer;
-                var frame = Walk(page).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                var frame = Finger.All(page).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
                 frame.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(frame);
             });
             TestDevice.Idle();
@@ -160,14 +157,14 @@ namespace MobileAppExercise.Tests
         {
             TestDevice.StartOfDay();
             var page = NewTransaction("C002", "Invoice");
-            TaFinger.Click(page, "...");
+            Finger.Click(page, "...");
             var popup = Assert.IsType<ItemsPopupView>(TestDevice.Top);
             var list = DeviceScreen.Run(() => popup.FindByName<Syncfusion.ListView.XForms.SfListView>("itemsListView"));
             IEnumerable<string> Shown() => DeviceScreen.Run(() => list.DataSource.DisplayItems.OfType<Items>().Select(i => i.ItemCode).ToList());
 
-            TaFinger.Do(() => ((IButtonController)Walk(popup).OfType<ImageButton>().Single()).SendClicked());
+            Finger.Do(() => ((IButtonController)Finger.All(popup).OfType<ImageButton>().Single()).SendClicked());
             var sort = Assert.IsType<SortPopup>(TestDevice.Top);
-            TaFinger.Do(() =>
+            Finger.Do(() =>
             {
                 sort.FindByName<Syncfusion.XForms.Buttons.SfSegmentedControl>("sort").SelectedIndex = 1;
                 var fields = sort.FindByName<ListView>("transactionTypesListView");
@@ -176,21 +173,21 @@ namespace MobileAppExercise.Tests
             });
             Assert.Equal(new[] { "200001", "100001", "100002" }, Shown());
 
-            TaFinger.Type(popup, "entrySearch", "swiss");
+            Finger.Type(popup, "entrySearch", "swiss");
             Assert.Equal(new[] { "200001" }, Shown());
-            TaFinger.Do(() => list.TapItem(list.DataSource.DisplayItems.OfType<Items>().Single()));
+            Finger.Do(() => list.TapItem(list.DataSource.DisplayItems.OfType<Items>().Single()));
             Assert.Same(page, TestDevice.Top);
             Assert.Equal(("200001", 2.69), (page.viewModel.SelectItem.ItemCode, page.viewModel.GrossPrice));
         }
 
         static List<Entry> GridEntries(LineItemPage page, string styleId) =>
-            DeviceScreen.Run(() => Walk(page.FindByName<View>("itemsDataGrid")).OfType<Entry>().Where(e => e.StyleId == styleId).ToList());
+            DeviceScreen.Run(() => Finger.All(page.FindByName<View>("itemsDataGrid")).OfType<Entry>().Where(e => e.StyleId == styleId).ToList());
 
         /// <summary>Types a quantity into a grid cell's entry as a finger does: focus, text, enter.</summary>
         static void TypeInGrid(Entry entry, string text)
         {
-            TaFinger.Do(() => entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true));
-            TaFinger.Do(() =>
+            Finger.Do(() => entry.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true));
+            Finger.Do(() =>
             {
                 entry.Text = text;
                 ((IEntryController)entry).SendCompleted();
@@ -218,11 +215,11 @@ namespace MobileAppExercise.Tests
             TestDevice.StartOfDay();
             var page = NewTransaction("C001", "Order");
             ToolbarItem(page, "Grid View");
-            TaFinger.Tap(page, "Category");
+            Finger.Tap(page, "Category");
             var categories = Assert.IsType<CategorySelectionPopup>(TestDevice.Top);
-            TaFinger.Do(() =>
+            Finger.Do(() =>
             {
-                var list = Walk(categories).OfType<ListView>().Single();
+                var list = Finger.All(categories).OfType<ListView>().Single();
                 list.SelectedItem = list.ItemsSource.Cast<ItemCategories>().Single(c => c.Description == "Cheeses");
             });
             Assert.Same(page, TestDevice.Top);

@@ -6,7 +6,7 @@ using MobileAppExercise.Views;
 using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms;
 using Xunit;
-using static MobileAppExercise.Tests.TaFinger;
+using static MobileAppExercise.Tests.Finger;
 
 namespace MobileAppExercise.Tests
 {

@@ -24,7 +24,7 @@ namespace MobileAppExercise.Tests
             var list = Assert.IsType<TransactionsPage>(TestDevice.Top);
             DeviceScreen.Run(() => list.FindByName<SfListView>("transactionsListView").TapItem(list.viewModel.Transaction.Single(t => t.RefNo == "90001")));
             TestDevice.Idle();
-            TaFinger.Tap(Assert.IsType<OrderOptionsPopupView>(TestDevice.Top), "Print");
+            Finger.Tap(Assert.IsType<OrderOptionsPopupView>(TestDevice.Top), "Print");
             Assert.Equal("Would you like to print transaction?", DeviceScreen.Alert?.Message);
             TestDevice.Answer("Yes");
             while (DeviceScreen.Alert != null)

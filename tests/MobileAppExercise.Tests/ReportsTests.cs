@@ -28,7 +28,7 @@ namespace MobileAppExercise.Tests
         /// <summary>Taps the report's row on the Reports page.</summary>
         static void TapReport(string name)
         {
-            Screen.Navigate("//reports");
+            Finger.Navigate("//reports");
             var page = Assert.IsType<ReportsLandingPage>(TestDevice.Top);
             DeviceScreen.Run(() =>
             {
@@ -47,7 +47,7 @@ namespace MobileAppExercise.Tests
                 popup.FindByName<DatePicker>("StartDate").Date = DateTime.Parse(start);
                 popup.FindByName<DatePicker>("EndDate").Date = DateTime.Parse(end);
             });
-            Screen.Tap(Screen.Button(popup, "Print"));
+            Finger.Click(popup, "Print");
             Assert.Equal("Print Report?", DeviceScreen.Alert?.Message);
             TestDevice.Answer("Yes");
             Assert.IsType<ReportsLandingPage>(TestDevice.Top);

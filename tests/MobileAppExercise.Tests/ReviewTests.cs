@@ -81,11 +81,11 @@ namespace MobileAppExercise.Tests
             LineEntryTests.AddLine(page, "200001", 3);
             var review = OpenReview(page, "Review Order");
 
-            TaFinger.Do(() => Lines(review, "ordersListView").TapItem(Row(Lines(review, "ordersListView"), "200001")));
+            Finger.Do(() => Lines(review, "ordersListView").TapItem(Row(Lines(review, "ordersListView"), "200001")));
             var edit = Assert.IsType<LineItemPage>(TestDevice.Top);
             Assert.NotSame(page, edit);
             Assert.Equal(3, edit.viewModel.PcQty);
-            TaFinger.Type(edit, "entryPcQty", "5", true);
+            Finger.Type(edit, "entryPcQty", "5", true);
 
             var line = Assert.Single(TestDevice.Query(repo => repo.GetSlsLinAsync(page.viewModel.SlshdrId)));
             Assert.Equal((5, 0), (line.OrdQty, line.PickQty));
@@ -101,9 +101,9 @@ namespace MobileAppExercise.Tests
             var review = OpenReview(page, "Review Invoice");
             var list = Lines(review, "listView");
 
-            TaFinger.Do(() => list.HoldItem(Row(list, "200001")));
-            TaFinger.Do(() => list.HoldItem(Row(list, "100002")));
-            TaFinger.Do(() => ((IButtonController)review.FindByName<Button>("btnDelete")).SendClicked());
+            Finger.Do(() => list.HoldItem(Row(list, "200001")));
+            Finger.Do(() => list.HoldItem(Row(list, "100002")));
+            Finger.Do(() => ((IButtonController)review.FindByName<Button>("btnDelete")).SendClicked());
             TestDevice.Answer("Yes");
             Assert.Equal("2 item(s) were deleted.", DeviceScreen.Alert?.Message);
             TestDevice.Answer("OK");
@@ -119,9 +119,9 @@ namespace MobileAppExercise.Tests
             LineEntryTests.AddLine(page, "200001", 3);
             var review = OpenReview(page, "Review Invoice");
 
-            TaFinger.Do(() => ((IButtonController)Screen.Find<ImageButton>(review)).SendClicked());
+            Finger.Do(() => ((IButtonController)Finger.Find<ImageButton>(review)).SendClicked());
             var sort = Assert.IsType<PopupViews.SortPopup>(TestDevice.Top);
-            TaFinger.Do(() =>
+            Finger.Do(() =>
             {
                 sort.FindByName<Syncfusion.XForms.Buttons.SfSegmentedControl>("sort").SelectedIndex = 1;
                 var fields = sort.FindByName<ListView>("transactionTypesListView");
@@ -138,13 +138,13 @@ namespace MobileAppExercise.Tests
             TestDevice.StartOfDay();
             var page = LineEntryTests.NewTransaction("C001", "Order");
             LineEntryTests.AddLine(page, "200001", 3);
-            TaFinger.Toolbar(page, "Pick Order");
+            Finger.Toolbar(page, "Pick Order");
             var picking = Assert.IsType<LineItemPage>(TestDevice.Top);
             Assert.NotSame(page, picking);
             var review = OpenReview(picking, "Review Order");
 
-            TaFinger.Do(() => Lines(review, "ordersListView").TapItem(Row(Lines(review, "ordersListView"), "200001")));
-            TaFinger.Type(Assert.IsType<LineItemPage>(TestDevice.Top), "entryPcQty", "2", true);
+            Finger.Do(() => Lines(review, "ordersListView").TapItem(Row(Lines(review, "ordersListView"), "200001")));
+            Finger.Type(Assert.IsType<LineItemPage>(TestDevice.Top), "entryPcQty", "2", true);
 
             var line = Assert.Single(TestDevice.Query(repo => repo.GetSlsLinAsync(page.viewModel.SlshdrId)));
             Assert.Equal((3, 2, "Y"), (line.OrdQty, line.PickQty, line.PickFlag));

@@ -16,13 +16,13 @@ namespace MobileAppExercise.Tests
     {
         static SettingsView OpenSettings()
         {
-            Screen.Navigate("//settings");
+            Finger.Navigate("//settings");
             return Assert.IsType<SettingsView>(TestDevice.Top);
         }
 
         static void TapSfButton(Page page, Func<string, bool> text)
         {
-            DeviceScreen.Run(() => Screen.All(page).OfType<SfButton>().First(b => text(b.Text ?? "")).SendClicked());
+            DeviceScreen.Run(() => Finger.All(page).OfType<SfButton>().First(b => text(b.Text ?? "")).SendClicked());
             TestDevice.Idle();
         }
 
@@ -36,7 +36,7 @@ namespace MobileAppExercise.Tests
             DeviceScreen.Run(() =>
             {
                 page.FindByName<Entry>("entryTruckCode").Text = "T02";
-                foreach (var toggle in Screen.All(page).OfType<Switch>())
+                foreach (var toggle in Finger.All(page).OfType<Switch>())
                 {
                     toggle.IsToggled = true;
                 }
@@ -90,7 +90,7 @@ namespace MobileAppExercise.Tests
             TestDevice.Answer("OK");
             Assert.Same(settings, TestDevice.Top);
             Assert.Equal("AC:3F:A4:00:00:02", Control.MacAddress);
-            Screen.Navigate("//reports");
+            Finger.Navigate("//reports");
             DeviceScreen.Run(() =>
             {
                 var reports = (ReportsLandingPage)TestDevice.Top;
@@ -124,7 +124,7 @@ namespace MobileAppExercise.Tests
             LogIn(OpenAdminLogin(), "4321");
 
             var admin = Assert.IsType<AdminPage>(TestDevice.Top);
-            var labels = DeviceScreen.Run(() => Screen.All(admin).OfType<Label>().Select(l => l.Text).ToList());
+            var labels = DeviceScreen.Run(() => Finger.All(admin).OfType<Label>().Select(l => l.Text).ToList());
             Assert.Contains("demo", labels);
             Assert.Contains("A1", labels);
             DeviceScreen.Run(() => admin.FindByName<Picker>("logPicker").SelectedIndex = 1);

@@ -10,7 +10,7 @@ using MobileAppExercise.Views;
 using Syncfusion.ListView.XForms;
 using Xamarin.Forms;
 using Xunit;
-using static MobileAppExercise.Tests.TaFinger;
+using static MobileAppExercise.Tests.Finger;
 
 namespace MobileAppExercise.Tests
 {

@@ -13,7 +13,7 @@ namespace MobileAppExercise.ViewModels
     /// </summary>
     public class InventoryLineItemViewModel : BaseViewModel
     {
-        Views.InventoryLineItemPage page;
+        Views.IInventoryEntryPage page;
         InvTrxDisplay invItem;
         bool editing;
         public int invoiceRef;
@@ -39,7 +39,7 @@ namespace MobileAppExercise.ViewModels
         double weight;
         Color textColor;
 
-        public InventoryLineItemViewModel(Views.InventoryLineItemPage page)
+        public InventoryLineItemViewModel(Views.IInventoryEntryPage page)
         {
             this.page = page;
             editing = false;
@@ -87,7 +87,7 @@ namespace MobileAppExercise.ViewModels
             Items = Task.Run(async () => await App.ItemRepo.GetAllItemsAsync()).Result;
         }
 
-        public InventoryLineItemViewModel(Views.InventoryLineItemPage page, string trxDate, string type, int invoiceRef, InvTrxDisplay invItem, Items editingItem) : this(page)
+        public InventoryLineItemViewModel(Views.IInventoryEntryPage page, string trxDate, string type, int invoiceRef, InvTrxDisplay invItem, Items editingItem) : this(page)
         {
             this.invItem = invItem;
             this.invoiceRef = invoiceRef;

@@ -15,7 +15,7 @@ using Xamarin.Essentials;
 namespace MobileAppExercise.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class InventoryLineItemPage : ContentPage
+    public partial class InventoryLineItemPage : ContentPage, IInventoryEntryPage
     {
         InventoryLineItemViewModel viewModel;
         private bool editing;

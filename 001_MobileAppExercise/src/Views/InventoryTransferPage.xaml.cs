@@ -12,7 +12,7 @@ namespace MobileAppExercise.Views
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class InventoryTransferPage : ContentPage
+    public partial class InventoryTransferPage : ContentPage, IInventoryEntryPage
     {
         private InventoryTransfersViewModel viewModel;
         private bool editing;

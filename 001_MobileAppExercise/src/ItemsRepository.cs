@@ -95,5 +95,20 @@ namespace MobileAppExercise
         }
 
         #endregion
+
+        /// <summary>
+        /// The item a scanned barcode names: by its UPC, else by the chain's item code; null if none.
+        /// </summary>
+        public async Task<Items> GetItemByBarcode(string barcode)
+        {
+            List<Items> found = await GetItemByUpc(barcode);
+            if (found.Count == 0)
+            {
+                List<ChainItems> chainItems = await GetChainItemByUpc(barcode);
+                if (chainItems.Count > 0)
+                    found = await GetItemByItemIdAsync(chainItems[0].ItemId);
+            }
+            return found.FirstOrDefault();
+        }
     }
 }

@@ -238,18 +238,12 @@ namespace MobileAppExercise.ViewModels
         /// </summary>
         public async void ScanBarcode(string data)
         {
-            List<Items> found = await App.ItemRepo.GetItemByUpc(data);
-            if (found.Count == 0)
-            {
-                List<ChainItems> chainItems = await App.ItemRepo.GetChainItemByUpc(data);
-                if (chainItems.Count > 0)
-                    found = await App.ItemRepo.GetItemByItemIdAsync(chainItems[0].ItemId);
-            }
+            Items found = await App.ItemRepo.GetItemByBarcode(data);
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                if (found.Count > 0)
-                    SelectItem = found[0];
+                if (found != null)
+                    SelectItem = found;
                 else
                     await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", 1);
             });

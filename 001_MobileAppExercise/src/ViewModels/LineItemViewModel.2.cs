@@ -454,14 +454,7 @@ namespace MobileAppExercise.ViewModels
         // A scanned barcode is looked up by UPC, then by the chain's item code.
         public async Task ScanBarcode(string barcode)
         {
-            var found = await App.ItemRepo.GetItemByUpc(barcode);
-            Items item = found.FirstOrDefault();
-            if (item == null)
-            {
-                var chainItem = (await App.ItemRepo.GetChainItemByUpc(barcode)).FirstOrDefault();
-                if (chainItem != null)
-                    item = (await App.ItemRepo.GetItemByItemIdAsync(chainItem.ItemId)).FirstOrDefault();
-            }
+            Items item = await App.ItemRepo.GetItemByBarcode(barcode);
             if (item == null)
             {
                 await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "No item found for barcode " + barcode + ".", 1);

@@ -1,6 +1,7 @@
 // Stand-in for the Android device's screen as a person reads it: one look at the page on top,
 // taken on the UI thread. It holds the printed lines, the numbered list rows and the views a
-// finger can reach (by text, x:Name, placeholder or title; a view in list row N also as N.<x:Name or StyleId>).
+// finger can reach (by text, x:Name, placeholder or title; a view in list row N also as N.<x:Name or StyleId>;
+// a view with none of these by the text of the label just before it, as a person reads the screen).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,10 +40,12 @@ namespace AndroidHost
         public string Name;
         public string Text;
         public string Hint;
+        public string Caption;
         public Row Row;
 
         public bool Matches(string key, StringComparison comparison) =>
             !string.IsNullOrEmpty(key) && (string.Equals(Name, key, comparison) || string.Equals(Text, key, comparison) || string.Equals(Hint, key, comparison) ||
+                string.Equals(Caption, key, comparison) ||
                 (Row != null && Name != null && string.Equals(Row.Number + "." + Name, key, comparison)));
     }
 
@@ -55,6 +58,7 @@ namespace AndroidHost
         public readonly List<Row> Rows = new List<Row>();
         public readonly List<Spot> Spots = new List<Spot>();
         Row row;
+        Spot caption;
 
         public Look(Page page, PendingAlert alert)
         {
@@ -121,7 +125,8 @@ namespace AndroidHost
                     var text = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
                     if (!string.IsNullOrEmpty(text))
                         Show(Flat(text), "label " + Flat(text));
-                    Add(label, name, Flat(text));
+                    var spot = Add(label, name, Flat(text));
+                    caption = string.IsNullOrEmpty(text) ? null : spot;
                     return;
                 case Entry entry:
                     Field("entry", entry, name, entry.Placeholder, entry.IsPassword ? new string('*', (entry.Text ?? "").Length) : entry.Text);
@@ -253,20 +258,29 @@ namespace AndroidHost
                 Lines.Add(line);
         }
 
-        void Add(Element element, string name, string text, string hint = null) =>
-            Spots.Add(new Spot { Element = element, Name = name, Text = text, Hint = hint, Row = row });
+        /// <summary>A view with no name, text or placeholder of its own takes the text of the label just before it.</summary>
+        Spot Add(Element element, string name, string text, string hint = null)
+        {
+            var spot = new Spot { Element = element, Name = name, Text = text, Hint = hint, Row = row };
+            if (string.IsNullOrEmpty(name) && string.IsNullOrEmpty(text) && string.IsNullOrEmpty(hint) && caption != null && caption.Row == row)
+                spot.Caption = caption.Text;
+            caption = null;
+            Spots.Add(spot);
+            return spot;
+        }
 
         void Field(string kind, VisualElement view, string name, string hint, string value)
         {
+            var spot = Add(view, name, null, hint);
+            hint = string.IsNullOrEmpty(hint) ? spot.Caption : hint;
             var label = kind + (name != null ? " " + name : "") + (!string.IsNullOrEmpty(hint) ? " " + Quote(hint) : "");
             Show("[" + value + "]", label + ": " + value + Disabled(view));
-            Add(view, name, null, hint);
         }
 
         void Press(string kind, VisualElement view, string name, string shown, string text = null)
         {
-            Show("[" + Flat(shown) + "]", kind + " " + (string.IsNullOrEmpty(shown) ? name : Flat(shown)) + Disabled(view));
-            Add(view, name, Flat(text ?? shown));
+            var spot = Add(view, name, Flat(text ?? shown));
+            Show("[" + Flat(shown) + "]", kind + " " + (string.IsNullOrEmpty(shown) ? name ?? spot.Caption : Flat(shown)) + Disabled(view));
         }
 
         static string Disabled(VisualElement view) => view.IsEnabled ? "" : " (disabled)";

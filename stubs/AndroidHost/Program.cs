@@ -1,6 +1,7 @@
 // Stand-in for the Android device: starts the app as Android does, then is its screen. It prints
 // the page on top after each command read from stdin (one per line, see Screen.Help) and exits
-// non-zero when the app crashes, as a device shows a crash.
+// non-zero when the app crashes, as a device shows a crash. The device is set to US English: the
+// app runs under en-US, as on the route's phones.
 //   AndroidHost [--data <folder>] [--set key=value]...
 using System;
 using System.Collections.Generic;

@@ -3,6 +3,7 @@
 // always on the UI thread, waiting afterwards until the UI is idle.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -52,7 +53,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Starts Android with its data in dataFolder (XDG_DATA_HOME: the app data folder, the
-        /// Properties file, the device storage), launches the activity marked MainLauncher, then
+        /// Properties file, the device storage) and its language set to US English (en-US), launches the activity marked MainLauncher, then
         /// writes the settings into Application.Current.Properties and saves them.
         /// </summary>
         public static void Launch(string dataFolder, IDictionary<string, string> settings)
@@ -60,6 +61,7 @@ namespace AndroidHost
             dataFolder = Path.GetFullPath(dataFolder);
             Directory.CreateDirectory(dataFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo("en-US");
             Com.Vms.Android.VersatileDex.DexApp.Install();   // the DEX app installed on this device
             var launcher = typeof(MainActivity).Assembly.GetTypes().Single(t =>
                 typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -427,7 +429,8 @@ namespace AndroidHost
 
         static Spot Find(Look look, string key, Func<Spot, bool> kind, string what)
         {
-            var spots = look.Spots.Where(kind).ToList();
+            // A view reached by its label's text comes before the label itself.
+            var spots = look.Spots.Where(kind).OrderBy(s => s.Caption == null).ToList();
             return spots.FirstOrDefault(s => s.Matches(key, StringComparison.Ordinal)) ??
                 spots.FirstOrDefault(s => s.Matches(key, StringComparison.OrdinalIgnoreCase)) ??
                 throw new ScreenException($"Nothing named '{key}' {what} on screen");

@@ -47,8 +47,9 @@ namespace MobileAppExercise.Tests
             TestDevice.Idle();
             var popup = Assert.IsType<EndOfDayPopup>(TestDevice.Top);
             Assert.Equal(40, sync.Expected);
-            DeviceScreen.Run(() => Finger.All(popup).OfType<Entry>().First().Text = "1");
-            Assert.Equal(100, sync.Total);
+            Finger.Type(Finger.Labelled<Entry>(popup, "$ 100's"), "1");
+            Finger.Type(Finger.Labelled<Entry>(popup, "$ Coin"), "0.25");
+            Assert.Equal("100.25", DeviceScreen.Run(() => Finger.Labelled<Entry>(popup, "Total").Text));
             Finger.Click(popup, "OK");
 
             Assert.Equal("End of Day complete.", DeviceScreen.Alert?.Message);

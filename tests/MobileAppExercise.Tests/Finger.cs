@@ -37,6 +37,10 @@ namespace MobileAppExercise.Tests
 
         public static T Find<T>(Element root) where T : Element => DeviceScreen.Run(() => All(root).OfType<T>().First());
 
+        /// <summary>The view of this kind just after the label with this text, as a driver reads the screen.</summary>
+        public static T Labelled<T>(Element root, string label) where T : View =>
+            DeviceScreen.Run(() => All(root).SkipWhile(e => !(e is Label l && l.Text == label)).OfType<T>().First());
+
         public static void Navigate(string route) => Do(() => Shell.Current.GoToAsync(route));
 
         /// <summary>Taps the label with this text (or the view around it that takes the tap).</summary>

@@ -48,13 +48,12 @@ namespace MobileAppExercise.Tests
         public void With_a_signature_required_a_draft_prints_first_then_the_signed_invoice()
         {
             TestDevice.StartOfDay();
-            TestDevice.Query(async repo =>
-            {
-                var control = (await repo.GetControlData())[0];
-                control.MacAddress = Mac;
-                control.SignatureRequired = true;
-                return await repo.UpdateControlAsync(control);
-            });
+            DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            Finger.Navigate("//settings");
+            var settings = Assert.IsType<SettingsView>(TestDevice.Top);
+            Finger.Do(() => Finger.Labelled<Switch>(settings, "Signature Required").IsToggled = true);
+            Finger.SfClick(settings, "Save");
+            TestDevice.Answer("OK");
             var page = LineEntryTests.NewTransaction("C001", "Invoice");
             LineEntryTests.AddLine(page, "200001", 2);
             int id = page.viewModel.SlshdrId;

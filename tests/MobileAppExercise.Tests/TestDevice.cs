@@ -35,6 +35,7 @@ namespace MobileAppExercise.Tests
             {
             }
             NewDataFolder();
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
             Com.Vms.Android.VersatileDex.DexApp.Install();
             Forms.Init(new Android.App.Activity(), null);
             var context = Android.App.Application.Context;

@@ -31,5 +31,8 @@ CREATE TABLE "SlsSer" ("SlsSerId" integer primary key autoincrement not null, "S
 CREATE TABLE "Surcharges" ("surchargeId" integer primary key not null, "surchargeCode" varchar, "surchargeName" varchar, "surchargeAmt" float, "surchargePct" float, "surchargeOnReturns" integer);
 CREATE TABLE "Terms" ("TermsId" integer primary key not null, "Code" varchar(5) not null, "Name" varchar(31), "DueDays" integer, "DiscDays" integer, "Discount" float, "COD" integer);
 CREATE TABLE "TruckItem" ("truckId" integer, "truckCode" varchar(5), "itemId" integer, "totQoh" integer, "totWeight" float, "itemCode" varchar(6));
+-- Items.totQoh/totWgt (read by the Inventory Status report) follow the truck's stock in TruckItem.
+CREATE TRIGGER "TruckItemInsert" AFTER INSERT ON "TruckItem" BEGIN UPDATE "Items" SET "totQoh" = NEW."totQoh", "totWgt" = NEW."totWeight" WHERE "ItemId" = NEW."itemId"; END;
+CREATE TRIGGER "TruckItemUpdate" AFTER UPDATE ON "TruckItem" BEGIN UPDATE "Items" SET "totQoh" = NEW."totQoh", "totWgt" = NEW."totWeight" WHERE "ItemId" = NEW."itemId"; END;
 INSERT INTO Control(ControlId, StartRef, NextRef, EndRef, SortStyle, OrderView, SignatureRequired, PrintLogo)
 VALUES (1, 100000, 100000, 199999, 'I', 'ITEM', 0, 0);

@@ -13,16 +13,15 @@ namespace MobileAppExercise.Tests
     {
         static string RouteFile => Path.Combine(TestDevice.DataFolder, "storage", "dex", "route.txt");
 
-        /// <summary>Marks C001 as DEX with a chain UPC for item 3, prints an invoice and answers "Dex Invoice?".</summary>
+        /// <summary>Marks C001 as DEX, prints an invoice and answers "Dex Invoice?".</summary>
         static void PrintDexInvoice(string answer)
         {
             TestDevice.StartOfDay();
             var db = new SQLiteAsyncConnection(FileAccessHelper.GetLocalFilePath("manchego.db3"));
             TestDevice.Query(async repo =>
             {
-                // As the server's data would mark C001 and give its chain a UPC for item 3.
+                // As the server's data would mark C001.
                 await db.ExecuteAsync("UPDATE Customers SET Dex = 1 WHERE CustomerCode = ?", "C001");
-                await db.ExecuteAsync("INSERT INTO ChainItems (ChainId, ItemId, ChainItem) VALUES (?, ?, ?)", 1, 3, "099999000031");
                 return repo.SetMacAddress("AC3FA4000002");
             });
             var page = LineEntryTests.NewTransaction("C001", "Invoice");

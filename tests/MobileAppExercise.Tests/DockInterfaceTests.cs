@@ -61,9 +61,9 @@ namespace MobileAppExercise.Tests
 
             Assert.IsType<InventoryPage>(TestDevice.Top);
             var lines = TestDevice.Query(repo => repo.GetAllInventoryDisplay()).OrderBy(l => l.ItemId).ToArray();
-            Assert.Equal(new[] { "R 1 4 21.5 60", "R 3 6 0 1.75" }, lines.Select(l => $"{l.Type} {l.ItemId} {l.Qty} {l.Weight} {l.Cost}"));
+            Assert.Equal(new[] { "R 1 4 21.5 3", "R 3 6 0 1.75" }, lines.Select(l => $"{l.Type} {l.ItemId} {l.Qty} {l.Weight} {l.Cost}"));
             Assert.All(lines, l => Assert.Equal(int.Parse(deliveryNumber), l.InvoiceRef));
-            Assert.Equal(60, TestDevice.Query(repo => repo.GetItemByItemIdAsync(1))[0].LastCost);
+            Assert.Equal(3, TestDevice.Query(repo => repo.GetItemByItemIdAsync(1))[0].LastCost);   // a weighed item keeps the price per pound
         }
     }
 }

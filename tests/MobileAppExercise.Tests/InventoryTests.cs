@@ -70,13 +70,14 @@ namespace MobileAppExercise.Tests
             ChooseType(page, "Receive", "555");
             Finger.Type(Entry(page, "entryItem"), "100001", complete: true);
             Finger.Type(Entry(page, "entryCaseQty"), "2");
-            Finger.Type(Entry(page, "entryPcQty"), "1", complete: true);
+            Finger.Type(Entry(page, "entryPcQty"), "1");
+            Finger.Type(Entry(page, "entryWeight"), "50", complete: true);     // a weighed item
 
             ChooseType(page, "Adjustment");
             Scan("012345678912");
             Finger.Type(Entry(page, "entryPcQty"), "3");
             Finger.Do(() => ((InventoryLineItemViewModel)page.BindingContext).SignCommand.Execute("PcQty"));
-            Finger.Do(() => ((IEntryController)Entry(page, "entryPcQty")).SendCompleted());
+            Finger.Do(() => ((IEntryController)Entry(page, "entryWeight")).SendCompleted());
 
             ChooseType(page, "Physical Count");
             Finger.Type(Entry(page, "entryItem"), "", complete: true);
@@ -179,7 +180,8 @@ namespace MobileAppExercise.Tests
             Finger.Do(() => list.TapItem(Finger.Rows<InvTrxDisplay>(list).Single(l => l.Type == "R")));
             var edit = Assert.IsType<InventoryLineItemPage>(TestDevice.Top);
             Finger.Type(Entry(edit, "entryCaseQty"), "5");
-            Finger.Type(Entry(edit, "entryPcQty"), "1", complete: true);
+            Finger.Type(Entry(edit, "entryPcQty"), "1");
+            Finger.Do(() => ((IEntryController)Entry(edit, "entryWeight")).SendCompleted());
             Assert.Null(DeviceScreen.Alert?.Message);
             Assert.Equal("R 1 5 1", Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty}").First());
             Assert.Same(review, TestDevice.Top);

@@ -202,11 +202,11 @@ namespace MobileAppExercise.Tests
             ToolbarItem(page, "Grid View");
             Assert.True(page.viewModel.GridViewVisible);
 
-            TypeInGrid(GridEntries(page, "gridEntry")[0], "3");        // 100001
+            TypeInGrid(GridEntries(page, "gridEntry")[0], "3");        // 100001, weighed: 30 lb at 5.09
             TypeInGrid(GridEntries(page, "gridCaseEntry")[2], "2");    // 200001, 12 to the case, 2.69 for C002
 
             var lines = Lines(page).OrderBy(l => l.ItemId).ToList();
-            Assert.Equal(new[] { (1, 3, 0, 0.0), (3, 0, 2, 64.56) }, lines.Select(l => (l.ItemId, l.OrdQty, l.CaseOrdQty, l.ExtPrice)));
+            Assert.Equal(new[] { (1, 3, 0, 152.7), (3, 0, 2, 64.56) }, lines.Select(l => (l.ItemId, l.OrdQty, l.CaseOrdQty, l.ExtPrice)));
         }
 
         [Fact]

@@ -45,6 +45,26 @@ namespace MobileAppExercise.Tests
         }
     
         [Fact]
+        public void An_invoice_for_Lakeside_Market_prints_with_its_chain_and_price()
+        {
+            TestDevice.StartOfDay();
+            DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            var page = LineEntryTests.NewTransaction("C002", "Invoice");
+            LineEntryTests.AddLine(page, "200001", 2);
+            var review = ReviewTests.OpenReview(page, "Review Invoice");
+
+            DeviceScreen.Run(() => ((IMenuItemController)review.ToolbarItems.Single(t => t.Text == "Print Invoice")).Activate());
+            TestDevice.Idle();
+            TestDevice.Answer("Yes");
+            Assert.Contains("Transaction print OK?", DeviceScreen.Alert?.Message);
+            TestDevice.Answer("Yes");
+
+            Assert.Contains("Lakeside Market", PrinterText());
+            Assert.Contains("2.69", PrinterText());
+            Assert.IsType<TransactionsPage>(TestDevice.Top);
+        }
+
+        [Fact]
         public void With_a_signature_required_a_draft_prints_first_then_the_signed_invoice()
         {
             TestDevice.StartOfDay();

@@ -87,17 +87,19 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
-        public void Inventory_status_prints_every_item_at_once()
+        public void Inventory_status_prints_every_item_at_once_with_the_truck_stock()
         {
             StartOfDayWithPrinter();
+            TestDevice.Query(repo => repo.UpdateTruckItem(3, 40, 20));     // as a printed invoice leaves the truck
 
             TapReport("Inventory Status");
 
             Assert.Null(DeviceScreen.Alert);
             var printed = Printed;
             Assert.Contains("INVENTORY STATUS REPORT", printed);
-            Assert.Contains("! U1 X 0 100001 ! U1 X 100 Smoked Ham ! U1 X 450 2", printed);
-            Assert.Contains("! U1 X 0 200001 ! U1 X 100 Swiss Cheese 8oz ! U1 X 450 12", printed);
+            Assert.Contains("! U1 X 0 100001 ! U1 X 100 Smoked Ham ! U1 X 450 2 ! U1 X 550 10 ! U1 X 650 20 ! U1 X 750 200", printed);
+            Assert.Contains("! U1 X 0 100002 ! U1 X 100 Roast Turkey Breast ! U1 X 450 2 ! U1 X 550 8 ! U1 X 650 16 ! U1 X 750 128", printed);
+            Assert.Contains("! U1 X 0 200001 ! U1 X 100 Swiss Cheese 8oz ! U1 X 450 12 ! U1 X 550 0.5 ! U1 X 650 40 ! U1 X 750 20", printed);
             Assert.Contains("Total Items: ! U1 SETSP 1 ! U1 X 600 3", printed);
         }
     }

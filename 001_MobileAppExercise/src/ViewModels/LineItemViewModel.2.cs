@@ -487,7 +487,8 @@ namespace MobileAppExercise.ViewModels
             var existing = Task.Run(async () => await App.ItemRepo.GetSlsLinBySlsLinByItem(SlshdrId, item.ItemId)).Result.FirstOrDefault();
             SetGrossPrice(item.ItemCode);
             SetCentsOff(item.ItemCode);
-            double extPrice = (GrossPrice - CentsOff) * ((cases * full.CaseCnt) + pcs);
+            int pieces = (cases * full.CaseCnt) + pcs;
+            double extPrice = (GrossPrice - CentsOff) * (full.Catch == "E" ? pieces : full.StdWgt * pieces);
             if (existing == null)
             {
                 var lines = Task.Run(async () => await App.ItemRepo.GetSlsLinAsync(SlshdrId)).Result;

@@ -1082,16 +1082,16 @@ namespace MobileAppExercise
                             List<SlsHdrDisplay> slshdr = slshdrGet;
                             var slsLinGet = await App.ItemRepo.GetSlsLinAsync(slshdrId);
                             List<SlsLin> slsLinItems = slsLinGet;
-                            foreach (var sli in slsLinItems)
-                            {
-                                var truckItemGet = await App.ItemRepo.GetTruckItemData(sli.ItemId);
-                                var truckItem = truckItemGet;
-                                var gwItemUnits = sli.CasePickQty * sli.CaseCnt + sli.PickQty;
-                                double gwGrossWeight = sli.GrossWgt - sli.Tare;
-                                await UpdateInventory(controlData, truckItem, sli.ItemId, sli.ItemCode, gwItemUnits, gwGrossWeight, false);
-                            }
                             if (slshdr[0].PrtFlag != "Y")
                             {
+                                foreach (var sli in slsLinItems)
+                                {
+                                    var truckItemGet = await App.ItemRepo.GetTruckItemData(sli.ItemId);
+                                    var truckItem = truckItemGet;
+                                    var gwItemUnits = sli.CasePickQty * sli.CaseCnt + sli.PickQty;
+                                    double gwGrossWeight = sli.GrossWgt - sli.Tare;
+                                    await UpdateInventory(controlData, truckItem, sli.ItemId, sli.ItemCode, gwItemUnits, gwGrossWeight, false);
+                                }
                                 await App.ItemRepo.UpdateCustomerBalance(extPriceTotal - discountAmount + ((double)suchAmt.Value), slshdr[0].CustomerId, slshdr[0].Type, false);
                             }
 
@@ -1138,16 +1138,16 @@ namespace MobileAppExercise
                 List<SlsHdrDisplay> slshdr = slshdrGet;
                 var slsLinGet = await App.ItemRepo.GetSlsLinAsync(slshdrId);
                 List<SlsLin> slsLinItems = slsLinGet;
-                foreach (var sli in slsLinItems)
-                {
-                    var truckItemGet = await App.ItemRepo.GetTruckItemData(sli.ItemId);
-                    var truckItem = truckItemGet;
-                    var gwItemUnits = sli.CasePickQty * sli.CaseCnt + sli.PickQty;
-                    double gwGrossWeight = sli.GrossWgt - sli.Tare;
-                    await UpdateInventory(controlData, truckItem, sli.ItemId, sli.ItemCode, gwItemUnits, gwGrossWeight, false);
-                }
                 if (slshdr[0].PrtFlag != "Y")
                 {
+                    foreach (var sli in slsLinItems)
+                    {
+                        var truckItemGet = await App.ItemRepo.GetTruckItemData(sli.ItemId);
+                        var truckItem = truckItemGet;
+                        var gwItemUnits = sli.CasePickQty * sli.CaseCnt + sli.PickQty;
+                        double gwGrossWeight = sli.GrossWgt - sli.Tare;
+                        await UpdateInventory(controlData, truckItem, sli.ItemId, sli.ItemCode, gwItemUnits, gwGrossWeight, false);
+                    }
                     await App.ItemRepo.UpdateCustomerBalance(extPriceTotal - discountAmount + ((double)suchAmt.Value), slshdr[0].CustomerId, slshdr[0].Type, false);
                 }
 

@@ -1163,18 +1163,18 @@ namespace MobileAppExercise
                             var slsHdr2 = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
                             var slsLinData2 = await App.ItemRepo.GetSlsLinAsync(slshdrId);
 
-                            foreach (var lin in slsLinData2)
-                            {
-                                var truckData = await App.ItemRepo.GetTruckItemData(lin.ItemId);
-
-                                int totQty = lin.CasePickQty * lin.CaseCnt + lin.PickQty;
-                                double tareGrs = lin.GrossWgt - lin.Tare;
-
-                                await UpdateInventory(print, truckData, lin.ItemId, lin.ItemCode, totQty, tareGrs, false);
-                            }
-
                             if (slsHdr2[0].PrtFlag != "Y")
                             {
+                                foreach (var lin in slsLinData2)
+                                {
+                                    var truckData = await App.ItemRepo.GetTruckItemData(lin.ItemId);
+
+                                    int totQty = lin.CasePickQty * lin.CaseCnt + lin.PickQty;
+                                    double tareGrs = lin.GrossWgt - lin.Tare;
+
+                                    await UpdateInventory(print, truckData, lin.ItemId, lin.ItemCode, totQty, tareGrs, false);
+                                }
+
                                 await App.ItemRepo.UpdateCustomerBalance(subTot - dscnt + surchage.Value, slsHdr2[0].CustomerId, slsHdr2[0].Type, false);
                             }
 
@@ -1223,18 +1223,18 @@ namespace MobileAppExercise
                 var slsHdr2 = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
                 var slsLinData2 = await App.ItemRepo.GetSlsLinAsync(slshdrId);
 
-                foreach (var lin in slsLinData2)
-                {
-                    var truckData = await App.ItemRepo.GetTruckItemData(lin.ItemId);
-
-                    int totQty = lin.CasePickQty * lin.CaseCnt + lin.PickQty;
-                    double tareGrs = lin.GrossWgt - lin.Tare;
-
-                    await UpdateInventory(print, truckData, lin.ItemId, lin.ItemCode, totQty, tareGrs, false);
-                }
-
                 if (slsHdr2[0].PrtFlag != "Y")
                 {
+                    foreach (var lin in slsLinData2)
+                    {
+                        var truckData = await App.ItemRepo.GetTruckItemData(lin.ItemId);
+
+                        int totQty = lin.CasePickQty * lin.CaseCnt + lin.PickQty;
+                        double tareGrs = lin.GrossWgt - lin.Tare;
+
+                        await UpdateInventory(print, truckData, lin.ItemId, lin.ItemCode, totQty, tareGrs, false);
+                    }
+
                     await App.ItemRepo.UpdateCustomerBalance(subTot - dscnt + surchage.Value, slsHdr2[0].CustomerId, slsHdr2[0].Type, false);
                 }
 

@@ -14,7 +14,7 @@ namespace MobileAppExercise.Tests
         static string RouteFile => Path.Combine(TestDevice.DataFolder, "storage", "dex", "route.txt");
 
         /// <summary>Marks C001 as DEX, prints an invoice and answers "Dex Invoice?".</summary>
-        static void PrintDexInvoice(string answer)
+        static void PrintDexInvoice(string answer, bool cases = false)
         {
             TestDevice.StartOfDay();
             var db = new SQLiteAsyncConnection(FileAccessHelper.GetLocalFilePath("manchego.db3"));
@@ -25,7 +25,10 @@ namespace MobileAppExercise.Tests
                 return repo.SetMacAddress("AC3FA4000002");
             });
             var page = LineEntryTests.NewTransaction("C001", "Invoice");
-            LineEntryTests.AddLine(page, "200001", 2);
+            if (cases)
+                LineEntryTests.AddLine(page, "200001", 2, "entryCaseQty");
+            else
+                LineEntryTests.AddLine(page, "200001", 2);
             var review = ReviewTests.OpenReview(page, "Review Invoice");
 
             DeviceScreen.Run(() => ((IMenuItemController)review.ToolbarItems.Single(t => t.Text == "Print Invoice")).Activate());
@@ -46,6 +49,14 @@ namespace MobileAppExercise.Tests
             Assert.Contains("CUST_NUMBER C001\r\n", route);
             Assert.Contains("CUST_NAME \"Corner Deli\"", route);
             Assert.Contains("PRODUCT 200001\r\nUPC 099999000031", route);
+        }
+
+        [Fact]
+        public void A_line_entered_in_cases_reaches_the_DEX_app_by_the_case()
+        {
+            PrintDexInvoice("Yes", cases: true);
+
+            Assert.Contains("UPC 099999000031 099999000031 12\r\nDESC \"Swiss Cheese 8oz\"\r\nQUANT 2\r\nPRICE 35.88\r\nPACKTYPE CA", File.ReadAllText(RouteFile));
         }
 
         [Fact]

@@ -39,8 +39,8 @@ namespace MobileAppExercise.Tests
             return Assert.IsType<LineItemPage>(TestDevice.Top);
         }
 
-        /// <summary>Types an item code key by key, taps its row in the list and enters pieces.</summary>
-        internal static void AddLine(LineItemPage page, string itemCode, int pieces)
+        /// <summary>Types an item code key by key, taps its row in the list and enters pieces (or cases, by that entry).</summary>
+        internal static void AddLine(LineItemPage page, string itemCode, int pieces, string entry = "entryPcQty")
         {
             for (int i = 1; i <= itemCode.Length; i++)
                 DeviceScreen.Run(() => page.FindByName<Entry>("entryItem").Text = itemCode.Substring(0, i));
@@ -53,7 +53,7 @@ namespace MobileAppExercise.Tests
             TestDevice.Idle();
             DeviceScreen.Run(() =>
             {
-                var pc = page.FindByName<Entry>("entryPcQty");
+                var pc = page.FindByName<Entry>(entry);
                 pc.Text = pieces.ToString();
                 ((IEntryController)pc).SendCompleted();
             });
@@ -210,7 +210,7 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
-        public void A_category_shows_the_customers_par_items_of_it_and_enter_on_its_last_row_moves_to_the_next_category()
+        public void A_category_narrows_the_grid_to_its_items_with_the_customers_pars_and_enter_on_its_last_row_moves_to_the_next_category()
         {
             TestDevice.StartOfDay();
             var page = NewTransaction("C001", "Order");
@@ -227,7 +227,7 @@ namespace MobileAppExercise.Tests
 
             TypeInGrid(GridEntries(page, "gridEntry").Single(), "4");
             Assert.Equal(4, Assert.Single(Lines(page)).OrdQty);
-            Assert.Equal(new[] { ("100001", 4) }, page.viewModel.DisplayItems.Select(i => (i.ItemCode, i.Par)));
+            Assert.Equal(new[] { ("100001", 4), ("100002", 0) }, page.viewModel.DisplayItems.Select(i => (i.ItemCode, i.Par)));
         }
     }
 }

@@ -171,6 +171,44 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
+        public void Truck_stock_is_taken_once_when_an_invoice_first_prints_and_void_gives_it_back()
+        {
+            TestDevice.StartOfDay();
+            ConnectPrinter();
+            int Stock() => TestDevice.Query(repo => repo.GetTruckItemData(3))[0].totQoh;
+            var page = LineEntryTests.NewTransaction("C003", "Invoice");      // two copies print
+            LineEntryTests.AddLine(page, "200001", 15);
+            var refNo = page.viewModel.Transaction[0].RefNo;
+            Assert.Equal(48, Stock());
+
+            Toolbar(ReviewTests.OpenReview(page, "Review Invoice"), "Print Invoice");
+            while (Xamarin.Forms.Platform.Android.DeviceScreen.Alert != null)
+                TestDevice.Answer("Yes");
+            Assert.Equal(33, Stock());
+            Tap(TapRow(refNo), "Print");
+            while (Xamarin.Forms.Platform.Android.DeviceScreen.Alert != null)
+                TestDevice.Answer("Yes");
+            Assert.Equal(33, Stock());
+
+            Tap(TapRow(refNo), "Void");
+            TestDevice.Answer("OK");
+            Assert.Equal(48, Stock());
+        }
+
+        [Fact]
+        public void A_line_picked_from_the_item_list_keeps_the_ordered_price_and_cents_off()
+        {
+            TestDevice.StartOfDay();
+            Tap(TapRow("90001"), "Pick/Verify");
+            var picking = Assert.IsType<LineItemPage>(TestDevice.Top);
+
+            LineEntryTests.AddLine(picking, "200001", 5);      // ordered at 2.79 less 0.10; Corner Deli's price is now 2.99
+
+            var line = TestDevice.Query(repo => repo.GetSlsLinAsync(picking.viewModel.SlshdrId)).Single(l => l.ItemId == 3);
+            Assert.Equal((5, 2.79, 0.10, "Y"), (line.PickQty, line.GrossPrice, line.CentsOff, line.PickFlag));
+        }
+
+        [Fact]
         public void A_printed_invoice_can_be_viewed_and_only_its_PO_and_comments_edited()
         {
             TestDevice.StartOfDay();

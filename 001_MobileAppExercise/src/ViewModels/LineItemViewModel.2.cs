@@ -272,6 +272,10 @@ namespace MobileAppExercise.ViewModels
                     editingSlslinId = line.SlsLinId;
                     CsQty = line.CaseOrdQty;
                     PcQty = line.OrdQty;
+                    GrossPrice = line.GrossPrice;
+                    GrossPriceDisplay = line.GrossPrice.ToString("0.00");
+                    CentsOff = line.CentsOff;
+                    CentsOffDisplay = line.CentsOff.ToString("0.00");
                 }
             }
         }
@@ -387,7 +391,7 @@ namespace MobileAppExercise.ViewModels
             {
                 var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId);
                 int lineNum = lines.Count == 0 ? 1 : lines.Max(l => l.LineNum) + 1;
-                App.ItemRepo.InsertSlsLin(SlshdrId, item.ItemId, LastCost, GrossPrice, extPrice, CentsOff, CsQty, PcQty, Weight, tare, LineType, TransactionType, lineNum, item.Catch, unitType, Discount);
+                App.ItemRepo.InsertSlsLin(SlshdrId, item.ItemId, LastCost, GrossPrice, extPrice, CentsOff, CsQty, PcQty, Weight, tare, LineType, TransactionType, lineNum, CsQty > 0 ? "C" : "E", unitType, Discount);
                 slslinId = (await App.ItemRepo.GetLastSlsLin())[0].SlsLinId;
                 if (reasonId > 0)
                     App.ItemRepo.UpdateSlsLin(TransactionType, slslinId, extPrice, CentsOff, CsQty, PcQty, Weight, GrossPrice, tare, reasonId, Discount);
@@ -400,17 +404,6 @@ namespace MobileAppExercise.ViewModels
                     App.ItemRepo.UpdateSlsLin(TransactionType, slslinId, extPrice, CentsOff, CsQty, PcQty, Weight, GrossPrice, tare, reasonId, Discount);
                 if (Picking)
                     await App.ItemRepo.PickItem(slslinId);
-            }
-
-            if (TransactionType != "O")
-            {
-                var truck = (await App.ItemRepo.GetTruckItemData(item.ItemId)).FirstOrDefault();
-                if (truck != null)
-                {
-                    int pieces = (CsQty * item.CaseCnt) + PcQty;
-                    int sign = LineType ? 1 : -1;
-                    await App.ItemRepo.UpdateTruckItem(item.ItemId, truck.totQoh + (sign * pieces), truck.totWeight + (sign * Weight));
-                }
             }
 
             await App.ItemRepo.SlsHdrRecalc(SlshdrId);
@@ -466,7 +459,7 @@ namespace MobileAppExercise.ViewModels
 
         public async Task ItemCategoryChanged(int itemCatId)
         {
-            DisplayItems = await App.ItemRepo.GetItemDisplayByCategoryWithPars(itemCatId, customer.CustomerId);
+            DisplayItems = (await App.ItemRepo.GetItemsWithPars(customer.CustomerId)).Where(i => i.ItemCatId == itemCatId).ToList();
             lineItemPage?.AdjustGridHeight();
         }
 
@@ -493,7 +486,7 @@ namespace MobileAppExercise.ViewModels
             {
                 var lines = Task.Run(async () => await App.ItemRepo.GetSlsLinAsync(SlshdrId)).Result;
                 int lineNum = lines.Count == 0 ? 1 : lines.Max(l => l.LineNum) + 1;
-                App.ItemRepo.InsertSlsLin(SlshdrId, item.ItemId, full.LastCost, GrossPrice, extPrice, CentsOff, cases, pcs, full.StdWgt * ((cases * full.CaseCnt) + pcs), 0, false, TransactionType, lineNum, full.Catch, full.Catch == "E" ? "E" : "W", Discount);
+                App.ItemRepo.InsertSlsLin(SlshdrId, item.ItemId, full.LastCost, GrossPrice, extPrice, CentsOff, cases, pcs, full.StdWgt * ((cases * full.CaseCnt) + pcs), 0, false, TransactionType, lineNum, cases > 0 ? "C" : "E", full.Catch == "E" ? "E" : "W", Discount);
             }
             else
             {

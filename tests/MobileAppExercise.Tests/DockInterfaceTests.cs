@@ -41,7 +41,8 @@ namespace MobileAppExercise.Tests
         {
             var deliveryNumber = new Random().Next(100000, 999999).ToString();
             // The file is named after the customer code (DEMO) padded with x to six characters.
-            File.WriteAllText("/downloads/DEMOxx" + deliveryNumber,
+            var file = "/downloads/DEMOxx" + deliveryNumber;
+            File.WriteAllText(file,
                 "Delivery " + deliveryNumber + "\n" +
                 "ITEM,QTY,UM,CW,NW,WD,BW,PRICE,PUM,PACK\n" +
                 "100001,2,CS,Y,20,0,21.5,3.00,LB,1\n" +
@@ -58,6 +59,7 @@ namespace MobileAppExercise.Tests
             var popup = Assert.IsType<DeliveryNumberPopup>(TestDevice.Top);
             Finger.Type(DeviceScreen.Run(() => popup.FindByName<Entry>("entryDeliveryNum")), deliveryNumber);
             Finger.Click(popup, "OK");
+            File.Delete(file);
 
             Assert.IsType<InventoryPage>(TestDevice.Top);
             var lines = TestDevice.Query(repo => repo.GetAllInventoryDisplay()).OrderBy(l => l.ItemId).ToArray();

@@ -27,7 +27,7 @@ namespace MobileAppExercise.Tests
 
         static SlsHdr Header(string refNo) => TestDevice.Query(async repo => (await repo.GetSlsHdrById((await repo.GetSlsHdrId(refNo))[0].SlsHdrId))[0]);
 
-        static SyncViewModel OpenSync()
+        internal static SyncViewModel OpenSync()
         {
             Finger.Navigate("//sync");
             var sync = (SyncViewModel)Assert.IsType<Sync>(TestDevice.Top).BindingContext;
@@ -65,6 +65,36 @@ namespace MobileAppExercise.Tests
             Assert.Empty(TestDevice.Query(repo => repo.GetAllInventory()));
             Assert.Equal("End of Day", TestDevice.Query(repo => repo.GetControlData())[0].LastSyncOperation);
             Assert.Equal("", DeviceScreen.Run(() => sync.page.FindByName<Label>("lblStatus").Text));
+        }
+
+        /// <summary>End of Day from the Sync page, its count confirmed as it stands.</summary>
+        internal static SyncViewModel EndOfDay()
+        {
+            var sync = OpenSync();
+            DeviceScreen.Run(() => sync.EndDayCommand.Execute(null));
+            TestDevice.Idle();
+            Finger.Click(Assert.IsType<EndOfDayPopup>(TestDevice.Top), "OK");
+            Finger.Answer("End of Day complete.", "OK");
+            return sync;
+        }
+
+        [Fact]
+        public void The_cash_expected_at_a_second_end_of_day_is_only_what_was_taken_since_the_first()
+        {
+            TestDevice.StartOfDay();
+            TheDaysWork();
+            EndOfDay();
+            TestDevice.Query(async repo =>
+            {
+                await repo.InsertSlsHdrAsync(new SlsHdr { RefNo = "100002", Type = "P", CustomerId = 3, PrtFlag = "Y", ShipDate = DateTime.Today.ToString("yyyy-MM-dd") });
+                return await repo.InsertSlsPay(new SlsPay((await repo.GetSlsHdrId("100002"))[0].SlsHdrId, 1, "K", 25, "1001", 0, "$25.00"));
+            });
+
+            var sync = OpenSync();
+            DeviceScreen.Run(() => sync.EndDayCommand.Execute(null));
+            TestDevice.Idle();
+
+            Assert.Equal((25, 25), (sync.Expected, sync.Checks));
         }
 
         [Fact]

@@ -90,15 +90,16 @@ namespace MobileAppExercise.Tests
 
             var lines = Lines();
             Assert.Equal(new[] { "R 1 2 1", "A 2 0 -3", "P 3 4 0" }, lines.Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty}"));
-            Assert.Equal(555, lines[0].InvoiceRef);
+            Assert.Equal(new[] { 555, 0, 0 }, lines.Select(l => l.InvoiceRef));     // only the receive has the delivery number
             Assert.Equal(3.1, lines[0].Cost);
             Assert.All(lines, l => Assert.Equal(0, l.Posted));
         }
 
         [Fact]
-        public void Transfer_out_and_in_lines_are_entered_by_item_code_and_scan()
+        public void Transfer_out_and_in_lines_entered_by_item_code_and_scan_post_to_the_truck_and_are_uploaded_signed()
         {
             TestDevice.StartOfDay();
+            TestDevice.Query(async repo => repo.SetMacAddress(Finger.Printer));
             var page = Assert.IsType<InventoryTransferPage>(OpenFromLanding("Transfers"));
 
             ChooseType(page, "Transfer Out");
@@ -111,7 +112,14 @@ namespace MobileAppExercise.Tests
             Finger.Type(Entry(page, "entryCaseQty"), "1");
             Finger.Do(() => ((IEntryController)Entry(page, "entryWeight")).SendCompleted());
 
-            Assert.Equal(new[] { "O 2 0 2 16", "I 3 1 0 0" }, Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty} {l.Weight}"));
+            Assert.Equal(new[] { "O 2 0 -2 -16", "I 3 1 0 0" }, Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty} {l.Weight}"));
+
+            Finger.Click(Assert.IsType<InvPrintSequencePopup>(OpenFromLanding("Post")), "OK");
+            Finger.Answer("Post inventory transactions?", "Yes");
+            Finger.Answer("Your transaction(s) have been posted.", "OK");
+            Assert.Equal((16 - 2, 48 + 12), (Qoh(2), Qoh(3)));
+            EndOfDayTests.EndOfDay();
+            Assert.Contains("\"Type\": \"O\",\r\n  \"ItemId\": 2,\r\n  \"Qty\": -2,", Finger.Uploads("inventoryTrx").Last());
         }
 
         [Fact]
@@ -132,7 +140,7 @@ namespace MobileAppExercise.Tests
             Finger.Type(Entry(page, "entryPcQty"), "2");
             Finger.Type(Entry(page, "entryWeight"), "16", complete: true);
 
-            Assert.Equal("O 2 0 2 16", Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty} {l.Weight}").Single());
+            Assert.Equal("O 2 0 -2 -16", Lines().Select(l => $"{l.Type} {l.ItemId} {l.CaseQty} {l.Qty} {l.Weight}").Single());
         }
 
         [Fact]

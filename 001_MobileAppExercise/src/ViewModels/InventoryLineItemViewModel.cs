@@ -95,9 +95,10 @@ namespace MobileAppExercise.ViewModels
             SelectedTransactionType = TypeName(type);
             TransactionTypeEnabled = false;
             SelectItem = editingItem;
-            CsQty = invItem.CaseQty;
-            PcQty = invItem.Qty;
-            Weight = invItem.Weight;
+            int sign = type == "O" ? -1 : 1;
+            CsQty = sign * invItem.CaseQty;
+            PcQty = sign * invItem.Qty;
+            Weight = sign * invItem.Weight;
             Cost = invItem.Cost;
         }
 
@@ -207,11 +208,13 @@ namespace MobileAppExercise.ViewModels
             if (control.Count > 0)
                 invTrx.TruckRteWhseId = control[0].TruckRteWhseId;
             invTrx.Type = TypeCode(SelectedTransactionType);
-            invTrx.CaseQty = CsQty;
-            invTrx.Qty = PcQty;
-            invTrx.Weight = Weight;
+            // A transfer out leaves the truck: it is kept negative, as posting adds each line.
+            int sign = invTrx.Type == "O" ? -1 : 1;
+            invTrx.CaseQty = sign * CsQty;
+            invTrx.Qty = sign * PcQty;
+            invTrx.Weight = sign * Weight;
             invTrx.Cost = Cost;
-            invTrx.InvoiceRef = invoiceRef;
+            invTrx.InvoiceRef = invTrx.Type == "R" ? invoiceRef : 0;
 
             if (editing)
                 await App.ItemRepo.UpdateInventoryTransactionAsync(invTrx);

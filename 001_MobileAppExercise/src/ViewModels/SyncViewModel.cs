@@ -270,12 +270,12 @@ namespace MobileAppExercise.ViewModels
             Expense = null;
 
             double checks = 0;
-            foreach (Check payment in await App.ItemRepo.GetAllCheckPayments())
+            foreach (Check payment in await App.ItemRepo.GetCheckPaymentsByShipDate(FirstShipDate, LastShipDate))
             {
                 checks += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
             }
             double cash = 0;
-            foreach (Check payment in await App.ItemRepo.GetAllCashPayments())
+            foreach (Check payment in await App.ItemRepo.GetCashPaymentsByShipDate(FirstShipDate, LastShipDate))
             {
                 cash += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
             }
@@ -349,14 +349,15 @@ namespace MobileAppExercise.ViewModels
             }
         }
 
+        // End of Day takes every transaction not yet locked by an earlier end of day.
+        static readonly string FirstShipDate = DateTime.MinValue.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+        static readonly string LastShipDate = DateTime.MaxValue.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+
         public async Task<bool> SendTransactions()
         {
             Status = "Sending transactions...";
             var sent = true;
-            // Every transaction not yet locked by an earlier end of day.
-            var startDate = DateTime.MinValue.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            var endDate = DateTime.MaxValue.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            List<SlsHdrDisplay> transactions = await App.ItemRepo.GetTransactionsByShipDate(startDate, endDate);
+            List<SlsHdrDisplay> transactions = await App.ItemRepo.GetTransactionsByShipDate(FirstShipDate, LastShipDate);
             foreach (var transaction in transactions)
             {
                 transaction.Lines = await App.ItemRepo.GetSlsLinAsyncInvoices(transaction.SlsHdrId);
@@ -391,7 +392,7 @@ namespace MobileAppExercise.ViewModels
                     }
                     else
                     {
-                        await App.ItemRepo.LockTransactions(startDate, endDate);
+                        await App.ItemRepo.LockTransactions(FirstShipDate, LastShipDate);
                         Log.Information("Sent {Transactions} to PC", body);
                     }
                 }

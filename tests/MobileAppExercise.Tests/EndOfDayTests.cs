@@ -27,7 +27,7 @@ namespace MobileAppExercise.Tests
 
         static SlsHdr Header(string refNo) => TestDevice.Query(async repo => (await repo.GetSlsHdrById((await repo.GetSlsHdrId(refNo))[0].SlsHdrId))[0]);
 
-        internal static SyncViewModel OpenSync()
+        static SyncViewModel OpenSync()
         {
             Finger.Navigate("//sync");
             var sync = (SyncViewModel)Assert.IsType<Sync>(TestDevice.Top).BindingContext;
@@ -67,12 +67,19 @@ namespace MobileAppExercise.Tests
             Assert.Equal("", DeviceScreen.Run(() => sync.page.FindByName<Label>("lblStatus").Text));
         }
 
-        /// <summary>End of Day from the Sync page, its count confirmed as it stands.</summary>
-        internal static SyncViewModel EndOfDay()
+        /// <summary>Taps End of Day on the Sync page, which opens the cash count.</summary>
+        static SyncViewModel OpenEndOfDay()
         {
             var sync = OpenSync();
             DeviceScreen.Run(() => sync.EndDayCommand.Execute(null));
             TestDevice.Idle();
+            return sync;
+        }
+
+        /// <summary>End of Day from the Sync page, its count confirmed as it stands.</summary>
+        internal static SyncViewModel EndOfDay()
+        {
+            var sync = OpenEndOfDay();
             Finger.Click(Assert.IsType<EndOfDayPopup>(TestDevice.Top), "OK");
             Finger.Answer("End of Day complete.", "OK");
             return sync;
@@ -90,9 +97,7 @@ namespace MobileAppExercise.Tests
                 return await repo.InsertSlsPay(new SlsPay((await repo.GetSlsHdrId("100002"))[0].SlsHdrId, 1, "K", 25, "1001", 0, "$25.00"));
             });
 
-            var sync = OpenSync();
-            DeviceScreen.Run(() => sync.EndDayCommand.Execute(null));
-            TestDevice.Idle();
+            var sync = OpenEndOfDay();
 
             Assert.Equal((25, 25), (sync.Expected, sync.Checks));
         }

@@ -51,10 +51,7 @@ namespace MobileAppExercise.Tests
             DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
             var page = LineEntryTests.NewTransaction("C002", "Invoice");
             LineEntryTests.AddLine(page, "200001", 2);
-            var review = ReviewTests.OpenReview(page, "Review Invoice");
-
-            DeviceScreen.Run(() => ((IMenuItemController)review.ToolbarItems.Single(t => t.Text == "Print Invoice")).Activate());
-            TestDevice.Idle();
+            Finger.Toolbar(ReviewTests.OpenReview(page, "Review Invoice"), "Print Invoice");
             TestDevice.Answer("Yes");
             Assert.Contains("Transaction print OK?", DeviceScreen.Alert?.Message);
             TestDevice.Answer("Yes");

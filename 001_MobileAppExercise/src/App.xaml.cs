@@ -90,6 +90,7 @@ namespace MobileAppExercise
                 manchego.CopyTo(create);
                 create.Close();
             }
+            manchego.Dispose();
 
             string currentAppVersion = DependencyService.Get<INativePages>().GetCurrentAndroidVersion();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xamarin.Essentials;
 using SQLite;
 using MobileAppExercise.Models;
@@ -483,7 +484,7 @@ namespace MobileAppExercise
 
         public int TestInsert(int customerId, string customerCode, int itemId, string itemCode, double netPrice)
         {
-            string commandText = "INSERT INTO ItemPricing (CustomerId, CustomerCode, ItemId, ItemCode, NetPrice) VALUES(" + customerId.ToString() + ", ?, " + itemId.ToString() + ", ?, " + netPrice.ToString() + ")";
+            string commandText = "INSERT INTO ItemPricing (CustomerId, CustomerCode, ItemId, ItemCode, NetPrice) VALUES(" + customerId.ToString() + ", ?, " + itemId.ToString() + ", ?, " + netPrice.ToString(CultureInfo.InvariantCulture) + ")";
             var command = connection.CreateCommand(commandText, customerCode, itemCode);
             return command.ExecuteNonQuery();
 
@@ -1292,6 +1293,10 @@ namespace MobileAppExercise
             string queryString;
             var items = await GetItemCustomerByIdAsync(transaction[0].CustomerId);
             var surcharges = await GetSurchargeById(items[0].surchargeId);
+            if (surcharges.Count == 0)
+            {
+                return 0;
+            }
             double trxBalance = transaction[0].TrxBalance;
             if (surcharges[0].surchargePct > 0)
             {
@@ -1822,22 +1827,22 @@ namespace MobileAppExercise
             {
                 if (type == "I")
                 {
-                    commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                    commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
                 }
                 else
                 {
-                    commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                    commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
                 }
             }
             else
             {
                 if (type == "I")
                 {
-                    commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                    commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
                 }
                 else
                 {
-                    commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                    commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
                 }
             }
 
@@ -1870,22 +1875,22 @@ namespace MobileAppExercise
             {
                 if (type == "I")
                 {
-                    commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                    commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
                 }
                 else
                 {
-                    commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                    commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
                 }
             }
             else
             {
                 if (type == "I")
                 {
-                    commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                    commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
                 }
                 else
                 {
-                    commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                    commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
                 }
             }
 
@@ -1913,11 +1918,11 @@ namespace MobileAppExercise
 
             if (type == "I")
             {
-                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
             }
             else
             {
-                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CaseOrdQty, OrdQty, EstWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
             }
 
             var command = connection.CreateCommand(commandText, unit ?? "", unitType ?? "");
@@ -1946,11 +1951,11 @@ namespace MobileAppExercise
 
             if (slshdr[0].Source == "PC")
             {
-                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, PickFlag, Cost, GrossPrice, ExtPrice, CentsOff, OrdQty, CaseOrdQty, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", ?, " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + ordQty.ToString() + ", " + caseOrdQty.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, PickFlag, Cost, GrossPrice, ExtPrice, CentsOff, OrdQty, CaseOrdQty, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", ?, " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + ordQty.ToString() + ", " + caseOrdQty.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
             }
             else
             {
-                commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, PickFlag, Cost, GrossPrice, ExtPrice, CentsOff, OrdQty, CaseOrdQty, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", ?, " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + ordQty.ToString() + ", " + caseOrdQty.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, PickFlag, Cost, GrossPrice, ExtPrice, CentsOff, OrdQty, CaseOrdQty, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", ?, " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + ordQty.ToString() + ", " + caseOrdQty.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
             }
 
             var command = connection.CreateCommand(commandText, pickFlag ?? "", unit ?? "", unitType ?? "");
@@ -1980,11 +1985,11 @@ namespace MobileAppExercise
 
             if (slshdr[0].Source == "PC")
             {
-                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, ReasonId, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + extPrice.ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + reasonId.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, ReasonId, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + extPrice.ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + reasonId.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
             }
             else
             {
-                commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, ReasonId, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString() + ", " + grossPrice.ToString() + ", " + extPrice.ToString() + ", " + centsOff.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + reasonId.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
+                commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, Cost, GrossPrice, ExtPrice, CentsOff, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, ReasonId, LineNum, Discount, Unit, UnitType) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + extPrice.ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + reasonId.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?)";
             }
 
             var command = connection.CreateCommand(commandText, unit ?? "", unitType ?? "");
@@ -2013,11 +2018,11 @@ namespace MobileAppExercise
 
             if (slshdr[0].Source == "PC")
             {
-                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, PickFlag, Cost, GrossPrice, ExtPrice, CentsOff, OrdQty, CaseOrdQty, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType, PromoPrcFlag, PromoShowCents) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", ?, " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + ordQty.ToString() + ", " + caseOrdQty.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?, ?, ?)";
+                commandText = "INSERT INTO SlsLin (SlsHdrId, originalSlsHdrId, ItemId, PickFlag, Cost, GrossPrice, ExtPrice, CentsOff, OrdQty, CaseOrdQty, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType, PromoPrcFlag, PromoShowCents) VALUES(" + slshdrId.ToString() + ", " + slshdr[0].originalSlsHdrId.ToString() + ", " + itemId.ToString() + ", ?, " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + ordQty.ToString() + ", " + caseOrdQty.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?, ?, ?)";
             }
             else
             {
-                commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, PickFlag, Cost, GrossPrice, ExtPrice, CentsOff, OrdQty, CaseOrdQty, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType, PromoPrcFlag, PromoShowCents) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", ?, " + cost.ToString() + ", " + grossPrice.ToString() + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString() + ", " + centsOff.ToString() + ", " + ordQty.ToString() + ", " + caseOrdQty.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString() + ", " + tare.ToString() + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?, ?, ?)";
+                commandText = "INSERT INTO SlsLin (SlsHdrId, ItemId, PickFlag, Cost, GrossPrice, ExtPrice, CentsOff, OrdQty, CaseOrdQty, CasePickQty, PickQty, GrossWgt, Tare, CaseCnt, LineType, LineNum, Discount, Unit, UnitType, PromoPrcFlag, PromoShowCents) VALUES(" + slshdrId.ToString() + ", " + itemId.ToString() + ", ?, " + cost.ToString(CultureInfo.InvariantCulture) + ", " + grossPrice.ToString(CultureInfo.InvariantCulture) + ", " + Math.Round(extPrice, 2, MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture) + ", " + centsOff.ToString(CultureInfo.InvariantCulture) + ", " + ordQty.ToString() + ", " + caseOrdQty.ToString() + ", " + casePickQty.ToString() + ", " + pickQty.ToString() + ", " + weight.ToString(CultureInfo.InvariantCulture) + ", " + tare.ToString(CultureInfo.InvariantCulture) + ", " + caseCnt.ToString() + ", " + lineType.ToString() + ", " + lineNum.ToString() + ", " + lineDiscount.ToString() + ", ?, ?, ?, ?)";
             }
 
             var command = connection.CreateCommand(commandText, pickFlag ?? "", unit ?? "", unitType ?? "", promoPrcFlag ?? "", promoShowCents ?? "");
@@ -2032,7 +2037,7 @@ namespace MobileAppExercise
             {
                 lineDiscount = 1;
             }
-            queryString = "UPDATE SlsLin SET ExtPrice = '" + extPrice.ToString() + "', CentsOff = '" + centsOff.ToString() + "', CaseOrdQty = '" + caseOrdQty.ToString() + "', OrdQty = '" + pickQty.ToString() + "', EstWgt = '" + weight.ToString() + "', GrossPrice = '" + grossPrice.ToString() + "', Tare = '" + tare.ToString() + "', Discount = '" + lineDiscount.ToString() + "' WHERE SlsLinId = '" + slslinId.ToString() + "'";
+            queryString = "UPDATE SlsLin SET ExtPrice = '" + extPrice.ToString(CultureInfo.InvariantCulture) + "', CentsOff = '" + centsOff.ToString(CultureInfo.InvariantCulture) + "', CaseOrdQty = '" + caseOrdQty.ToString() + "', OrdQty = '" + pickQty.ToString() + "', EstWgt = '" + weight.ToString(CultureInfo.InvariantCulture) + "', GrossPrice = '" + grossPrice.ToString(CultureInfo.InvariantCulture) + "', Tare = '" + tare.ToString(CultureInfo.InvariantCulture) + "', Discount = '" + lineDiscount.ToString() + "' WHERE SlsLinId = '" + slslinId.ToString() + "'";
 
             var command = new SQLiteCommand(connection);
             command.CommandText = queryString;
@@ -2050,11 +2055,11 @@ namespace MobileAppExercise
             }
             if (transactionType == "O")
             {
-                commandText = "UPDATE SlsLin SET ExtPrice = '" + extPrice.ToString() + "', CentsOff = '" + centsOff.ToString() + "', CaseOrdQty = '" + casePickQty.ToString() + "', OrdQty = '" + pickQty.ToString() + "', EstWgt = '" + weight.ToString() + "', GrossPrice = '" + grossPrice.ToString() + "', Tare = '" + tare.ToString() + "', Discount = '" + lineDiscount.ToString() + "' WHERE SlsLinId = '" + slslinId.ToString() + "'";
+                commandText = "UPDATE SlsLin SET ExtPrice = '" + extPrice.ToString(CultureInfo.InvariantCulture) + "', CentsOff = '" + centsOff.ToString(CultureInfo.InvariantCulture) + "', CaseOrdQty = '" + casePickQty.ToString() + "', OrdQty = '" + pickQty.ToString() + "', EstWgt = '" + weight.ToString(CultureInfo.InvariantCulture) + "', GrossPrice = '" + grossPrice.ToString(CultureInfo.InvariantCulture) + "', Tare = '" + tare.ToString(CultureInfo.InvariantCulture) + "', Discount = '" + lineDiscount.ToString() + "' WHERE SlsLinId = '" + slslinId.ToString() + "'";
             }
             else
             {
-                commandText = "UPDATE SlsLin SET ExtPrice = '" + extPrice.ToString() + "', CentsOff = '" + centsOff.ToString() + "', CasePickQty = '" + casePickQty.ToString() + "', PickQty = '" + pickQty.ToString() + "', GrossWgt = '" + weight.ToString() + "', GrossPrice = '" + grossPrice.ToString() + "', Tare = '" + tare.ToString() + "', Discount = '" + lineDiscount.ToString() + "' WHERE SlsLinId = '" + slslinId.ToString() + "'";
+                commandText = "UPDATE SlsLin SET ExtPrice = '" + extPrice.ToString(CultureInfo.InvariantCulture) + "', CentsOff = '" + centsOff.ToString(CultureInfo.InvariantCulture) + "', CasePickQty = '" + casePickQty.ToString() + "', PickQty = '" + pickQty.ToString() + "', GrossWgt = '" + weight.ToString(CultureInfo.InvariantCulture) + "', GrossPrice = '" + grossPrice.ToString(CultureInfo.InvariantCulture) + "', Tare = '" + tare.ToString(CultureInfo.InvariantCulture) + "', Discount = '" + lineDiscount.ToString() + "' WHERE SlsLinId = '" + slslinId.ToString() + "'";
             }
 
             var command = new SQLiteCommand(connection) { CommandText = commandText };
@@ -2068,7 +2073,7 @@ namespace MobileAppExercise
             {
                 lineDiscount = 1;
             }
-            string commandText = "UPDATE SlsLin SET ExtPrice = '" + extPrice.ToString() + "', CentsOff = '" + centsOff.ToString() + "', CasePickQty = '" + casePickQty.ToString() + "', PickQty = '" + pickQty.ToString() + "', GrossWgt = '" + weight.ToString() + "', GrossPrice = '" + grossPrice.ToString() + "', Tare = '" + tare.ToString() + "', ReasonId = '" + reasonId.ToString() + "', Discount = '" + lineDiscount.ToString() + "' WHERE SlsLinId = '" + slslinId.ToString() + "'";
+            string commandText = "UPDATE SlsLin SET ExtPrice = '" + extPrice.ToString(CultureInfo.InvariantCulture) + "', CentsOff = '" + centsOff.ToString(CultureInfo.InvariantCulture) + "', CasePickQty = '" + casePickQty.ToString() + "', PickQty = '" + pickQty.ToString() + "', GrossWgt = '" + weight.ToString(CultureInfo.InvariantCulture) + "', GrossPrice = '" + grossPrice.ToString(CultureInfo.InvariantCulture) + "', Tare = '" + tare.ToString(CultureInfo.InvariantCulture) + "', ReasonId = '" + reasonId.ToString() + "', Discount = '" + lineDiscount.ToString() + "' WHERE SlsLinId = '" + slslinId.ToString() + "'";
 
             var command = new SQLiteCommand(connection) { CommandText = commandText };
             return command.ExecuteNonQuery();
@@ -2209,11 +2214,12 @@ namespace MobileAppExercise
                         }
                         var lineItem = await GetLastSlsLin();
                         Log.Information("Item added to SlsLin {@LineItem} from {PC}", lineItem, "PC");
+                        count++;
                     }
                     catch (Exception e)
                     {
+                        Log.Error("There was an {@Error} adding {@LineItem} to SlsLin from {PC}", e, sl, "PC");
                     }
-                    count++;
                 }
                 catch (Exception e)
                 {
@@ -2314,7 +2320,7 @@ namespace MobileAppExercise
 
         public async System.Threading.Tasks.Task<int> UpdateSlsPay(int slsPayId, string payType, double payAmt, string docNo, int checkNumInt, string payAmtDisplay)
         {
-            string commandText = "UPDATE SlsPay SET PayType = ?, PayAmt = '" + payAmt.ToString() + "', DocNo = ?, CheckNum = '" + checkNumInt.ToString() + "', PayAmtDisplay = ? WHERE SlsPayId = '" + slsPayId.ToString() + "'";
+            string commandText = "UPDATE SlsPay SET PayType = ?, PayAmt = '" + payAmt.ToString(CultureInfo.InvariantCulture) + "', DocNo = ?, CheckNum = '" + checkNumInt.ToString() + "', PayAmtDisplay = ? WHERE SlsPayId = '" + slsPayId.ToString() + "'";
 
             var command = connection.CreateCommand(commandText, payType ?? "", docNo ?? "", payAmtDisplay ?? "");
             return command.ExecuteNonQuery();

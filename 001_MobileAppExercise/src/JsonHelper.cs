@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Text;
+using Newtonsoft.Json;
 
 namespace MobileAppExercise
 {
@@ -27,11 +29,11 @@ namespace MobileAppExercise
                 if (value == null)
                     jsonValue = "null";
                 else if (value is string str)
-                    jsonValue = "\"" + str.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+                    jsonValue = JsonConvert.ToString(str);
                 else if (value is bool b)
                     jsonValue = b ? "true" : "false";
                 else if (value is int || value is double || value is float || value is decimal || value is long)
-                    jsonValue = value.ToString();
+                    jsonValue = Convert.ToString(value, CultureInfo.InvariantCulture);
                 else
                     jsonValue = $"\"{value}\""; // fallback for other types
 

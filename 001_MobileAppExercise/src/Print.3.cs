@@ -35,9 +35,10 @@ namespace MobileAppExercise
                 }
                 else
                 {
+                    Zebra.Sdk.Comm.Connection connection = null;
                     try
                     {
-                        Zebra.Sdk.Comm.Connection connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(control[0].MacAddress);
+                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(control[0].MacAddress);
 
                         //get slsHdrs
                         List<SlsHdrDisplay> slshdr = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
@@ -201,7 +202,8 @@ namespace MobileAppExercise
                         // This catch covers failures before the receipt is sent. These include the
                         // Open call above, the repository lookups, and an empty slshdr or customer
                         // list, where indexing [0] throws ArgumentOutOfRangeException. Such
-                        // failures are logged without the header.
+                        // failures are logged without the header, and the connection is closed.
+                        connection?.Close();
                         Log.Error("There was an {@Error} printing {@Payment} to {Printer}", ex, control[0].MacAddress);
                         await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
                     }
@@ -237,9 +239,10 @@ namespace MobileAppExercise
                 }
                 else
                 {
+                    Zebra.Sdk.Comm.Connection connection = null;
                     try
                     {
-                        Zebra.Sdk.Comm.Connection connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(control[0].MacAddress);
+                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(control[0].MacAddress);
 
                         //get slsHdrs
                         List<SlsHdrDisplay> slshdr = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
@@ -355,6 +358,7 @@ namespace MobileAppExercise
                     }
                     catch (Exception ex)
                     {
+                        connection?.Close();
                         Log.Error("There was an {@Error} printing {@Payment} to {Printer}", ex, control[0].MacAddress);
                         await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
                     }

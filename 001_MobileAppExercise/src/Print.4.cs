@@ -39,9 +39,10 @@ namespace MobileAppExercise
                 }
                 else
                 {
+                    Zebra.Sdk.Comm.Connection connection = null;
                     try
                     {
-                        var connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(pr[0].MacAddress);
+                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(pr[0].MacAddress);
                         connection.Close();
 
                         List<SlsHdrDisplay> sh = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
@@ -221,7 +222,7 @@ namespace MobileAppExercise
                         //Do all the lines... THE BIG ONE
                         foreach (var e in sls)
                         {
-                            if (e.LineType == 1) //New subcategory line, or new page if needed
+                            if (e.LineType == 1 && !fixRetPosX) //First return line: the sales totals go above the returns
                             {
                                 fixRetPosX = true;
                                 connection.Write(Encoding.UTF8.GetBytes(txt));
@@ -315,6 +316,10 @@ namespace MobileAppExercise
                                 field = "";
 
                                 ColumnField cobj = cfl.Where(arg => arg.Map == col.uniqueFieldName).FirstOrDefault();
+                                if (cobj == null)
+                                {
+                                    continue;
+                                }
 
                                 var test2 = "";
                                 switch (cobj.Map)
@@ -696,19 +701,19 @@ namespace MobileAppExercise
                         {
                             //We want correct weight here, and prior to account for discount enhancements driven by volume
                             var wgt = await App.ItemRepo.GetVolumeDiscWgt(slshdrId); //Net weight over the terms day(s)
-                            if (wgt >= 50 && wgt <= 99)
+                            if (wgt >= 50 && wgt < 100)
                             {
                                 spdisc = (double)Decimal.Multiply(wgt, System.Convert.ToDecimal(0.02));
                             }
-                            else if (wgt >= 100 && wgt <= 299)
+                            else if (wgt >= 100 && wgt < 300)
                             {
                                 spdisc = (double)Decimal.Multiply(wgt, System.Convert.ToDecimal(0.04));
                             }
-                            else if (wgt >= 300 && wgt <= 749)
+                            else if (wgt >= 300 && wgt < 750)
                             {
                                 spdisc = (double)Decimal.Multiply(wgt, System.Convert.ToDecimal(0.05));
                             }
-                            else if (wgt >= 750 && wgt <= 2499)
+                            else if (wgt >= 750 && wgt < 2500)
                             {
                                 spdisc = (double)Decimal.Multiply(wgt, System.Convert.ToDecimal(0.06));
                             }
@@ -834,6 +839,7 @@ namespace MobileAppExercise
                     }
                     catch (Exception ex)
                     {
+                        connection?.Close();
                         Log.Error("There was an {@Error} printing to {Printer}", ex, pr[0].MacAddress);
                         await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", 1);
                     }

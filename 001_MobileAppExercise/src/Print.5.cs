@@ -37,9 +37,10 @@ namespace MobileAppExercise
                 }
                 else
                 {
+                    Zebra.Sdk.Comm.Connection connection = null;
                     try
                     {
-                        var connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(controlData[0].MacAddress);
+                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(controlData[0].MacAddress);
                         connection.Close();
                         var slshdrGet = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
                         List<SlsHdrDisplay> slshdr = slshdrGet;
@@ -152,7 +153,7 @@ namespace MobileAppExercise
                                         }
                                         else if (surcharges[0].surchargeAmt > 0)
                                         {
-                                            suchAmt = sls[0].TrxBalance + surcharges[0].surchargeAmt;
+                                            suchAmt = surcharges[0].surchargeAmt;
                                         }
                                         await App.ItemRepo.SetSurcharge(slshdrId);
                                     }
@@ -298,7 +299,7 @@ namespace MobileAppExercise
 
                             foreach (var item in slsLinItems)
                             {
-                                if (item.LineType == 1)
+                                if (item.LineType == 1 && !printHasDon)
                                 {
                                     printHasDon = true;
                                     connection.Write(UTF8Encoding.UTF8.GetBytes(textData));
@@ -420,6 +421,10 @@ namespace MobileAppExercise
                                 {
                                     fieldname = "";
                                     var colTitle = fieldList.Where(arg => arg.Map == col.uniqueFieldName).FirstOrDefault();
+                                    if (colTitle == null)
+                                    {
+                                        continue;
+                                    }
                                     string nString = "";
                                     switch (colTitle.Map)
                                     {
@@ -854,19 +859,19 @@ namespace MobileAppExercise
                             {
                                 decimal netWeight = await App.ItemRepo.GetVolumeDiscWgt(slshdrId);
 
-                                if (netWeight >= 50 && netWeight <= 99)
+                                if (netWeight >= 50 && netWeight < 100)
                                 {
                                     volume_Discount = Convert.ToDouble(netWeight * Convert.ToDecimal(.02));
                                 }
-                                else if (netWeight >= 100 && netWeight <= 299)
+                                else if (netWeight >= 100 && netWeight < 300)
                                 {
                                     volume_Discount = Convert.ToDouble(netWeight * Convert.ToDecimal(.04));
                                 }
-                                else if (netWeight >= 300 && netWeight <= 749)
+                                else if (netWeight >= 300 && netWeight < 750)
                                 {
                                     volume_Discount = Convert.ToDouble(netWeight * Convert.ToDecimal(.05));
                                 }
-                                else if (netWeight >= 750 && netWeight <= 2499)
+                                else if (netWeight >= 750 && netWeight < 2500)
                                 {
                                     volume_Discount = Convert.ToDouble(netWeight * Convert.ToDecimal(.06));
                                 }
@@ -1048,6 +1053,7 @@ namespace MobileAppExercise
                     }
                     catch (Exception ex)
                     {
+                        connection?.Close();
                         Log.Error("There was an {@Error} printing to {Printer}", ex, controlData[0].MacAddress);
                         await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", 1);
                     }
@@ -1125,7 +1131,7 @@ namespace MobileAppExercise
                 await Task.Delay(2000);
                 await PrintTransaction(page, slshdrId, transactionType);
             }
-            if (dex)
+            if (dex && printResult)
             {
                 string message = "✔\n\nDex Invoice?";
 

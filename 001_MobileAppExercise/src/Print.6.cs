@@ -48,9 +48,10 @@ namespace MobileAppExercise
                 }
                 else
                 {
+                    Zebra.Sdk.Comm.Connection connection = null;
                     try
                     {
-                        var connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(print[0].MacAddress);
+                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(print[0].MacAddress);
 
                         connection.Close();
 
@@ -342,7 +343,7 @@ namespace MobileAppExercise
 
                             foreach (var lin in slsLinData)
                             {
-                                if (lin.LineType == 1)
+                                if (lin.LineType == 1 && !returnHdr)
                                 {
                                     returnHdr = true;
 
@@ -465,6 +466,10 @@ namespace MobileAppExercise
                                     totalColName = "";
 
                                     var column2 = fieldList.FirstOrDefault(arg => arg.Map == col.uniqueFieldName);
+                                    if (column2 == null)
+                                    {
+                                        continue;
+                                    }
 
                                     string dataToPrint = "";
 
@@ -902,19 +907,19 @@ namespace MobileAppExercise
                             {
                                 decimal vdw = await App.ItemRepo.GetVolumeDiscWgt(slshdrId);
 
-                                if (vdw >= 50 && vdw <= 99)
+                                if (vdw >= 50 && vdw < 100)
                                 {
                                     volumeDisc = (double)(decimal.Multiply(vdw, Convert.ToDecimal(.02)));
                                 }
-                                else if (vdw >= 100 && vdw <= 299)
+                                else if (vdw >= 100 && vdw < 300)
                                 {
                                     volumeDisc = (double)(decimal.Multiply(vdw, Convert.ToDecimal(.04)));
                                 }
-                                else if (vdw >= 300 && vdw <= 749)
+                                else if (vdw >= 300 && vdw < 750)
                                 {
                                     volumeDisc = (double)(decimal.Multiply(vdw, Convert.ToDecimal(.05)));
                                 }
-                                else if (vdw >= 750 && vdw <= 2499)
+                                else if (vdw >= 750 && vdw < 2500)
                                 {
                                     volumeDisc = (double)(decimal.Multiply(vdw, Convert.ToDecimal(.06)));
                                 }
@@ -1129,6 +1134,7 @@ namespace MobileAppExercise
                     }
                     catch (Exception ex)
                     {
+                        connection?.Close();
                         Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, print[0].MacAddress);
                         await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
                     }
@@ -1209,7 +1215,7 @@ namespace MobileAppExercise
                 await PrintTransactionWithSignature(page, slshdrId, transactionType, sigPath);
             }
 
-            if (dexItem)
+            if (dexItem && printed)
             {
                 string msg = "✔\n\nDex Invoice?";
 

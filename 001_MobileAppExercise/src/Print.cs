@@ -157,7 +157,7 @@ namespace MobileAppExercise
                     }
                     else
                     {
-                        sDex = sDex + "QUANT " + (line.CasePickQty * line.CaseCnt).ToString() + line.PickQty.ToString() + "\r\nPRICE " + line.GrossPrice.ToString() + "\r\n";
+                        sDex = sDex + "QUANT " + (line.CasePickQty * line.CaseCnt + line.PickQty).ToString() + "\r\nPRICE " + line.GrossPrice.ToString() + "\r\n";
                     }
                 }
                 else
@@ -218,9 +218,10 @@ namespace MobileAppExercise
                 }
                 else
                 {
+                    Connection connection = null;
                      try
                     {
-                        Connection connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(control[0].MacAddress);
+                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(control[0].MacAddress);
                         connection.Close();
 
 
@@ -346,11 +347,13 @@ namespace MobileAppExercise
                             connection.Write(Encoding.UTF8.GetBytes(zppl));
                             connection.Write(Encoding.UTF8.GetBytes("    \r\n\r\n\r\n\r\n\r\n\r\n\r\n"));
                          }
+                        connection.Close();
                         printed = true;
                         Log.Information("Open Order Report printed to {Printer}");
                     }
                     catch (Exception error)
                     {
+                        connection?.Close();
                         Log.Error("There was an {@Error} printing to {Printer}", error, control[0].MacAddress);
 
                         await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav",
@@ -399,9 +402,10 @@ namespace MobileAppExercise
                 }
                 else
                 {
+                    Connection connection = null;
                     try
                     {
-                        Connection connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(control[0].MacAddress);
+                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(control[0].MacAddress);
                         connection.Close();
 
                         List<InventoryStatusDisplay> rows = await App.ItemRepo.GetInventoryStatus();
@@ -447,11 +451,13 @@ namespace MobileAppExercise
                         }
                         connection.Write(Encoding.UTF8.GetBytes(zppl));
                         connection.Write(Encoding.UTF8.GetBytes("    \r\n\r\n\r\n\r\n\r\n\r\n\r\n"));
+                        connection.Close();
                         printed = true;
                         Log.Information("Inventory Status Report printed to {Printer}");
                     }
                     catch (Exception error)
                     {
+                        connection?.Close();
                         Log.Error("There was an {@Error} printing to {Printer}", error, control[0].MacAddress);
 
                         await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav",

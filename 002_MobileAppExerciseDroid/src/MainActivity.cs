@@ -91,14 +91,18 @@ namespace MobileAppExercise.Droid
             Window.SetSoftInputMode(SoftInput.AdjustResize);
 
 
-            // If any one of the three permissions is missing, all three are requested together
-            // under request code 0.
+            // If fine location or storage is missing, both are requested together under request
+            // code 0. Android 11 and later ignore a request that mixes background location with
+            // them, so background location is requested alone once they are granted.
             if ((ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessFineLocation) != Permission.Granted) ||
-                (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessBackgroundLocation) != Permission.Granted) ||
                 (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.WriteExternalStorage) != Permission.Granted))
             {
                     RequestPermissions(new[] {
-                        Android.Manifest.Permission.AccessFineLocation,Android.Manifest.Permission.AccessBackgroundLocation, Android.Manifest.Permission.WriteExternalStorage }, 0);
+                        Android.Manifest.Permission.AccessFineLocation, Android.Manifest.Permission.WriteExternalStorage }, 0);
+            }
+            else if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessBackgroundLocation) != Permission.Granted)
+            {
+                    RequestPermissions(new[] { Android.Manifest.Permission.AccessBackgroundLocation }, 0);
             }
 
             // The scanner starts disabled.
@@ -306,7 +310,7 @@ namespace MobileAppExercise.Droid
             {
                
                  var page =
-                    (MobileAppExercise.Views.LineItemPage)Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault();
+                    Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() as MobileAppExercise.Views.LineItemPage;
 
                 return base.OnOptionsItemSelected(item);
             }

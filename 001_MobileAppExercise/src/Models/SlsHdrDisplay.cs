@@ -40,8 +40,10 @@ namespace MobileAppExercise.Models
             {
                 shipDate = value;
                 // Parses with the current culture and keeps only month, day and four-digit year;
-                // the slash becomes the culture's date separator. Null or unparsable input throws.
-                this.shipDate = DateTime.Parse(shipDate).Date.ToString("MM/dd/yyyy");
+                // the slash becomes the culture's date separator. Null or empty input is kept as
+                // it is; unparsable input throws.
+                if (!string.IsNullOrEmpty(shipDate))
+                    this.shipDate = DateTime.Parse(shipDate).Date.ToString("MM/dd/yyyy");
             }
         }
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]

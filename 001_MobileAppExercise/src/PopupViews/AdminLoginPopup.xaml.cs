@@ -7,6 +7,7 @@ using MobileAppExercise.Models;
 using MobileAppExercise.Views;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
+using Serilog;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -35,9 +36,19 @@ namespace MobileAppExercise.PopupViews
 				btnLogin.IsEnabled = false;
 				frame.HeightRequest = 225;
 				processing.IsVisible = true;
-				await GetPassword();
+				try
+				{
+					await GetPassword();
+				}
+				catch (Exception ex)
+				{
+					Log.Error("There was an {@Error} getting the admin password", ex);
+					await PopupNavigation.Instance.PopAsync(true);
+					await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+					return;
+				}
 
-				if (entryPassword.Text == Util.utilityCode)
+				if (!string.IsNullOrEmpty(Util?.utilityCode) && entryPassword.Text == Util.utilityCode)
 				{
 					await settingsPage.Navigation.PushAsync(new AdminPage());
 				}

@@ -20,9 +20,10 @@ namespace MobileAppExercise.PopupViews
 
         private void SfRadioButton_StateChanged(object sender, Syncfusion.XForms.Buttons.StateChangedEventArgs e)
         {
-            // Each button's Text is bound to its backup entry, so the text names the selected
-            // backup.
-            this.viewModel.SelectedBackup = (sender as Syncfusion.XForms.Buttons.SfRadioButton).Text;
+            // Each button's Text is bound to its backup entry, so the checked button's text names
+            // the selected backup; the button being unchecked names none.
+            if ((sender as Syncfusion.XForms.Buttons.SfRadioButton).IsChecked)
+                this.viewModel.SelectedBackup = (sender as Syncfusion.XForms.Buttons.SfRadioButton).Text;
         }
     }
 }

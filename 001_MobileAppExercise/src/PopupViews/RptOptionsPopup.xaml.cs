@@ -48,8 +48,11 @@ namespace MobileAppExercise.PopupViews
             Dispatcher.BeginInvokeOnMainThread(() =>
             {
                 var entry = sender as Entry;
-                entry.CursorPosition = 0;
-                entry.SelectionLength = entry.Text.Length;
+                if (entry.Text != null)
+                {
+                    entry.CursorPosition = 0;
+                    entry.SelectionLength = entry.Text.Length;
+                }
             });
         }
 

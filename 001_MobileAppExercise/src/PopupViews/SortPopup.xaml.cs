@@ -185,6 +185,10 @@ namespace MobileAppExercise.PopupViews
                     itemsPopupView.Sort(sortBy, "desc");
                 }
             }
+            else if (from == "transactionsPage")
+            {
+                transactionsPage.Sort(sortBy, sort.SelectedIndex == 0 ? "asc" : "desc");
+            }
             else
             {
                 if (sort.SelectedIndex == 0)

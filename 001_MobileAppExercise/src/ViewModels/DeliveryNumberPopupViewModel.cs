@@ -62,8 +62,20 @@ namespace MobileAppExercise.ViewModels
                     new PrivateKeyAuthenticationMethod("rsa.key")
                 );
 
+            try
+            {
             using (SftpClient sftpClient = new SftpClient(connNfo))
             {
+                // The server's host key is kept at the first connection; a later connection goes
+                // on only when the server shows the same key.
+                sftpClient.HostKeyReceived += (sender, e) =>
+                {
+                    if (!Application.Current.Properties.ContainsKey("sftpHostKey"))
+                    {
+                        Application.Current.Properties["sftpHostKey"] = e.FingerPrintSHA256;
+                    }
+                    e.CanTrust = Application.Current.Properties["sftpHostKey"].ToString() == e.FingerPrintSHA256;
+                };
                 sftpClient.Connect();
 
                 var files = sftpClient.ListDirectory("/downloads/");
@@ -98,7 +110,8 @@ namespace MobileAppExercise.ViewModels
                     {
                         var allLines = new StreamReader(sftpClient.OpenRead(file.FullName)).ReadToEnd();
                         // Drops everything before the first "ITEM" so the CSV header starts there.
-                        // If the file has no "ITEM", IndexOf returns -1 and Substring throws.
+                        // If the file has no "ITEM", IndexOf returns -1 and Substring throws, which
+                        // the catch below reports.
                         var parsedLines = allLines.Substring(allLines.IndexOf("ITEM"));
 
                         using (var reader = new CsvReader(new StringReader(parsedLines), CultureInfo.InvariantCulture))
@@ -137,7 +150,7 @@ namespace MobileAppExercise.ViewModels
                                     var invTrx = new InvTrx();
 
                                     // DeliveryNum must parse as an Int32 here, or Convert throws
-                                    // FormatException.
+                                    // FormatException, which the catch below reports.
                                     invTrx.InvoiceRef = Convert.ToInt32(DeliveryNum);
                                     invTrx.TruckRteWhseId = control[0].TruckRteWhseId;
                                     invTrx.ItemId = item[0].ItemId;
@@ -159,9 +172,9 @@ namespace MobileAppExercise.ViewModels
 
                                     try
                                     {
-                                        // BW is parsed with the current culture; any parse failure
-                                        // books a weight of 0.
-                                        BBW = Convert.ToDouble(ftpFile.BW);
+                                        // BW is parsed with a dot as the decimal point, as the file
+                                        // writes it; any parse failure books a weight of 0.
+                                        BBW = Convert.ToDouble(ftpFile.BW, CultureInfo.InvariantCulture);
                                     }
                                     catch
                                     {
@@ -268,6 +281,15 @@ namespace MobileAppExercise.ViewModels
                         break;
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("There was an {@Error} booking Delivery Number {DeliveryNum}", ex, DeliveryNum);
+                viewModel.Process(false);
+                viewModel.Status = "";
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error processing Delivery Number {DeliveryNum}.", 1);
+                return;
             }
 
             // Sent even when nothing matched, so listeners refresh either way.

@@ -76,7 +76,7 @@ namespace MobileAppExercise.ViewModels
         {
             // With an empty list no popup opens; the user gets an error alert with a sound
             // instead.
-            if (Inventory.Count > 0)
+            if (Inventory?.Count > 0)
             {
                 // A single purchase ("P") transaction is enough to route through the adjustments
                 // popup. Otherwise posting goes straight to the print sequence.

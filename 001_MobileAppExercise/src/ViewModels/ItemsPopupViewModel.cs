@@ -18,6 +18,7 @@ namespace MobileAppExercise.ViewModels
         InventoryLineItemViewModel invViewModel;
         InventoryTransfersViewModel invTransferModel;
         public ObservableCollection<Items> items = null;
+        ObservableCollection<Items> shownItems;
         public Items selectedItem;
         string searchText;
         bool inventory;
@@ -132,16 +133,16 @@ namespace MobileAppExercise.ViewModels
                     var i = await App.ItemRepo.GetAllItemsAsync();
                     return items = new ObservableCollection<Items>(i);
                 }).Wait();
-                OnPropertyChanged("Items");
+                Items = items;
             }
         }
 
         public ObservableCollection<Items> Items
         {
-            get { return items; }
+            get { return shownItems; }
             set 
             { 
-                items = value;
+                shownItems = value;
                 OnPropertyChanged("Items");
             }
         }

@@ -65,7 +65,7 @@ namespace MobileAppExercise.ViewModels
 			get => grossPriceDisplay;
 			set
 			{
-				if (grossPriceDisplay != null)
+				if (value != null)
 				{
 					if (!value.Contains("$"))
 						grossPriceDisplay = value.Insert(0, "$");
@@ -122,7 +122,7 @@ namespace MobileAppExercise.ViewModels
 			get => centsOffDisplay;
 			set 
 			{
-				if (centsOffDisplay != null) 
+				if (value != null) 
 				{
 					if (!value.Contains ("$"))
 						centsOffDisplay = value.Insert (0, "$");

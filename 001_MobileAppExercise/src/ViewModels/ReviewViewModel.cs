@@ -145,8 +145,8 @@ namespace MobileAppExercise.ViewModels
             PickCommand = new Command(() => Pick());
             PrintCommand = new Command(() => Print());
 
-            //Loads the invoice lines in the background.
-            Task.Run(async () => transaction = new ObservableCollection<SlsLin>(await App.ItemRepo.GetSlsLinAsyncInvoices(slshdrId)));
+            //Loads the invoice lines before the header totals them.
+            Task.Run(async () => transaction = new ObservableCollection<SlsLin>(await App.ItemRepo.GetSlsLinAsyncInvoices(slshdrId))).Wait();
 
             LoadHeader(slshdrId);
         }

@@ -14,6 +14,7 @@ using MobileAppExercise.Services;
 using System.Net;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 
 namespace MobileAppExercise.ViewModels
 {
@@ -240,8 +241,8 @@ namespace MobileAppExercise.ViewModels
 									slshdr.Source = "PC";
 									slshdr.PrtFlag = "N";
 									slshdr.originalSlsHdrId = slshdrJson.ToObject<Models.SlsHdr>().SlsHdrId;
-									slshdrList.Add(slshdr);
 									slshdrDisplay = slshdrJson.ToObject<Models.SlsHdrDisplay>();
+									slshdrList.Add(slshdr);
 									slshdrDisplayList.Add(slshdrDisplay);
 								}
 								catch (Exception)
@@ -419,7 +420,7 @@ namespace MobileAppExercise.ViewModels
 					"\"StartRef\": " + Settings.StartRef.ToString() + ",\r\n" +
 					"\"NextRef\": " + Settings.NextRef.ToString() + ",\r\n" +
 					"\"EndRef\": " + Settings.EndRef.ToString() + ",\r\n" +
-					"\"AppVersion\": " + controlData[0].appVersion + "\r\n" +
+					"\"AppVersion\": \"" + controlData[0].appVersion + "\"\r\n" +
 					"}";
 
 				request.Content = new StringContent(body, Encoding.UTF8, "application/json");
@@ -466,17 +467,17 @@ namespace MobileAppExercise.ViewModels
 				body += "\r\n" +
 				"{\r\n" +
 				"  \"TruckRteWhseId\": " + transaction.TruckRteWhseId + ",\r\n" +
-				"  \"TrxDate\": \"" + transaction.TrxDate + "\",\r\n" +
-				"  \"Type\": \"" + transaction.Type + "\",\r\n" +
+				"  \"TrxDate\": " + JsonConvert.ToString(transaction.TrxDate ?? "") + ",\r\n" +
+				"  \"Type\": " + JsonConvert.ToString(transaction.Type ?? "") + ",\r\n" +
 				"  \"ItemId\": " + transaction.ItemId + ",\r\n" +
 				"  \"Qty\": " + transaction.Qty + ",\r\n" +
-				"  \"Cost\": " + transaction.Cost + ",\r\n" +
-				"  \"Weight\": " + transaction.Weight + ",\r\n" +
+				"  \"Cost\": " + transaction.Cost.ToString(CultureInfo.InvariantCulture) + ",\r\n" +
+				"  \"Weight\": " + transaction.Weight.ToString(CultureInfo.InvariantCulture) + ",\r\n" +
 				"  \"CaseQty\": " + transaction.CaseQty + ",\r\n" +
-				"  \"CW\": \"" + transaction.CW + "\",\r\n" +
-				"  \"BW\": " + transaction.BW + ",\r\n" +
-				"  \"Price\": " + transaction.Price + ",\r\n" +
-				"  \"PUM\": \"" + transaction.PUM + "\",\r\n" +
+				"  \"CW\": " + JsonConvert.ToString(transaction.CW ?? "") + ",\r\n" +
+				"  \"BW\": " + transaction.BW.ToString(CultureInfo.InvariantCulture) + ",\r\n" +
+				"  \"Price\": " + transaction.Price.ToString(CultureInfo.InvariantCulture) + ",\r\n" +
+				"  \"PUM\": " + JsonConvert.ToString(transaction.PUM ?? "") + ",\r\n" +
 				"  \"PACK\": " + transaction.PACK + ",\r\n" +
 				"  \"InvoiceRef\": " + transaction.InvoiceRef;
 
@@ -494,10 +495,10 @@ namespace MobileAppExercise.ViewModels
 							"{\r\n" +
 							" \"ItemId\": " + serial.ItemId + ",\r\n" +
 							" \"TruckRteWhseId\": " + serial.TruckRteWhseId + ",\r\n" +
-							" \"Type\": \"" + serial.Type + "\",\r\n" +
+							" \"Type\": " + JsonConvert.ToString(serial.Type ?? "") + ",\r\n" +
 							" \"PcQty\": " + serial.PcQty + ",\r\n" +
 							" \"ToTruckRteWhseId\": " + serial.ToTruckRteWhseId + ",\r\n" +
-							" \"Serial\": \"" + serial.Serial + "\"\r\n" +
+							" \"Serial\": " + JsonConvert.ToString(serial.Serial ?? "") + "\r\n" +
 							"}";
 					j++;
 				}

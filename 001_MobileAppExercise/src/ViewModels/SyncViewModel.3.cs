@@ -143,7 +143,7 @@ namespace MobileAppExercise.ViewModels
                     grid.Style.CellPadding.All = 2;
                     headerResult = grid.Draw(headerResult.Page, new Syncfusion.Drawing.PointF(0, headerResult.Bounds.Bottom + 70), format);
 
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
 
 
                     PdfTextElement totalSalesText = new PdfTextElement("Total Sales");
@@ -159,7 +159,7 @@ namespace MobileAppExercise.ViewModels
                         Alignment = PdfTextAlignment.Right,
                     };
                     value.Draw(headerResult.Page, new RectangleF(460, headerResult.Bounds.Bottom + 10, 50, 20));
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
                 }
 
                 //Assign returns
@@ -175,7 +175,7 @@ namespace MobileAppExercise.ViewModels
                     returnTable.Columns.Add("Amount");
                     PdfTextElement topReturnsLabelText = new PdfTextElement("Returns");
                     topReturnsLabelText.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 12);
-                    topReturnsLabelText.Draw(page, new RectangleF(0, headerResult.Bounds.Bottom + 50, 100, 100));
+                    topReturnsLabelText.Draw(headerResult.Page, new RectangleF(0, headerResult.Bounds.Bottom + 50, 100, 100));
 
                     foreach (SlsHdrDisplay returns in result)
                     {
@@ -217,7 +217,7 @@ namespace MobileAppExercise.ViewModels
                     grid.Style.CellPadding.All = 2;
                     headerResult = grid.Draw(headerResult.Page, new Syncfusion.Drawing.PointF(0, headerResult.Bounds.Bottom + 70), format);
 
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
 
 
                     PdfTextElement totalReturnsText = new PdfTextElement("Total Returns");
@@ -234,7 +234,7 @@ namespace MobileAppExercise.ViewModels
 
                     };
                     value.Draw(headerResult.Page, new RectangleF(460, headerResult.Bounds.Bottom + 10, 50, 15));
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
                 }
 
                 //Assign orders
@@ -250,7 +250,7 @@ namespace MobileAppExercise.ViewModels
                     orderTable.Columns.Add("Est. Price");
                     PdfTextElement topOrdersLabelText = new PdfTextElement("Orders");
                     topOrdersLabelText.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 12);
-                    topOrdersLabelText.Draw(page, new RectangleF(0, headerResult.Bounds.Bottom + 50, 100, 100));
+                    topOrdersLabelText.Draw(headerResult.Page, new RectangleF(0, headerResult.Bounds.Bottom + 50, 100, 100));
 
                     foreach (SlsHdrDisplay orders in result)
                     {
@@ -292,7 +292,7 @@ namespace MobileAppExercise.ViewModels
                     grid.Style.CellPadding.All = 2;
                     headerResult = grid.Draw(headerResult.Page, new Syncfusion.Drawing.PointF(0, headerResult.Bounds.Bottom + 70), format);
 
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
 
 
                     PdfTextElement totalOrdersText = new PdfTextElement("Est. Totals");
@@ -309,7 +309,7 @@ namespace MobileAppExercise.ViewModels
 
                     };
                     value.Draw(headerResult.Page, new RectangleF(460, headerResult.Bounds.Bottom + 10, 50, 15));
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
                 }
 
                 //Create a new DataTable object.
@@ -355,7 +355,7 @@ namespace MobileAppExercise.ViewModels
                 {
                     PdfTextElement paymentsText = new PdfTextElement("Payments");
                     paymentsText.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 12);
-                    paymentsText.Draw(page, new RectangleF(0, headerResult.Bounds.Bottom + 50, 100, 100));
+                    paymentsText.Draw(headerResult.Page, new RectangleF(0, headerResult.Bounds.Bottom + 50, 100, 100));
 
                     //Create the PDF table.
                     pdfGrid = new PdfGrid();
@@ -394,7 +394,7 @@ namespace MobileAppExercise.ViewModels
                     pdfGrid.Style.CellPadding.All = 2;
 
                     headerResult = pdfGrid.Draw(headerResult.Page, new Syncfusion.Drawing.PointF(0, headerResult.Bounds.Bottom + 70), format);
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
 
 
                     PdfTextElement totalPaymentsText = new PdfTextElement("Total Payments");
@@ -411,7 +411,7 @@ namespace MobileAppExercise.ViewModels
 
                     };
                     value.Draw(headerResult.Page, new RectangleF(460, headerResult.Bounds.Bottom + 10, 50, 15));
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
                 }
 
                 //Assign voids
@@ -427,7 +427,7 @@ namespace MobileAppExercise.ViewModels
                     voidsTable.Columns.Add("Amount");
                     PdfTextElement topVoidsLabelText = new PdfTextElement("Voids");
                     topVoidsLabelText.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 12);
-                    topVoidsLabelText.Draw(page, new RectangleF(0, headerResult.Bounds.Bottom + 50, 100, 100));
+                    topVoidsLabelText.Draw(headerResult.Page, new RectangleF(0, headerResult.Bounds.Bottom + 50, 100, 100));
                     foreach (SlsHdrDisplay voids in result)
                     {
                         voidsTable.Rows.Add(new object[] { voids.RefNo, voids.ShipDate, voids.CustomerCode, voids.Name, string.Format("{0:C2}", voids.TrxBalance) });
@@ -468,7 +468,7 @@ namespace MobileAppExercise.ViewModels
                     grid.Style.CellPadding.All = 2;
                     headerResult = grid.Draw(headerResult.Page, new Syncfusion.Drawing.PointF(0, headerResult.Bounds.Bottom + 70), format);
 
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 1), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 1));
 
                     PdfTextElement totalVoidsText = new PdfTextElement("Total Voids");
                     totalVoidsText.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold);
@@ -484,7 +484,7 @@ namespace MobileAppExercise.ViewModels
 
                     };
                     value.Draw(headerResult.Page, new RectangleF(460, headerResult.Bounds.Bottom + 10, 50, 15));
-                    pdfGraphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
+                    headerResult.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, headerResult.Bounds.Bottom + 30), new Syncfusion.Drawing.PointF(page.GetClientSize().Width, headerResult.Bounds.Bottom + 30));
                 }
 
                 //Save the document into stream

@@ -1667,9 +1667,8 @@ namespace MobileAppExercise.ViewModels
                                     {
                                         slshdr = obj.ToObject<SlsHdr>();
                                         slshdr.Source = "PC";
-                                        slshdrList.Add(slshdr);
-
                                         orderdisplay = obj.ToObject<SlsHdrDisplay>();
+                                        slshdrList.Add(slshdr);
                                         slshdrDisplayList.Add(orderdisplay);
                                     }
                                     catch (Exception e1)

@@ -24,8 +24,11 @@ namespace MobileAppExercise.Views
 
         protected override async void OnAppearing()
         {
-            // Closes the topmost popup, animated, whenever this page appears.
-            await PopupNavigation.Instance.PopAsync(true);
+            // Closes the topmost popup, animated, whenever this page appears with one open.
+            if (PopupNavigation.PopupStack.Count > 0)
+            {
+                await PopupNavigation.Instance.PopAsync(true);
+            }
         }
 
         async void btnReactivate_Clicked(System.Object sender, EventArgs e)

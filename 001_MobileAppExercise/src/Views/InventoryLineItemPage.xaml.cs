@@ -44,6 +44,8 @@ namespace MobileAppExercise.Views
 
             editing = false;
            BindingContext = viewModel = new InventoryLineItemViewModel(this);
+            viewModel.SelectedTransactionType = InventoryLineItemViewModel.TypeName(type);
+            viewModel.invoiceRef = invoiceRef;
         }
 
         public InventoryLineItemPage(string trxDate, string type, int invoiceRef, InvTrxDisplay invItem, Items editingItem)

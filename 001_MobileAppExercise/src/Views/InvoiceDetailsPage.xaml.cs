@@ -36,6 +36,7 @@ namespace MobileAppExercise.Views
             {
                 if(App.ItemRepo.DeleteSlsLin(line.SlsLinId) > 0)
                 {
+                    OrderListView.ItemsSource = await App.ItemRepo.GetSlsLinAsync(slshdrId);
                     await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", line.Description + " was deleted from your order.", 1);
                 }
                 else

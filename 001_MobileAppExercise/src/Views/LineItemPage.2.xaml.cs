@@ -111,15 +111,15 @@ public partial class LineItemPage
                 var row = SfDataGridHelpers
                     .GetRowGenerator(itemsDataGrid).Items
                     .FirstOrDefault(x => x.RowIndex == i);
-                List<DataColumnBase> visibleGridColumns = row.GetType().GetRuntimeProperties().FirstOrDefault(x => x.Name.Equals("VisibleColumns")).GetValue(row) as List<DataColumnBase>; 
-                string colName = visibleGridColumns.FirstOrDefault(x => x.ColumnIndex == 3).GridColumn.MappingName;
                 await viewModel.GetGridOrdQty(viewModel.DisplayItems[i].ItemId);
                 await viewModel.GetGridCaseQty(viewModel.DisplayItems[i].ItemId);
                 if (row != null)
                 {
+                List<DataColumnBase> visibleGridColumns = row.GetType().GetRuntimeProperties().FirstOrDefault(x => x.Name.Equals("VisibleColumns")).GetValue(row) as List<DataColumnBase>; 
+                string colName = visibleGridColumns.FirstOrDefault(x => x.ColumnIndex == 3).GridColumn.MappingName;
                     try { 
-                            row.RowData.GetType().GetProperty(colName).SetValue(row.RowData, "3");
-                            row.RowData.GetType().GetProperty(colName).SetValue(row.RowData, "4");
+                            row.RowData.GetType().GetProperty(colName).SetValue(row.RowData, viewModel.OrdQty);
+                            row.RowData.GetType().GetProperty(caseQtyColumn.MappingName).SetValue(row.RowData, viewModel.CaseQty);
                         }
                         catch(Exception ex)
                         {

@@ -485,6 +485,13 @@ namespace MobileAppExercise.Views
                 scanner.OnStatusChanged -= ScannedStatusChanged;
             }
 
+            // The keyboard handler is hooked again when the page appears.
+            var keyboardService = DependencyService.Get<IKeyboardService>();
+            if (keyboardService != null)
+            {
+                keyboardService.KeyboardHeightChanged -= OnKeyboardHeightChanged;
+            }
+
             // Tells listeners to reload transactions whenever this page is left.
             MessagingCenter.Send<object, String>(Application.Current, "RefreshTransactions", "");
             Shell.Current.FlyoutBehavior = FlyoutBehavior.Flyout;

@@ -15,9 +15,14 @@ namespace MobileAppExercise.Views {
             item.ItemCode = entryItemCode.Text;
             item.Description = entryDesc.Text;
             // Parsed with the current culture; null text gives 0, while empty or non-numeric text
-            // throws FormatException before anything is inserted.
-            item.StdWgt = System.Convert.ToDouble(entryStdWgt.Text);
-            item.Price1 = System.Convert.ToDouble(entryPrice.Text);
+            // shows an error before anything is inserted.
+            try {
+                item.StdWgt = System.Convert.ToDouble(entryStdWgt.Text);
+                item.Price1 = System.Convert.ToDouble(entryPrice.Text);
+            } catch (System.FormatException) {
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please enter a number for the weight and the price.");
+                return;
+            }
 
             // Only an id above zero counts as success; zero or negative shows the error alert.
             int id = await App.ItemRepo.InsertItemAsync(item);

@@ -215,7 +215,7 @@ namespace MobileAppExercise.Views
                     transaction.CustomerId = this.selectedCustomer.CustomerId;
                     transaction.ShipDate = shipDate.Date.ToString("yyyy-MM-dd");
                     transaction.TrxDate = DateTime.Now.ToString("yyyy-MM-dd");
-                    transaction.TrxTime = DateTime.Now.ToString("hh:mm:ss");
+                    transaction.TrxTime = DateTime.Now.ToString("HH:mm:ss");
                     transaction.DeptId = Convert.ToInt32(this.selectedCustomer.DeptId);
                     transaction.SalesmanId = this.selectedCustomer.SlsmanId;
                     transaction.PO = PO.Text;
@@ -253,6 +253,8 @@ namespace MobileAppExercise.Views
                     else
                     {
                         Log.Warning("Failed to create new transaction {@Transaction} for {@Customer}", transaction, selectedCustomer);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an error processing your request.", 1);
+                        return;
                     }
 
                     if (transaction.Type == "I" || transaction.Type == "O")

@@ -19,6 +19,7 @@ namespace MobileAppExercise.Views {
    var line = swipeItem.BindingContext as MobileAppExercise.Models.SlsLin;
    if (await Xamarin.Forms.DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Confirmation", "Are you sure you want to delete " + line.Description + " from your order?", 2)) {
     if (App.ItemRepo.DeleteSlsLin(line.SlsLinId) > 0) {
+     OrderListView.ItemsSource = await App.ItemRepo.GetSlsLinAsync(slshdrId);
      await Xamarin.Forms.DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", line.Description + " was deleted from your order.", 1);
     } else {
      await Xamarin.Forms.DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);

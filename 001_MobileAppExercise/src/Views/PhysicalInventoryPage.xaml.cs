@@ -68,8 +68,11 @@ namespace MobileAppExercise.Views
             Dispatcher.BeginInvokeOnMainThread(() =>
             {
                 Entry entry = sender as Entry;
-                entry.CursorPosition = 0;
-                entry.SelectionLength = entry.Text.Length;
+                if (entry.Text != null)
+                {
+                    entry.CursorPosition = 0;
+                    entry.SelectionLength = entry.Text.Length;
+                }
             });
         }
 

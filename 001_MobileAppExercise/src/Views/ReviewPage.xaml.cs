@@ -430,7 +430,7 @@ namespace MobileAppExercise.Views
             saveDirection = direction;
 
             //Clear the existing sort order.
-            if(viewModel.TransactionType == "I")
+            if(viewModel.TransactionType == "I" || viewModel.TransactionType == "R")
             {
                 listView.DataSource.SortDescriptors.Clear();
 

@@ -44,7 +44,7 @@ namespace MobileAppExercise.Views {
       // The new RefNo is the first returned row's RefNo plus one, e.g. "1041" becomes "1042"; a
       // non-numeric value or an empty result fails here.
       transaction.RefNo = (Convert.ToInt32(allTransactions[0].RefNo) + 1).ToString();
-      this.Title = transactionType + ": " + allTransactions[0].RefNo;
+      this.Title = transactionType + ": " + transaction.RefNo;
     }
   }
 }

@@ -47,7 +47,7 @@ namespace MobileAppExercise.Views
                 FileInfo[] folderFiles = appFolder.GetFiles();
                 foreach (FileInfo fileInfo in folderFiles)
                 {
-                    if (fileInfo.FullName.Contains(slshdr[0].RefNo))
+                    if (fileInfo.Name.StartsWith("Invoice_" + slshdr[0].RefNo + "_"))
                     {
                         generateNewPdf = false;
                     }
@@ -218,7 +218,7 @@ namespace MobileAppExercise.Views
                     {
                         transInfo2.Rows.Add(sl.ItemCode, sl.ItemDisplay, 
                             sl.CaseOrdQty, 
-                            sl.PickQty, sl.GrossWgt - sl.Tare, 
+                            sl.CasePickQty, sl.GrossWgt - sl.Tare, 
                             string.Format("{0:C2}", sl.CaseCnt*sl.GrossPrice), 
                             scsPk, 
                             string.Format("{0:C2}", centsOffValue), 
@@ -245,7 +245,7 @@ namespace MobileAppExercise.Views
                         orderTotal += (sl.CaseOrdQty * sl.CaseCnt) + sl.OrdQty;
                     }
 
-                    shipTotal += sl.PickQty;
+                    shipTotal += flag_casePriceUnit ? sl.CasePickQty : sl.PickQty;
                     weightTotal += sl.GrossWgt - sl.Tare;
                     extPriceTotal += sl.ExtPrice;
                 }
@@ -370,11 +370,11 @@ namespace MobileAppExercise.Views
                     
                     PdfTextElement surchargeInfo = new PdfTextElement(surcharge[0].surchargeName,
                         new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold));
-                    surchargeInfo.Draw(result.Page, new RectangleF(330, result.Bounds.Bottom + 60, 100, 15));
+                    surchargeInfo.Draw(result.Page, new RectangleF(330, result.Bounds.Bottom + totalAmtXPosition - 10, 100, 15));
 
                     PdfTextElement surchargeAmountInfo = new PdfTextElement(string.Format("{0:C2}", surchargeAmount),
                         new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold));
-                    surchargeAmountInfo.Draw(result.Page, new RectangleF(460, result.Bounds.Bottom + 60, 100, 15));
+                    surchargeAmountInfo.Draw(result.Page, new RectangleF(460, result.Bounds.Bottom + totalAmtXPosition - 10, 100, 15));
                 }
 
 
@@ -399,7 +399,7 @@ namespace MobileAppExercise.Views
                     format2.Alignment = PdfTextAlignment.Center;
                     openARText.StringFormat = format2;
 
-                    openARText.Draw(page1, new RectangleF(0, result.Bounds.Bottom + 90, page1.GetClientSize().Width, 30));
+                    openARText.Draw(result.Page, new RectangleF(0, result.Bounds.Bottom + 90, page1.GetClientSize().Width, 30));
 
 
                     DataTable openArInfo = new DataTable("OpenAR");
@@ -466,9 +466,9 @@ namespace MobileAppExercise.Views
 
                     //Draw pdf grid
                     pdfGrid3.Style.CellPadding.All = 2;
-                    result = pdfGrid3.Draw(page1, new PointF(0, result.Bounds.Bottom + 110), layoutFormat);
+                    result = pdfGrid3.Draw(result.Page, new PointF(0, result.Bounds.Bottom + 110), layoutFormat);
 
-                    graphics2.DrawLine(PdfPens.Black, new PointF(0, result.Bounds.Bottom + 1), new PointF(page1.GetClientSize().Width, result.Bounds.Bottom + 1));
+                    result.Page.Graphics.DrawLine(PdfPens.Black, new PointF(0, result.Bounds.Bottom + 1), new PointF(page1.GetClientSize().Width, result.Bounds.Bottom + 1));
 
                     PdfTextElement totalPreviousBalanceInfo = new PdfTextElement("Total QB AR / Previous Balance",
                         new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold));

@@ -355,7 +355,7 @@ namespace MobileAppExercise.Views
                     {
                         foreach (var file in d.GetFiles())
                         {
-                            if (file.FullName.Contains(refNo))
+                            if (file.Name.StartsWith("Invoice_" + refNo + "_"))
                             {
                                 fullPath = file.FullName;
                             }
@@ -383,7 +383,9 @@ namespace MobileAppExercise.Views
                         client.Disconnect(true);
                     }
 
-                    if (response.Contains("2.0.0 OK"))
+                    // Send throws when the server refuses the message, so any reply it returns, in
+                    // whatever wording, is the server's acceptance.
+                    if (response != null)
                     {
                         if (File.Exists(fullPath)) { File.Delete(fullPath); }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Text.Json.Nodes;
 using System.Linq;
 using MobileAppExercise.Models;
 using MobileAppExercise.PopupViews;
@@ -61,10 +63,30 @@ namespace MobileAppExercise.Tests
             Assert.Contains("\"RefNo\":\"90001\"", sent.Last());
             Assert.Contains("\"ItemId\": 1", Finger.Uploads("inventoryTrx").Last());
             Assert.Contains("\"TruckCode\": \"T01\"", Finger.Uploads("settings").Last());
+            Assert.Matches(@"^[0-9.]+$", JsonNode.Parse(Finger.Uploads("settings").Last())["AppVersion"].GetValue<string>());
             Assert.Equal(1, Header("100001").Locked);
             Assert.Empty(TestDevice.Query(repo => repo.GetAllInventory()));
             Assert.Equal("End of Day", TestDevice.Query(repo => repo.GetControlData())[0].LastSyncOperation);
             Assert.Equal("", DeviceScreen.Run(() => sync.page.FindByName<Label>("lblStatus").Text));
+        }
+
+        [Fact]
+        public void End_of_day_on_a_device_that_writes_a_decimal_comma_still_sends_numbers_with_a_point()
+        {
+            TestDevice.StartOfDay();
+            TestDevice.Query(repo => repo.InsertInventoryTransactionAsync(new InvTrx { ItemId = 1, TruckRteWhseId = 3, Type = "R", Qty = 2, Cost = 3.5, Weight = 21.5, CW = "Y", PUM = "LB", TrxDate = DateTime.Today.ToString("yyyy-MM-dd") }));
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                EndOfDay();
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            }
+
+            var line = JsonNode.Parse(Finger.Uploads("inventoryTrx").Last())[0];
+            Assert.Equal((3.5, 21.5), (line["Cost"].GetValue<double>(), line["Weight"].GetValue<double>()));
         }
 
         /// <summary>Taps End of Day on the Sync page, which opens the cash count.</summary>

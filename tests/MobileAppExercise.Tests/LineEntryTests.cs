@@ -39,8 +39,8 @@ namespace MobileAppExercise.Tests
             return Assert.IsType<LineItemPage>(TestDevice.Top);
         }
 
-        /// <summary>Types an item code key by key, taps its row in the list and enters pieces (or cases, by that entry).</summary>
-        internal static void AddLine(LineItemPage page, string itemCode, int pieces, string entry = "entryPcQty")
+        /// <summary>Types an item code key by key, taps its row in the list and enters pieces (or cases, by that entry), after any cases given.</summary>
+        internal static void AddLine(LineItemPage page, string itemCode, int pieces, string entry = "entryPcQty", int cases = 0)
         {
             for (int i = 1; i <= itemCode.Length; i++)
                 DeviceScreen.Run(() => page.FindByName<Entry>("entryItem").Text = itemCode.Substring(0, i));
@@ -53,6 +53,8 @@ namespace MobileAppExercise.Tests
             TestDevice.Idle();
             DeviceScreen.Run(() =>
             {
+                if (cases > 0)
+                    page.FindByName<Entry>("entryCaseQty").Text = cases.ToString();
                 var pc = page.FindByName<Entry>(entry);
                 pc.Text = pieces.ToString();
                 ((IEntryController)pc).SendCompleted();
@@ -173,11 +175,14 @@ namespace MobileAppExercise.Tests
             });
             Assert.Equal(new[] { "200001", "100001", "100002" }, Shown());
 
-            Finger.Type(popup, "entrySearch", "swiss");
+            Finger.Type(popup, "entrySearch", "ham");
+            Assert.Equal(new[] { "100001" }, Shown());
+            Finger.Type(popup, "entrySearch", "swiss");               // a new search, not within the last one
             Assert.Equal(new[] { "200001" }, Shown());
             Finger.Do(() => list.TapItem(list.DataSource.DisplayItems.OfType<Items>().Single()));
             Assert.Same(page, TestDevice.Top);
             Assert.Equal(("200001", 2.69), (page.viewModel.SelectItem.ItemCode, page.viewModel.GrossPrice));
+            Assert.Equal("$2.69", DeviceScreen.Run(() => page.FindByName<Entry>("entryGrossPriceInput").Text));   // shown as money the first time too
         }
 
         static List<Entry> GridEntries(LineItemPage page, string styleId) =>

@@ -5,6 +5,7 @@ using MobileAppExercise.Models;
 using MobileAppExercise.PopupViews;
 using MobileAppExercise.Views;
 using Rg.Plugins.Popup.Services;
+using SQLite;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -20,6 +21,22 @@ namespace MobileAppExercise.Tests
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Walk));
 
         static string PrinterText() => File.ReadAllText(Path.Combine(TestDevice.DataFolder, "storage", Mac + ".txt"));
+
+        static void Execute(string sql) =>
+            TestDevice.Query(repo => new SQLiteAsyncConnection(FileAccessHelper.GetLocalFilePath("manchego.db3")).ExecuteAsync(sql));
+
+        /// <summary>A column of the invoice style that the app's field list does not know.</summary>
+        static void UnknownColumn() =>
+            Execute("INSERT INTO Columns (invoiceStyleId, fieldName, uniqueFieldName, fieldSequence, fieldLabel, fieldAlignment) VALUES (1, 'SugRet', '[SugRetail]', 6, 'Retail', 'R')");
+
+        /// <summary>Prints the transaction from its review page and says the print was OK.</summary>
+        static void PrintFromReview(LineItemPage page, string review, string print)
+        {
+            Finger.Toolbar(ReviewTests.OpenReview(page, review), print);
+            TestDevice.Answer("Yes");
+            while (DeviceScreen.Alert != null)
+                TestDevice.Answer("Yes");
+        }
 
         [Fact]
         public void Printing_from_review_for_C003_prints_a_second_copy_and_marks_it_printed()
@@ -49,6 +66,7 @@ namespace MobileAppExercise.Tests
         {
             TestDevice.StartOfDay();
             DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            UnknownColumn();
             var page = LineEntryTests.NewTransaction("C002", "Invoice");
             LineEntryTests.AddLine(page, "200001", 2);
             Finger.Toolbar(ReviewTests.OpenReview(page, "Review Invoice"), "Print Invoice");
@@ -66,6 +84,7 @@ namespace MobileAppExercise.Tests
         {
             TestDevice.StartOfDay();
             DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            UnknownColumn();
             Finger.Navigate("//settings");
             var settings = Assert.IsType<SettingsView>(TestDevice.Top);
             Finger.Do(() => Finger.Labelled<Switch>(settings, "Signature Required").IsToggled = true);
@@ -96,6 +115,55 @@ namespace MobileAppExercise.Tests
             Assert.Equal("Y", hdr.PrtFlag);
             Assert.NotEmpty(hdr.Signature);
             Assert.IsType<TransactionsPage>(TestDevice.Top);
+        }
+
+        [Fact]
+        public void An_invoice_with_two_return_lines_prints_its_sales_totals_once()
+        {
+            TestDevice.StartOfDay();
+            DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            var page = LineEntryTests.NewTransaction("C002", "Invoice");
+            LineEntryTests.AddLine(page, "200001", 2);
+            DeviceScreen.Run(() => ((IButtonController)page.FindByName<Button>("btnType")).SendClicked());
+            TestDevice.Idle();
+            DeviceScreen.Run(() =>
+            {
+                var lv = ((ReasonPopupView)PopupNavigation.PopupStack.Last()).FindByName<ListView>("reasonListView");
+                lv.SelectedItem = ((IEnumerable<Reason>)lv.ItemsSource).Single(r => r.ReasonCode == "DMG");
+            });
+            TestDevice.Idle();
+            LineEntryTests.AddLine(page, "200001", 1);
+            LineEntryTests.AddLine(page, "100002", 1);
+            PrintFromReview(page, "Review Invoice", "Print Invoice");
+
+            Assert.Equal(1, PrinterText().Split("Sales Totals:").Length - 1);
+        }
+
+        [Fact]
+        public void A_volume_discount_customer_gets_the_discount_of_a_weight_between_two_bands()
+        {
+            TestDevice.StartOfDay();
+            DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            Execute("UPDATE Customers SET VolumeDisc = 1 WHERE CustomerCode = 'C001'");
+            var page = LineEntryTests.NewTransaction("C001", "Invoice");
+            LineEntryTests.AddLine(page, "200001", 199);       // 99.5 lb at 0.5 lb each
+            PrintFromReview(page, "Review Invoice", "Print Invoice");
+
+            Assert.Contains("Discount: ! U1 X 699 -$1.99", PrinterText());
+        }
+
+        [Fact]
+        public void An_order_for_a_customer_with_a_fixed_surcharge_totals_the_lines_and_the_surcharge()
+        {
+            TestDevice.StartOfDay();
+            DeviceScreen.Run(() => App.ItemRepo.SetMacAddress(Mac));
+            Execute("UPDATE Customers SET surchargeId = 1 WHERE CustomerCode = 'C001'");
+            var page = LineEntryTests.NewTransaction("C001", "Order");
+            LineEntryTests.AddLine(page, "200001", 2);
+            int id = page.viewModel.SlshdrId;
+            PrintFromReview(page, "Review Order", "Print Order");
+
+            Assert.Equal(2 * 2.99 + 2.5, TestDevice.Query(repo => repo.GetSlsHdrById(id))[0].TrxBalance, 2);
         }
 
         [Fact]

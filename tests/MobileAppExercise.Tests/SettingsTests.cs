@@ -137,6 +137,29 @@ namespace MobileAppExercise.Tests
             Assert.Empty(TestDevice.Query(repo => repo.GetControlData()));
             Assert.Empty(TestDevice.Query(repo => repo.GetAllCustomers()));
             Assert.Null(DeviceScreen.Run(() => Application.Current.Properties["activationCode"]));
+
+            // Back from the login page, the admin page shows again with no popup to close.
+            Finger.Do(() => admin.Navigation.PopAsync());
+            Assert.IsType<AdminPage>(TestDevice.Top);
+        }
+
+        [Fact]
+        public void The_admin_page_stays_shut_when_the_server_gives_no_password_or_cannot_be_reached()
+        {
+            // A utility answer without a code, and an empty password field.
+            var popup = OpenAdminLogin();
+            DeviceScreen.Run(() => Application.Current.Properties["utilityUrl"] = StandInServer.Url + "/api/settings");
+            LogIn(popup, null);
+            Finger.Answer("The password you entered is incorrect.\n\nPlease try again.", "OK");
+            Assert.IsType<SettingsView>(TestDevice.Top);
+
+            // No sign-in server at the token address.
+            TapSfButton(TestDevice.Top, t => t == "Admin");
+            popup = Assert.IsType<AdminLoginPopup>(TestDevice.Top);
+            DeviceScreen.Run(() => Application.Current.Properties["tokenUrl"] = "http://127.0.0.1:9/token");
+            LogIn(popup, "4321");
+            Finger.Answer("There was an error processing your request.", "OK");
+            Assert.IsType<SettingsView>(TestDevice.Top);
         }
 
         [Fact]

@@ -88,12 +88,19 @@ namespace MobileAppExercise.Tests
             Assert.Equal(new[] { "O", "P", "R" }, groups);
         }
 
+        /// <summary>The toolbar's up button.</summary>
+        class HomeItem : Android.Views.IMenuItem
+        {
+            public int ItemId => Android.Resource.Id.Home;
+        }
+
         [Fact]
         public void Confirming_a_header_without_type_and_customer_or_with_a_long_PO_is_refused()
         {
             TestDevice.StartOfDay();
             Click(List, "\uf067");
             var page = Assert.IsType<NewTransactionPage>(TestDevice.Top);
+            Assert.False(Xamarin.Forms.Platform.Android.DeviceScreen.Run(() => Android.App.Activity.Current.OnOptionsItemSelected(new HomeItem())));   // left to the page
             Type(page, "PO", new string('x', 26));
             Confirm(page);
             foreach (var message in new[] { "PO cannot be more than 25 characters.", "Please select a Transaction Type.", "Please select a Customer." })
@@ -277,6 +284,17 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
+        public void A_header_with_an_empty_ship_date_is_listed_with_the_others()
+        {
+            TestDevice.StartOfDay();
+            TestDevice.Query(repo => repo.InsertSlsHdrAsync(new SlsHdr { CustomerId = 1, Type = "O", RefNo = "90002", ShipDate = "", PrtFlag = "N", Source = "PC", TruckRteWhseId = 3 }));
+            Do(() => List.viewModel.RefreshCommand.Execute(null));
+
+            Assert.Contains(List.viewModel.Transaction, t => t.RefNo == "90002");
+            Assert.Contains(List.viewModel.Transaction, t => t.RefNo == "90001");
+        }
+
+        [Fact]
         public void Email_sends_the_invoice_PDF_to_the_SMTP_server_of_the_settings()
         {
             TestDevice.StartOfDay();
@@ -292,6 +310,12 @@ namespace MobileAppExercise.Tests
             control.RptMailPort = port.ToString();
             TestDevice.Query(repo => repo.UpdateControlAsync(control));
 
+            // An older invoice whose number holds this one's stays in the download folder.
+            var downloads = Path.Combine(TestDevice.DataFolder, "storage", "Download");
+            Directory.CreateDirectory(downloads);
+            var older = Path.Combine(downloads, $"Invoice_9{invoice.RefNo}_older.pdf");
+            File.WriteAllText(older, "older invoice");
+
             using (var sink = SmtpSink(folder, port))
             {
                 Tap(TapRow(invoice.RefNo), "Email");
@@ -306,10 +330,11 @@ namespace MobileAppExercise.Tests
             Assert.Contains("deli@corner.example", mail);
             Assert.Contains("office@demofoods.example", mail);
             Assert.Contains($"Invoice_{invoice.RefNo}.pdf", mail);
-            Assert.Empty(Directory.GetFiles(Path.Combine(TestDevice.DataFolder, "storage", "Download")));
+            Assert.DoesNotContain(Convert.ToBase64String(File.ReadAllBytes(older)), mail);
+            Assert.Equal(new[] { older }, Directory.GetFiles(downloads));
         }
 
-        /// <summary>Debian's aiosmtpd on 127.0.0.1: AUTH without TLS, DATA answered "2.0.0 OK", each message kept as a file.</summary>
+        /// <summary>Debian's aiosmtpd on 127.0.0.1: AUTH without TLS, DATA answered in its own words, each message kept as a file.</summary>
         static Process SmtpSink(string folder, int port)
         {
             const string script = @"
@@ -320,7 +345,7 @@ class Sink:
     async def handle_DATA(self, server, session, envelope):
         with open(os.path.join(sys.argv[1], uuid.uuid4().hex + '.eml'), 'wb') as f:
             f.write(envelope.original_content)
-        return '250 2.0.0 OK queued'
+        return '250 Ok: queued as 4F2A1'
 c = Controller(Sink(), hostname='127.0.0.1', port=int(sys.argv[2]), auth_require_tls=False,
                authenticator=lambda *a: AuthResult(success=True))
 c.start()

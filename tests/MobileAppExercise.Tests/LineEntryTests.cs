@@ -90,6 +90,25 @@ namespace MobileAppExercise.Tests
         }
 
         [Fact]
+        public void A_line_entered_on_a_device_that_writes_a_decimal_comma_keeps_its_price()
+        {
+            TestDevice.StartOfDay();
+            var page = NewTransaction("C002", "Invoice");
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("de-DE");
+            try
+            {
+                AddLine(page, "200001", 3);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");
+            }
+
+            var line = Assert.Single(Lines(page));
+            Assert.Equal((2.69, 8.07), (line.GrossPrice, line.ExtPrice));
+        }
+
+        [Fact]
         public void A_chain_promotion_running_on_the_ship_date_replaces_the_price()
         {
             TestDevice.StartOfDay();

@@ -462,7 +462,9 @@ namespace MobileAppExercise.ViewModels
                     client.Disconnect(true);
                 }
 
-                if (response.Contains("2.0.0 OK"))
+                // Send throws when the server refuses the message, so any reply it returns, in
+                // whatever wording, is the server's acceptance.
+                if (response != null)
                 {
                     if (File.Exists(fullPath)) { File.Delete(fullPath); }
 

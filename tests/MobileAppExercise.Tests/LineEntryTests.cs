@@ -62,6 +62,17 @@ namespace MobileAppExercise.Tests
             TestDevice.Idle();
         }
 
+        /// <summary>Picks the reason with this code in the reason popup on top.</summary>
+        internal static void PickReason(string code)
+        {
+            DeviceScreen.Run(() =>
+            {
+                var lv = ((ReasonPopupView)PopupNavigation.PopupStack.Last()).FindByName<ListView>("reasonListView");
+                lv.SelectedItem = ((IEnumerable<Reason>)lv.ItemsSource).Single(r => r.ReasonCode == code);
+            });
+            TestDevice.Idle();
+        }
+
         static List<SlsLin> Lines(LineItemPage page) => TestDevice.Query(repo => repo.GetSlsLinAsync(page.viewModel.SlshdrId));
 
         static void ToolbarItem(Page page, string text)
@@ -137,12 +148,7 @@ namespace MobileAppExercise.Tests
             DeviceScreen.Run(() => ((IButtonController)page.FindByName<Button>("btnType")).SendClicked());   // back to sale
             DeviceScreen.Run(() => ((IButtonController)page.FindByName<Button>("btnType")).SendClicked());   // return again
             TestDevice.Idle();
-            DeviceScreen.Run(() =>
-            {
-                var lv = ((ReasonPopupView)PopupNavigation.PopupStack.Last()).FindByName<ListView>("reasonListView");
-                lv.SelectedItem = ((IEnumerable<Reason>)lv.ItemsSource).Single(r => r.ReasonCode == "DMG");
-            });
-            TestDevice.Idle();
+            PickReason("DMG");
             AddLine(page, "200001", 2);
 
             var line = Assert.Single(Lines(page));

@@ -126,12 +126,7 @@ namespace MobileAppExercise.Tests
             LineEntryTests.AddLine(page, "200001", 2);
             DeviceScreen.Run(() => ((IButtonController)page.FindByName<Button>("btnType")).SendClicked());
             TestDevice.Idle();
-            DeviceScreen.Run(() =>
-            {
-                var lv = ((ReasonPopupView)PopupNavigation.PopupStack.Last()).FindByName<ListView>("reasonListView");
-                lv.SelectedItem = ((IEnumerable<Reason>)lv.ItemsSource).Single(r => r.ReasonCode == "DMG");
-            });
-            TestDevice.Idle();
+            LineEntryTests.PickReason("DMG");
             LineEntryTests.AddLine(page, "200001", 1);
             LineEntryTests.AddLine(page, "100002", 1);
             PrintFromReview(page, "Review Invoice", "Print Invoice");
@@ -188,12 +183,7 @@ namespace MobileAppExercise.Tests
             TestDevice.Idle();
             DeviceScreen.Run(() => ((IButtonController)newPage.FindByName<Button>("btnConfirm")).SendClicked());
             TestDevice.Idle();
-            DeviceScreen.Run(() =>
-            {
-                var lv = ((ReasonPopupView)PopupNavigation.PopupStack.Last()).FindByName<ListView>("reasonListView");
-                lv.SelectedItem = ((IEnumerable<Reason>)lv.ItemsSource).Single(r => r.ReasonCode == "DMG");
-            });
-            TestDevice.Idle();
+            LineEntryTests.PickReason("DMG");
             var page = Assert.IsType<LineItemPage>(TestDevice.Top);
             LineEntryTests.AddLine(page, "200001", 2);
             int id = page.viewModel.SlshdrId;

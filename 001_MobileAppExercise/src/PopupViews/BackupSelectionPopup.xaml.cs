@@ -22,8 +22,9 @@ namespace MobileAppExercise.PopupViews
         {
             // Each button's Text is bound to its backup entry, so the checked button's text names
             // the selected backup; the button being unchecked names none.
-            if ((sender as Syncfusion.XForms.Buttons.SfRadioButton).IsChecked)
-                this.viewModel.SelectedBackup = (sender as Syncfusion.XForms.Buttons.SfRadioButton).Text;
+            var button = sender as Syncfusion.XForms.Buttons.SfRadioButton;
+            if (button.IsChecked)
+                this.viewModel.SelectedBackup = button.Text;
         }
     }
 }

@@ -48,7 +48,7 @@ namespace MobileAppExercise
             }
             catch (Exception ex)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Backup failed.\r\n\r\n" + ex.Message, 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Backup failed.\r\n\r\n" + ex.Message, ErrorOptions.TEXT);
                 return false;
             }
         }
@@ -82,7 +82,7 @@ namespace MobileAppExercise
             }
             catch (Exception ex)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Restore failed.\r\n\r\n" + ex.Message, 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Restore failed.\r\n\r\n" + ex.Message, ErrorOptions.TEXT);
                 return false;
             }
         }

@@ -51,7 +51,7 @@ namespace MobileAppExercise
             }
             catch (Exception ex)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Backup failed.\r\n\r\n" + ex.Message, 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Backup failed.\r\n\r\n" + ex.Message, ErrorOptions.TEXT);
                 return false;
             }
         }

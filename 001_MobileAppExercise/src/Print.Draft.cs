@@ -35,7 +35,7 @@ namespace MobileAppExercise
             {
                 if (pr[0].MacAddress == null || pr[0].MacAddress == "")
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", ErrorOptions.TEXT);
                 }
                 else
                 {
@@ -828,7 +828,7 @@ namespace MobileAppExercise
                             catch (Exception ex)
                             {
                                 Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, sh, pr[0].MacAddress);
-                                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", 1);
+                                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                             }
                         }
                         finally
@@ -841,13 +841,13 @@ namespace MobileAppExercise
                     {
                         connection?.Close();
                         Log.Error("There was an {@Error} printing to {Printer}", ex, pr[0].MacAddress);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                     }
                 }
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before printing.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before printing.", ErrorOptions.TEXT);
             }
             Shell.SetNavBarIsVisible(page, true);
             page.Content.IsEnabled = true;

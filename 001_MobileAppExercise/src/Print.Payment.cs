@@ -31,7 +31,7 @@ namespace MobileAppExercise
                 // empty are both treated as not connected.
                 if (control[0].MacAddress == null || control[0].MacAddress == "")
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", ErrorOptions.TEXT);
                 }
                 else
                 {
@@ -182,12 +182,12 @@ namespace MobileAppExercise
                             {
                                 MessagingCenter.Send<object, string>(Application.Current, "RefreshTransactions", "");
                             }
-                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", "Payment printed.", 1);
+                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", "Payment printed.", ErrorOptions.TEXT);
                         }
                         catch (Exception ex)
                         {
                             Log.Error("There was an {@Error} printing {@Payment} to {Printer}", ex, slshdr, control[0].MacAddress);
-                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
+                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                         }
                         finally
                         {
@@ -205,7 +205,7 @@ namespace MobileAppExercise
                         // failures are logged without the header, and the connection is closed.
                         connection?.Close();
                         Log.Error("There was an {@Error} printing {@Payment} to {Printer}", ex, control[0].MacAddress);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                     }
 
 
@@ -213,7 +213,7 @@ namespace MobileAppExercise
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please set your Truck Code in Settings before printing.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please set your Truck Code in Settings before printing.", ErrorOptions.TEXT);
             }
             Xamarin.Forms.Shell.SetNavBarIsVisible(page, true);
             page.Content.IsEnabled = true;
@@ -235,7 +235,7 @@ namespace MobileAppExercise
             {
                 if (control[0].MacAddress == null || control[0].MacAddress == "")
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", ErrorOptions.TEXT);
                 }
                 else
                 {
@@ -343,12 +343,12 @@ namespace MobileAppExercise
                             {
                                 MessagingCenter.Send<object, string>(Application.Current, "RefreshTransactions", "");
                             }
-                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", "Payment printed.", 1);
+                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", "Payment printed.", ErrorOptions.TEXT);
                         }
                         catch (Exception ex)
                         {
                             Log.Error("There was an {@Error} printing {@Payment} to {Printer}", ex, slshdr, control[0].MacAddress);
-                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
+                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                         }
                         finally
                         {
@@ -360,7 +360,7 @@ namespace MobileAppExercise
                     {
                         connection?.Close();
                         Log.Error("There was an {@Error} printing {@Payment} to {Printer}", ex, control[0].MacAddress);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                     }
 
 
@@ -368,7 +368,7 @@ namespace MobileAppExercise
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please set your Truck Code in Settings before printing.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please set your Truck Code in Settings before printing.", ErrorOptions.TEXT);
             }
             Xamarin.Forms.Shell.SetNavBarIsVisible(page, true);
             page.Content.IsEnabled = true;

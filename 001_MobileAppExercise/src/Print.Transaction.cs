@@ -33,7 +33,7 @@ namespace MobileAppExercise
             {
                 if (controlData[0].MacAddress is null || controlData[0].MacAddress == "")
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", ErrorOptions.TEXT);
                 }
                 else
                 {
@@ -1031,7 +1031,7 @@ namespace MobileAppExercise
                         catch (Exception ex)
                         {
                             Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, slshdr, controlData[0].MacAddress);
-                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", 1);
+                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                         }
                         finally
                         {
@@ -1055,13 +1055,13 @@ namespace MobileAppExercise
                     {
                         connection?.Close();
                         Log.Error("There was an {@Error} printing to {Printer}", ex, controlData[0].MacAddress);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                     }
                 }
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before printing.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before printing.", ErrorOptions.TEXT);
             }
 
             page.Content.IsEnabled = true;

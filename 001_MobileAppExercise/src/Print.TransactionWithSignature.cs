@@ -44,7 +44,7 @@ namespace MobileAppExercise
             {
                 if (print[0].MacAddress == null || print[0].MacAddress == "")
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", ErrorOptions.TEXT);
                 }
                 else
                 {
@@ -1120,7 +1120,7 @@ namespace MobileAppExercise
                         catch (Exception ex)
                         {
                             Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, slsHdr, print[0].MacAddress);
-                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
+                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                         }
                         finally
                         {
@@ -1136,13 +1136,13 @@ namespace MobileAppExercise
                     {
                         connection?.Close();
                         Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, print[0].MacAddress);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                     }
                 }
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please set your Truck Code in Settings before printing.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please set your Truck Code in Settings before printing.", ErrorOptions.TEXT);
             }
 
             if (printed)

@@ -44,7 +44,7 @@ namespace MobileAppExercise.PopupViews
 				{
 					Log.Error("There was an {@Error} getting the admin password", ex);
 					await PopupNavigation.Instance.PopAsync(true);
-					await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+					await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
 					return;
 				}
 
@@ -55,12 +55,12 @@ namespace MobileAppExercise.PopupViews
 				else
 				{
 					await PopupNavigation.Instance.PopAsync(true);
-					await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "The password you entered is incorrect.\n\nPlease try again.", 1);
+					await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "The password you entered is incorrect.\n\nPlease try again.", ErrorOptions.TEXT);
 				}
 			}
 			else
 			{
-				await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to the internet.\n\nPlease connect to the internet and try again.", 1);
+				await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to the internet.\n\nPlease connect to the internet and try again.", ErrorOptions.TEXT);
 			}
 		}
 

@@ -58,12 +58,12 @@ namespace MobileAppExercise.PopupViews
                    var count = await lineItemViewModel.DeleteItem(line);
                     if (count > 0)
                     {
-                        var x = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", 1);
+                        var x = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", ErrorOptions.TEXT);
                     await PopupNavigation.RemovePageAsync(this);
                 }
                     else
                     {
-                        var x = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+                        var x = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
 
                     }
                 }

@@ -76,7 +76,7 @@ namespace MobileAppExercise.PopupViews
                 // it stays open after the error.
                 if(await lineItemViewModel.DeleteItem(line) > 0)
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", ErrorOptions.TEXT);
 
                     lineItemViewModel.lineItemPage.SearchFocus();
 
@@ -84,7 +84,7 @@ namespace MobileAppExercise.PopupViews
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
 
                 }
             }

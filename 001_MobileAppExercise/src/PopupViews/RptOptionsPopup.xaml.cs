@@ -76,7 +76,7 @@ namespace MobileAppExercise.PopupViews
                 {
                     if (iReportId == 0)
                     {
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Attention", "No Report Selected", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Attention", "No Report Selected", ErrorOptions.TEXT);
                         ClosePopup();
                         return;
                     }

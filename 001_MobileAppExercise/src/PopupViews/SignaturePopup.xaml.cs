@@ -175,7 +175,7 @@ namespace MobileAppExercise.PopupViews
                 {
                     if (data[0].MacAddress == null || data[0].MacAddress == "")
                     {
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect to Printer, and try again.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect to Printer, and try again.", ErrorOptions.TEXT);
                         await PopupNavigation.Instance.PopAsync(true);
                     }
                     else
@@ -240,7 +240,7 @@ namespace MobileAppExercise.PopupViews
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before printing.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before printing.", ErrorOptions.TEXT);
 
                 }
                 

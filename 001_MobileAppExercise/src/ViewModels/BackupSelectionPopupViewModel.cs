@@ -43,7 +43,7 @@ namespace MobileAppExercise.ViewModels
         {
             if (string.IsNullOrEmpty(SelectedBackup))
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please select a backup.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please select a backup.", ErrorOptions.TEXT);
                 return;
             }
 
@@ -57,7 +57,7 @@ namespace MobileAppExercise.ViewModels
             if (restored)
             {
                 Log.Information("Data restored from {Backup}", SelectedBackup);
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Data restored from " + SelectedBackup + ".", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Data restored from " + SelectedBackup + ".", ErrorOptions.TEXT);
             }
         }
     }

@@ -288,7 +288,7 @@ namespace MobileAppExercise.ViewModels
                 Log.Error("There was an {@Error} booking Delivery Number {DeliveryNum}", ex, DeliveryNum);
                 viewModel.Process(false);
                 viewModel.Status = "";
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error processing Delivery Number {DeliveryNum}.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error processing Delivery Number {DeliveryNum}.", ErrorOptions.TEXT);
                 return;
             }
 

@@ -175,19 +175,19 @@ namespace MobileAppExercise.ViewModels
         {
             if (string.IsNullOrEmpty(SelectedTransactionType))
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "Please select a transaction type.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "Please select a transaction type.", ErrorOptions.TEXT);
                 return;
             }
             if (SelectItem == null)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "Please select an item.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "Please select an item.", ErrorOptions.TEXT);
                 page.EntryFocus();
                 return;
             }
             // A physical count of zero is a real count; other types need a quantity.
             if (SelectedTransactionType != "Physical Count" && CsQty == 0 && PcQty == 0 && Weight == 0)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "Please enter a quantity.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "Please enter a quantity.", ErrorOptions.TEXT);
                 page.CaseFocus();
                 return;
             }
@@ -248,7 +248,7 @@ namespace MobileAppExercise.ViewModels
                 if (found != null)
                     SelectItem = found;
                 else
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", ErrorOptions.TEXT);
             });
         }
 

@@ -90,7 +90,7 @@ namespace MobileAppExercise.ViewModels
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "There are no inventory transactions on device.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "There are no inventory transactions on device.", ErrorOptions.TEXT);
             }
         }
 

@@ -366,7 +366,7 @@ namespace MobileAppExercise.ViewModels
                 return;
             if (LineType && SelectedReason == null)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Select a reason for the return.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Select a reason for the return.", ErrorOptions.TEXT);
                 return;
             }
             if (CsQty == 0 && PcQty == 0)
@@ -450,7 +450,7 @@ namespace MobileAppExercise.ViewModels
             Items item = await App.ItemRepo.GetItemByBarcode(barcode);
             if (item == null)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "No item found for barcode " + barcode + ".", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "No item found for barcode " + barcode + ".", ErrorOptions.TEXT);
                 return;
             }
             SelectedItem(item);

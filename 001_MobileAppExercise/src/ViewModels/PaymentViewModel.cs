@@ -161,7 +161,7 @@ namespace MobileAppExercise.ViewModels
             else
             {
                 Log.Error("Failed to save payment for SlsHdrId {SlsHdrId}", slshdrId);
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue processing your request.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an issue processing your request.", ErrorOptions.TEXT);
             }
         }
 

@@ -66,7 +66,7 @@ namespace MobileAppExercise.ViewModels
             if (found.Count == 1)
                 SelectedItem = found[0];
             else if (SelectedItem == null || EntryItem != SelectedItem.ItemDisplay)
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", ErrorOptions.TEXT);
         }
 
         private void Clear()
@@ -82,7 +82,7 @@ namespace MobileAppExercise.ViewModels
         {
             if (SelectedItem == null)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "Please select an item.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "Please select an item.", ErrorOptions.TEXT);
                 page.SearchFocus();
                 return;
             }
@@ -117,7 +117,7 @@ namespace MobileAppExercise.ViewModels
                 if (found != null)
                     SelectedItem = found;
                 else
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", ErrorOptions.TEXT);
             });
         }
 

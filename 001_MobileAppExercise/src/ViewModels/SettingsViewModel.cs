@@ -120,18 +120,18 @@ namespace MobileAppExercise.ViewModels
                     Application.Current.Properties["printLogo"] = PrintLogoToggled;
                     Application.Current.Properties["orderView"] = view;
                     await Application.Current.SavePropertiesAsync();
-                    await DependencyService.Get<IDisplayAlert>()?.DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Your settings have been saved.", 1);
+                    await DependencyService.Get<IDisplayAlert>()?.DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Your settings have been saved.", ErrorOptions.TEXT);
                     page.Saved();
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>()?.DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an eror saving your settings.", 1);
+                    await DependencyService.Get<IDisplayAlert>()?.DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an eror saving your settings.", ErrorOptions.TEXT);
                 }
             }
             catch (Exception e)
             {
                 
-                await DependencyService.Get<IDisplayAlert>()?.DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error saving your settings.", 1);
+                await DependencyService.Get<IDisplayAlert>()?.DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error saving your settings.", ErrorOptions.TEXT);
             }
 
         }

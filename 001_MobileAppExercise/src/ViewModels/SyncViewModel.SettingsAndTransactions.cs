@@ -130,7 +130,7 @@ namespace MobileAppExercise.ViewModels
 						}
 						else
 						{
-							await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Invalid credentials.\nCouldn't load Settings.", 1);
+							await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Invalid credentials.\nCouldn't load Settings.", ErrorOptions.TEXT);
 							page.GoHome();
 						}
 					}
@@ -138,7 +138,7 @@ namespace MobileAppExercise.ViewModels
 			}
 			else
 			{
-				await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before loading Settings.", 1);
+				await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before loading Settings.", ErrorOptions.TEXT);
 			}
 			Progress = 10;
 			SettingsFinishedLoading = true;
@@ -323,7 +323,7 @@ namespace MobileAppExercise.ViewModels
 			}
 			else
 			{
-				await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before loading Settings.", 1);
+				await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Please set your Truck Code in Settings before loading Settings.", ErrorOptions.TEXT);
 			}
 			App.shellModel.SetHeader();
 			Progress = 80;
@@ -434,7 +434,7 @@ namespace MobileAppExercise.ViewModels
 					{
 						Log.Warning("Failed to send {Settings} to PC", body);
 						sent = false;
-						await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error trying to send settings.", 1);
+						await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error trying to send settings.", ErrorOptions.TEXT);
 					}
 					else
 					{
@@ -537,7 +537,7 @@ namespace MobileAppExercise.ViewModels
 						if (statusCode != "OK")
 						{
 							Log.Warning("Failed to send {InventoryTransactions} to PC", body);
-							await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error trying to send inventory transactions.", 1);
+							await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error trying to send inventory transactions.", ErrorOptions.TEXT);
 						}
 						else
 						{

@@ -514,7 +514,7 @@ namespace MobileAppExercise.ViewModels
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
 
                 await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav",
-                    "Error", "There was an error creating Settlement Report pdf.", 1);
+                    "Error", "There was an error creating Settlement Report pdf.", ErrorOptions.TEXT);
                 Log.Error("There was an {@Error} creating settlement pdf", ex);
                 return false;
             }

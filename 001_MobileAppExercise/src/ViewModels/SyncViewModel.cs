@@ -167,7 +167,7 @@ namespace MobileAppExercise.ViewModels
                 Log.Information("Start of day finished");
 
                 await ClosePopups();
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Start of Day complete.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Start of Day complete.", ErrorOptions.TEXT);
                 page.GoHome();
             }
             catch (Exception ex)
@@ -175,7 +175,7 @@ namespace MobileAppExercise.ViewModels
                 Log.Error("{@Error} during start of day", ex);
                 IsProcessing(false);
                 await ClosePopups();
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error during Start of Day.\n\n" + ex.Message, 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error during Start of Day.\n\n" + ex.Message, ErrorOptions.TEXT);
             }
             finally
             {
@@ -332,7 +332,7 @@ namespace MobileAppExercise.ViewModels
 
                 IsProcessing(false);
                 await ClosePopups();
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "End of Day complete.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "End of Day complete.", ErrorOptions.TEXT);
                 page.GoHome();
             }
             catch (Exception ex)
@@ -340,7 +340,7 @@ namespace MobileAppExercise.ViewModels
                 Log.Error("{@Error} during end of day", ex);
                 IsProcessing(false);
                 await ClosePopups();
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error during End of Day.\n\n" + ex.Message, 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error during End of Day.\n\n" + ex.Message, ErrorOptions.TEXT);
             }
             finally
             {
@@ -388,7 +388,7 @@ namespace MobileAppExercise.ViewModels
                     {
                         Log.Warning("Failed to send {Transactions} to PC", body);
                         sent = false;
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error trying to send transactions.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error trying to send transactions.", ErrorOptions.TEXT);
                     }
                     else
                     {
@@ -469,18 +469,18 @@ namespace MobileAppExercise.ViewModels
                     if (File.Exists(fullPath)) { File.Delete(fullPath); }
 
                     Log.Information("Settlement report emailed to {EmailAddress}", supportEmail);
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Settlement report sent.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Settlement report sent.", ErrorOptions.TEXT);
                     return true;
                 }
 
                 Log.Warning("{StatusCode} Failed to email settlement report", response);
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error sending email.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error sending email.", ErrorOptions.TEXT);
                 return false;
             }
             catch (Exception ex)
             {
                 Log.Error("{@Error} trying to email settlement report", ex);
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error sending email.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error sending email.", ErrorOptions.TEXT);
                 return false;
             }
             finally
@@ -1183,7 +1183,7 @@ namespace MobileAppExercise.ViewModels
                         strContent = strContent.Remove(strContent.Length - 1, 1);
                         if (!(strContent != ""))
                         {
-                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile(@"GaltaroError.wav", "Error", "Couldn't load Invoice Design.", 1);
+                            await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile(@"GaltaroError.wav", "Error", "Couldn't load Invoice Design.", ErrorOptions.TEXT);
                         }
                     }
                 }
@@ -1733,7 +1733,7 @@ namespace MobileAppExercise.ViewModels
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile(@"GaltaroError.wav", "Error", "Please set your Truck Code in Settings before loading Settings.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile(@"GaltaroError.wav", "Error", "Please set your Truck Code in Settings before loading Settings.", ErrorOptions.TEXT);
             }
 
             IsProcessing(false);

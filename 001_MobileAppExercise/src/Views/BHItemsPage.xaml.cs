@@ -50,12 +50,12 @@ namespace MobileAppExercise.Views
             {
                 if (await App.ItemRepo.DeleteItemAsync(itemToDelete) > 0)
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", itemToDelete.Description + " was deleted.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", itemToDelete.Description + " was deleted.", ErrorOptions.TEXT);
                     await Navigation.PushAsync(new BHItemsPage());
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an error processing your request.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
                     return;
                 }
             }
@@ -70,12 +70,12 @@ namespace MobileAppExercise.Views
             {
                 if (await App.ItemRepo.DeleteItemAsync(itemToDelete) > 0)
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", itemToDelete.Description + " was deleted.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", itemToDelete.Description + " was deleted.", ErrorOptions.TEXT);
                     await Navigation.PushAsync(new BHItemsPage());
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an error processing your request.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
                     return;
                 }
             }

@@ -207,7 +207,7 @@ namespace MobileAppExercise.Views
                 }
                 else // item doesn't exist
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", ErrorOptions.TEXT);
                     entryItem.Focus();
                     viewModel.LineItemVisible = false;
                 }

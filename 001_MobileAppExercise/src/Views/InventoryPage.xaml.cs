@@ -57,11 +57,11 @@ namespace MobileAppExercise.Views
                 int res = await App.ItemRepo.DeleteInvTrx(invTrx);
                 if (res > 0)
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Inventory transaction was deleted.",1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Inventory transaction was deleted.",ErrorOptions.TEXT);
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.",1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.",ErrorOptions.TEXT);
                 }
             }
 
@@ -94,11 +94,11 @@ namespace MobileAppExercise.Views
                 int res = await App.ItemRepo.DeleteInvTrx(invTrx);
                 if (res > 0)
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Inventory transaction was deleted.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Inventory transaction was deleted.", ErrorOptions.TEXT);
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
                 }
             }
 

@@ -186,7 +186,7 @@ namespace MobileAppExercise.Views
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "No item found.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "No item found.", ErrorOptions.TEXT);
                     entryItem.Focus();
                     viewModel.LineItemVisible = false;
                 }

@@ -37,11 +37,11 @@ namespace MobileAppExercise.Views
                 if(App.ItemRepo.DeleteSlsLin(line.SlsLinId) > 0)
                 {
                     OrderListView.ItemsSource = await App.ItemRepo.GetSlsLinAsync(slshdrId);
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", line.Description + " was deleted from your order.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", line.Description + " was deleted from your order.", ErrorOptions.TEXT);
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
                 }
             }
         }

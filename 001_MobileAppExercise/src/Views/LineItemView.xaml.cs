@@ -394,7 +394,7 @@ namespace MobileAppExercise.Views
                     else
                     {
                         //no single match was found
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Attention", "No item found.", ErrorOptions.TEXT);
                         entryItem.Focus();
                     }
                 }

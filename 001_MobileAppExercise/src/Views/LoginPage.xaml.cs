@@ -66,13 +66,13 @@ namespace MobileAppExercise.Views
 
             if (new[] { activationCode, baseUrl, serverName, dbName, truckCode, partnerType }.Any(string.IsNullOrEmpty))
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Please fill in every field.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Please fill in every field.", ErrorOptions.TEXT);
                 return;
             }
 
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to the internet.\n\nPlease connect to the internet and try again.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to the internet.\n\nPlease connect to the internet and try again.", ErrorOptions.TEXT);
                 return;
             }
 
@@ -102,7 +102,7 @@ namespace MobileAppExercise.Views
 
             if (settings == null)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Activation failed.\n\nPlease check the activation code and the settings and try again.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "Activation failed.\n\nPlease check the activation code and the settings and try again.", ErrorOptions.TEXT);
                 return;
             }
 

@@ -135,14 +135,14 @@ namespace MobileAppExercise.Views
                 {
                     valid = false;
                     IDisplayAlert displayAlert = DependencyService.Get<IDisplayAlert>();
-                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "PO cannot be more than 25 characters.", 1);
+                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "PO cannot be more than 25 characters.", ErrorOptions.TEXT);
                 }
 
                 if (Comments.Text != null && Comments.Text.Length > 80)
                 {
                     valid = false;
                     IDisplayAlert displayAlert = DependencyService.Get<IDisplayAlert>();
-                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Comments cannot be more than 80 characters.", 1);
+                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Comments cannot be more than 80 characters.", ErrorOptions.TEXT);
                 }
 
                 if (valid)
@@ -169,7 +169,7 @@ namespace MobileAppExercise.Views
                     {
                         await App.ItemRepo.UpdateSLsHdr(slshdrId, PO.Text, Comments.Text);
                         IDisplayAlert displayAlert = DependencyService.Get<IDisplayAlert>();
-                        await displayAlert.DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", "Transaction was updated.", 1);
+                        await displayAlert.DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Success", "Transaction was updated.", ErrorOptions.TEXT);
                         await Shell.Current.GoToAsync("//TransactionsPage");
 
                     }
@@ -185,28 +185,28 @@ namespace MobileAppExercise.Views
                 {
                     valid = false;
                     IDisplayAlert displayAlert = DependencyService.Get<IDisplayAlert>();
-                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "PO cannot be more than 25 characters.", 1);
+                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "PO cannot be more than 25 characters.", ErrorOptions.TEXT);
                 }
 
                 if (Comments.Text != null && Comments.Text.Length > 80)
                 {
                     valid = false;
                     IDisplayAlert displayAlert = DependencyService.Get<IDisplayAlert>();
-                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Comments cannot be more than 80 characters.", 1);
+                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Comments cannot be more than 80 characters.", ErrorOptions.TEXT);
                 }
 
                 if (TransactionType == null || TransactionType == "")
                 {
                     valid = false;
                     IDisplayAlert displayAlert = DependencyService.Get<IDisplayAlert>();
-                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please select a Transaction Type.", 1);
+                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please select a Transaction Type.", ErrorOptions.TEXT);
                 }
 
                 if (selectedCustomer == null)
                 {
                     valid = false;
                     IDisplayAlert displayAlert = DependencyService.Get<IDisplayAlert>();
-                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please select a Customer.", 1);
+                    await displayAlert.DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "Please select a Customer.", ErrorOptions.TEXT);
                 }
 
                 if (valid)
@@ -253,7 +253,7 @@ namespace MobileAppExercise.Views
                     else
                     {
                         Log.Warning("Failed to create new transaction {@Transaction} for {@Customer}", transaction, selectedCustomer);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an error processing your request.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
                         return;
                     }
 

@@ -20,9 +20,9 @@ namespace MobileAppExercise.Views {
    if (await Xamarin.Forms.DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Confirmation", "Are you sure you want to delete " + line.Description + " from your order?", 2)) {
     if (App.ItemRepo.DeleteSlsLin(line.SlsLinId) > 0) {
      OrderListView.ItemsSource = await App.ItemRepo.GetSlsLinAsync(slshdrId);
-     await Xamarin.Forms.DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", line.Description + " was deleted from your order.", 1);
+     await Xamarin.Forms.DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", line.Description + " was deleted from your order.", ErrorOptions.TEXT);
     } else {
-     await Xamarin.Forms.DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+     await Xamarin.Forms.DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
     }
    }
   }

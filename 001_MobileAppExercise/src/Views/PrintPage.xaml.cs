@@ -67,7 +67,7 @@ namespace MobileAppExercise.Views
                 if (error != null)
                 {
                     Log.Error("Printer discovery failed: {Error}", error);
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error searching for printers.\n\n" + error, 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error searching for printers.\n\n" + error, ErrorOptions.TEXT);
                 }
             });
         }
@@ -90,7 +90,7 @@ namespace MobileAppExercise.Views
                 viewModel.PrinterButtonText = "Paired to printer:\r\n" + printer.Address;
                 Log.Information("Printer {Printer} selected", printer.Address);
                 viewModel.IsSelectingPrinter = false;
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Paired to printer:\n\n" + printer.Address, 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Paired to printer:\n\n" + printer.Address, ErrorOptions.TEXT);
 
                 if (Navigation.NavigationStack.Count > 1)
                 {
@@ -100,7 +100,7 @@ namespace MobileAppExercise.Views
             else
             {
                 viewModel.IsSelectingPrinter = false;
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Please set your Truck Code in Settings before connecting a printer.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Please set your Truck Code in Settings before connecting a printer.", ErrorOptions.TEXT);
             }
         }
 

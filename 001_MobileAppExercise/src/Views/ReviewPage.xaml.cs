@@ -331,12 +331,12 @@ namespace MobileAppExercise.Views
             {
                 if(await lineItemViewModel.DeleteItem(line) > 0)
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", ErrorOptions.TEXT);
                     viewModel.UpdateTransaction(line.SlsHdrId);
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
                 }
             }
             else
@@ -388,14 +388,14 @@ namespace MobileAppExercise.Views
                 if (result > 0)
                 {
                     if (viewModel.TransactionType != "O")
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", listView.SelectedItems.Count + " item(s) were deleted.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", listView.SelectedItems.Count + " item(s) were deleted.", ErrorOptions.TEXT);
                     else
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", ordersListView.SelectedItems.Count + " item(s) were deleted.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", ordersListView.SelectedItems.Count + " item(s) were deleted.", ErrorOptions.TEXT);
                     viewModel.UpdateTransaction(thisSlshdrId);
                 }
                 else
                 {
-                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", 1);
+                    await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
                 }
                 btnDelete.IsVisible = false;
             }

@@ -44,7 +44,7 @@ namespace MobileAppExercise.Views
                 connected = false;
                 viewModel.StartDayEnabled = true;
                 viewModel.EndDayEnabled = false;
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to the internet.\n\nPlease connect and try again.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "You are not connected to the internet.\n\nPlease connect and try again.", ErrorOptions.TEXT);
             }
             else
             {
@@ -100,7 +100,7 @@ namespace MobileAppExercise.Views
 
             if (Application.Current.Properties.ContainsKey("Test"))
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", Application.Current.Properties["Test"].ToString(), 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", Application.Current.Properties["Test"].ToString(), ErrorOptions.TEXT);
             }
 
         }

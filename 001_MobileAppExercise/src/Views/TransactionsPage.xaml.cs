@@ -92,7 +92,7 @@ namespace MobileAppExercise.Views
                 {
                     if(control[0].LastSyncTime == null)
                     {
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Last Sync Date: No initial sync.\n\nPlease run Start of Day from Sync page.", 1); 
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Last Sync Date: No initial sync.\n\nPlease run Start of Day from Sync page.", ErrorOptions.TEXT); 
 
                         if (control[0].LastSyncTime == null)
                         {
@@ -107,7 +107,7 @@ namespace MobileAppExercise.Views
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Please set your Truck Code in Settings before loading Settings.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Please set your Truck Code in Settings before loading Settings.", ErrorOptions.TEXT);
                 await Navigation.PushAsync(new SettingsView());
             }
         }
@@ -159,11 +159,11 @@ namespace MobileAppExercise.Views
                 var slsHdr = await App.ItemRepo.GetSlsHdrById(transaction.SlsHdrId);
                 await App.ItemRepo.UpdateCustomerBalance(slsHdr[0].TrxBalance, transaction.CustomerId, transaction.Type, true);
 
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", $"Transaction #{transaction.RefNo} has been voided.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", $"Transaction #{transaction.RefNo} has been voided.", ErrorOptions.TEXT);
             }
             else
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error processing your request.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error processing your request.", ErrorOptions.TEXT);
             }
 
             viewModel.LoadTransaction();
@@ -185,7 +185,7 @@ namespace MobileAppExercise.Views
 
             if (transaction.Locked == 1)
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Transaction is locked.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Transaction is locked.", ErrorOptions.TEXT);
             }
             else if (transaction.Type == "I" || transaction.Type == "R")
             {
@@ -208,12 +208,12 @@ namespace MobileAppExercise.Views
 
             if (transaction.PrtFlag == "Y" && transaction.Type != "O")
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Cannot delete a printed transaction.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Cannot delete a printed transaction.", ErrorOptions.TEXT);
                 viewModel.LoadTransaction();
             }
             else if(transaction.Source == "PC")
             {
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Cannot delete a transaction from PC.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Attention", "Cannot delete a transaction from PC.", ErrorOptions.TEXT);
                 viewModel.LoadTransaction();
             }
             else
@@ -249,12 +249,12 @@ namespace MobileAppExercise.Views
                             await App.ItemRepo.UpdateCustomerBalance(slsHdr[0].TrxBalance, transaction.CustomerId, transaction.Type, true);
                         }
 
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", $"{transactionType} #{transaction.RefNo} was deleted.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", $"{transactionType} #{transaction.RefNo} was deleted.", ErrorOptions.TEXT);
                     }
                     else
                     {
                         Log.Warning("Failed to delete {@Transaction}", transaction);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error processing your request.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error processing your request.", ErrorOptions.TEXT);
                     }
                 }
                 viewModel.LoadTransaction();
@@ -390,14 +390,14 @@ namespace MobileAppExercise.Views
                         if (File.Exists(fullPath)) { File.Delete(fullPath); }
 
                         Log.Information("Invoice emailed to {EmailAddress} for {@Customer}", customerEmail, customer);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Email sent to " + customer.Name + ".", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Email sent to " + customer.Name + ".", ErrorOptions.TEXT);
 
                         return true;
                     }
                     else
                     {
                         Log.Warning("{StatusCode} Failed to email invoice to {EmailAddress} for {@Cutomer}", response, customerEmail, customer);
-                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error sending email.", 1);
+                        await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", $"There was an error sending email.", ErrorOptions.TEXT);
                         return false;
                     }
                 }
@@ -410,7 +410,7 @@ namespace MobileAppExercise.Views
             catch (Exception ex)
             {
                 Log.Error("{@Error} trying to email invoice", ex);
-                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error sending email.", 1);
+                await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error sending email.", ErrorOptions.TEXT);
                 return false;
             }
         }

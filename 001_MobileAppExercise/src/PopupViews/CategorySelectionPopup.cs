@@ -22,8 +22,8 @@ namespace MobileAppExercise.PopupViews
         }
         async void ItemCategory_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var eh = e.SelectedItem as ItemCategories;
-            await viewModel.ItemCategoryChanged(eh.ItemCatId);
+            var category = e.SelectedItem as ItemCategories;
+            await viewModel.ItemCategoryChanged(category.ItemCatId);
             // Pops only after the awaited category change completes.
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
         }

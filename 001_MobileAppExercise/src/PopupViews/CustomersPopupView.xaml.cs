@@ -165,7 +165,7 @@ namespace MobileAppExercise.PopupViews
             }
             else //SECOND TAB IS SELECTED // ROUTES
             {
-                dayOfWeekComboBox.SelectedIndex = (int)dayOfWeekComboBox.SelectedIndex;
+                dayOfWeekComboBox.SelectedIndex = dayOfWeekComboBox.SelectedIndex;
             }
         }
 

@@ -39,9 +39,9 @@ namespace MobileAppExercise.PopupViews
         {
             // Queued to run after the focus event, so the whole text ends up selected.
             Dispatcher.BeginInvokeOnMainThread(() => {
-                var f = sender as Entry;
-                f.CursorPosition = 0;
-                f.SelectionLength = f.Text.Length;
+                var entry = sender as Entry;
+                entry.CursorPosition = 0;
+                entry.SelectionLength = entry.Text.Length;
             });
         }
 

@@ -98,12 +98,12 @@ namespace MobileAppExercise.PopupViews
         {
             if (!string.IsNullOrEmpty(entrySearch.Text))
             {
-                var item = popViewModel.items.Where(w =>
+                var matchingItems = popViewModel.items.Where(w =>
                       w.Description.ToLower().Contains(entrySearch.Text.ToLower()) ||
                       w.ItemCode.ToString().Contains(entrySearch.Text) ||
                       w.ItemDisplay.ToLower().Contains(entrySearch.Text.ToLower())).ToList();
 
-                popViewModel.Items = new ObservableCollection<Items>(item);
+                popViewModel.Items = new ObservableCollection<Items>(matchingItems);
 
                 if (popViewModel.items.Where(x => x.Description.ToLower().Equals(entrySearch.Text.ToLower()) || x.ItemCode.ToString().ToLower().Equals(entrySearch.Text.ToLower())).ToList().Count == 1)
                 {
@@ -130,12 +130,12 @@ namespace MobileAppExercise.PopupViews
         {
             if (!string.IsNullOrEmpty(entrySearch.Text))
             {
-                var item = popViewModel.items.Where(w =>
+                var matchingItems = popViewModel.items.Where(w =>
                       w.Description.ToLower().Contains(entrySearch.Text.ToLower()) ||
                       w.ItemCode.ToString().Contains(entrySearch.Text) ||
                       w.ItemDisplay.ToLower().Contains(entrySearch.Text.ToLower())).ToList();
 
-                popViewModel.Items = new ObservableCollection<Items>(item);
+                popViewModel.Items = new ObservableCollection<Items>(matchingItems);
             }
             else
             {

@@ -26,20 +26,20 @@ namespace MobileAppExercise.PopupViews
         }
         private async void transactionListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var f = e.SelectedItem as MobileAppExercise.Models.SlsLin;
-            if (f == null) { return; }
+            var selectedLine = e.SelectedItem as MobileAppExercise.Models.SlsLin;
+            if (selectedLine == null) { return; }
 
 
-            if (f.LineType == 0)
+            if (selectedLine.LineType == 0)
             { lineItemViewModel.LineType = false; }
             else { lineItemViewModel.LineType = true; }
 
-            MobileAppExercise.Models.Items i = new Models.Items();
-            i = (await App.ItemRepo.GetItemByItemCodeAsync(f.ItemCode))[0];
+            MobileAppExercise.Models.Items item = new Models.Items();
+            item = (await App.ItemRepo.GetItemByItemCodeAsync(selectedLine.ItemCode))[0];
             NavigationPage lineItemPage = new NavigationPage();
 
-            lineItemViewModel.SelectItem = i;
-            lineItemViewModel.searchItem = i;
+            lineItemViewModel.SelectItem = item;
+            lineItemViewModel.searchItem = item;
             lineItemViewModel.EntryItemVisible = false;
             await PopupNavigation.RemovePageAsync(this);
         }
@@ -52,18 +52,18 @@ namespace MobileAppExercise.PopupViews
             SwipeItem item = sender as SwipeItem;
             var line = item.BindingContext as MobileAppExercise.Models.SlsLin;
            
-               var r = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroError.wav", "Confirmation", "Are you sure you want to delete " + line.ItemDisplay + "?", 2);
-                if (r == true)
+               var answer = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroError.wav", "Confirmation", "Are you sure you want to delete " + line.ItemDisplay + "?", 2);
+                if (answer == true)
                 {
                    var count = await lineItemViewModel.DeleteItem(line);
                     if (count > 0)
                     {
-                        var x = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", ErrorOptions.TEXT);
+                        await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroSuccess.wav", "Success", "Item " + line.ItemDisplay + " was deleted.", ErrorOptions.TEXT);
                     await PopupNavigation.RemovePageAsync(this);
                 }
                     else
                     {
-                        var x = await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
+                        await DependencyService.Get<IDisplayAlert>(DependencyFetchTarget.GlobalInstance).DisplayErrorPlayAudioFile("GaltaroError.wav", "Error", "There was an error processing your request.", ErrorOptions.TEXT);
 
                     }
                 }

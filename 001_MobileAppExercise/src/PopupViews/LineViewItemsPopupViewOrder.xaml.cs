@@ -42,15 +42,15 @@ namespace MobileAppExercise.PopupViews
             // to load then.
             if (selectedItem == null) return;
 
-            Items nData = new Items();
+            Items item = new Items();
             // Uses the first match for the line's item code, so at least one item is expected for
             // that code.
-            nData = (await App.ItemRepo.GetItemByItemCodeAsync(selectedItem.ItemCode))[0];
+            item = (await App.ItemRepo.GetItemByItemCodeAsync(selectedItem.ItemCode))[0];
 
             NavigationPage nav = new NavigationPage();
             // The entry screen's selected and searched item are both set to the same item.
-            lineItemViewModel.SelectItem = nData;
-            lineItemViewModel.searchItem = nData;
+            lineItemViewModel.SelectItem = item;
+            lineItemViewModel.searchItem = item;
 
             await PopupNavigation.RemovePageAsync(this, true);
         }

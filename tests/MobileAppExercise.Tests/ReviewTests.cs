@@ -124,7 +124,7 @@ namespace MobileAppExercise.Tests
             Finger.Do(() =>
             {
                 sort.FindByName<Syncfusion.XForms.Buttons.SfSegmentedControl>("sort").SelectedIndex = 1;
-                var fields = sort.FindByName<ListView>("transactionTypesListView");
+                var fields = sort.FindByName<ListView>("sortListView");
                 fields.SelectedItem = fields.ItemsSource.Cast<Sort>().Single(f => f.SortBy == "ItemDisplay");
                 fields.NotifyRowTapped(1, null);
             });

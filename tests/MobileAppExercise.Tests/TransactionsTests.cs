@@ -146,7 +146,7 @@ namespace MobileAppExercise.Tests
             Do(() =>
             {
                 popup.FindByName<Syncfusion.XForms.Buttons.SfSegmentedControl>("sort").SelectedIndex = 1;
-                var list = popup.FindByName<ListView>("transactionTypesListView");
+                var list = popup.FindByName<ListView>("sortListView");
                 list.SelectedItem = list.ItemsSource.Cast<Sort>().Single(s => s.SortBy == "RefNo");
                 list.NotifyRowTapped(1, null);
             });

@@ -206,7 +206,7 @@ namespace MobileAppExercise.PopupViews
 
         async void SortItem_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var sortBy = ((transactionTypesListView.SelectedItem) as Sort).SortBy;
+            var sortBy = ((sortListView.SelectedItem) as Sort).SortBy;
 
             if (from == "customers")
             {

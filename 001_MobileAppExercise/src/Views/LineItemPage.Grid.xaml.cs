@@ -21,10 +21,10 @@ public partial class LineItemPage
         {
             var cellManager = itemsDataGrid.CurrentCellManager;
 
-            FieldInfo currentCellManager =
+            FieldInfo dataColumnField =
                 cellManager.GetType().GetRuntimeFields().FirstOrDefault(x => x.Name == "dataColumn");
 
-            var result = currentCellManager.GetValue(cellManager);
+            var result = dataColumnField.GetValue(cellManager);
 
             DataColumnBase dataColBase = result as DataColumnBase;
             if (dataColBase != null)

@@ -599,10 +599,10 @@ namespace MobileAppExercise.Views
                        select o;
                     }
 
-                    var xd = "";
+                    var lineDesc = "";
                     if (viewModel.SelectItem != null)
                     {
-                        xd = viewModel.SelectItem.ItemCode + ": " + viewModel.SelectItem.Description;
+                        lineDesc = viewModel.SelectItem.ItemCode + ": " + viewModel.SelectItem.Description;
                     }
 
                     if (viewModel.SelectItem != null && fullItem == viewModel.SelectItem.ItemCode + ": " + viewModel.SelectItem.Description)
@@ -610,7 +610,7 @@ namespace MobileAppExercise.Views
                         viewModel.LineItemVisible = false;
                         return;
                     }
-                    else if (xd.Length >= 30 && viewModel.SelectItem != null && fullItem == xd.Substring(0, 30))
+                    else if (lineDesc.Length >= 30 && viewModel.SelectItem != null && fullItem == lineDesc.Substring(0, 30))
                     {
                         viewModel.LineItemVisible = false;
                         return;

@@ -306,18 +306,18 @@ namespace MobileAppExercise.Views
         {
             if (viewModel.TransactionType == "O")
             {
-                LineViewItemsPopupViewModel Lineviewmodel = new  LineViewItemsPopupViewModel(viewModel);
+                LineViewItemsPopupViewModel lineViewItemsPopupViewModel = new  LineViewItemsPopupViewModel(viewModel);
                 LineViewItemsPopupViewOrder lineItemsPopup = new LineViewItemsPopupViewOrder(viewModel);              
-                Lineviewmodel.SlshdrId = slshdrId;
-                lineItemsPopup.BindingContext = Lineviewmodel;
+                lineViewItemsPopupViewModel.SlshdrId = slshdrId;
+                lineItemsPopup.BindingContext = lineViewItemsPopupViewModel;
                 await PopupNavigation.Instance.PushAsync(lineItemsPopup);
             }
             else
             {
-                LineViewItemsPopupViewModel Lineviewmodel = new LineViewItemsPopupViewModel(viewModel);
+                LineViewItemsPopupViewModel lineViewItemsPopupViewModel = new LineViewItemsPopupViewModel(viewModel);
                 LineViewItemsPopupView lineItemsPopup = new LineViewItemsPopupView(viewModel);
-                Lineviewmodel.SlshdrId = slshdrId;
-                lineItemsPopup.BindingContext = Lineviewmodel;
+                lineViewItemsPopupViewModel.SlshdrId = slshdrId;
+                lineItemsPopup.BindingContext = lineViewItemsPopupViewModel;
                 await PopupNavigation.Instance.PushAsync(lineItemsPopup);
             }
 

@@ -12,14 +12,14 @@ namespace MobileAppExercise.Views
     public partial class MenuPage : ContentPage
     {
         List<HomeMenuItem> menuItems;
-        List<HomeMenuItem> tmpItems;
+        List<HomeMenuItem> highlightedItems;
 
         MainPage RootPage => Application.Current.MainPage as MainPage;
         public MenuPage()
         {
             InitializeComponent();
 
-            tmpItems = new List<HomeMenuItem>();
+            highlightedItems = new List<HomeMenuItem>();
 
             menuItems = new List<HomeMenuItem>
             {
@@ -35,12 +35,12 @@ namespace MobileAppExercise.Views
 
             for(int i = 0; i < menuItems.Count; i++)
             {
-                menuItems[i].SelectedTextColor = (System.Drawing.Color)Color.FromHex("#202124");
+                menuItems[i].SelectedTextColor = Color.FromHex("#202124");
             }
-            menuItems[0].SelectedBackgroundColor = (System.Drawing.Color)Color.FromHex("#623e98");
-            menuItems[0].SelectedTextColor = (System.Drawing.Color)Color.White;
+            menuItems[0].SelectedBackgroundColor = Color.FromHex("#623e98");
+            menuItems[0].SelectedTextColor = Color.White;
 
-            tmpItems.Add(menuItems[0]);
+            highlightedItems.Add(menuItems[0]);
 
             ListViewMenu.ItemsSource = menuItems;
 
@@ -57,22 +57,22 @@ namespace MobileAppExercise.Views
 
         protected override async void OnAppearing()
         {
-            List<Models.Control> d = await App.ItemRepo.GetControlData();
+            List<Models.Control> controlData = await App.ItemRepo.GetControlData();
 
-            if(d.Count > 0)
+            if(controlData.Count > 0)
             {
-                lblHeader.Text = d[0].Name;
+                lblHeader.Text = controlData[0].Name;
             }
         }
         
         private void ListViewMenu_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            menuItems[e.ItemIndex].SelectedBackgroundColor = (System.Drawing.Color)Color.FromHex("#623e98");
-            menuItems[e.ItemIndex].SelectedTextColor = (System.Drawing.Color)Color.White;
+            menuItems[e.ItemIndex].SelectedBackgroundColor = Color.FromHex("#623e98");
+            menuItems[e.ItemIndex].SelectedTextColor = Color.White;
 
-            tmpItems[0].SelectedBackgroundColor = (System.Drawing.Color)Color.Transparent;
-            tmpItems[0].SelectedTextColor = (System.Drawing.Color)Color.FromHex("#202124");
-            tmpItems[0] = menuItems[e.ItemIndex];
+            highlightedItems[0].SelectedBackgroundColor = Color.Transparent;
+            highlightedItems[0].SelectedTextColor = Color.FromHex("#202124");
+            highlightedItems[0] = menuItems[e.ItemIndex];
         }
     }
 }

@@ -77,15 +77,15 @@ namespace MobileAppExercise.Views
 
         async void CustomersListView_ItemSelected(System.Object sender, SelectedItemChangedEventArgs e)
         {
-            Customers selectionStringItem = e.SelectedItem as Customers;
+            Customers customer = e.SelectedItem as Customers;
 
-            if (selectionStringItem == null)
+            if (customer == null)
             {
                 return;
             }
-            lblCustomer.Text = selectionStringItem.CustomerCode + ": " + selectionStringItem.Name;
+            lblCustomer.Text = customer.CustomerCode + ": " + customer.Name;
             selectedCustomer = new Customers();
-            selectedCustomer = selectionStringItem;
+            selectedCustomer = customer;
         }
 
         public async void LoadCustomers()
@@ -241,13 +241,13 @@ namespace MobileAppExercise.Views
                             break;
                     }
 
-                    List<SlsHdr> slshdrId = await App.ItemRepo.GetRefNoAsync();
+                    List<SlsHdr> newSlsHdr = await App.ItemRepo.GetRefNoAsync();
                     int refNo = await App.ItemRepo.GetRefNo();
                     transaction.RefNo = refNo.ToString();
                     transaction.TrxBalance = 0;
                     if (await App.ItemRepo.InsertSlsHdrAsync(transaction) > 0)
                     {
-                        slshdrId = await App.ItemRepo.GetSlsHdrId(transaction.RefNo);
+                        newSlsHdr = await App.ItemRepo.GetSlsHdrId(transaction.RefNo);
                         Log.Information("New transaction {@Transaction} for {@Customer}", transaction, selectedCustomer);
                     }
                     else
@@ -259,15 +259,15 @@ namespace MobileAppExercise.Views
 
                     if (transaction.Type == "I" || transaction.Type == "O")
                     {
-                        await Navigation.PushAsync(new LineItemPage(Convert.ToInt32(slshdrId[0].SlsHdrId)));
+                        await Navigation.PushAsync(new LineItemPage(newSlsHdr[0].SlsHdrId));
                     }
                     else if (transaction.Type == "R")
                     {
-                        await PopupNavigation.Instance.PushAsync(new ReasonPopupView(Convert.ToInt32(slshdrId[0].SlsHdrId), true), true);
+                        await PopupNavigation.Instance.PushAsync(new ReasonPopupView(newSlsHdr[0].SlsHdrId, true), true);
                     }
                     else if (transaction.Type == "P")
                     {
-                        await Navigation.PushAsync(new PaymentPage(Convert.ToInt32(slshdrId[0].SlsHdrId)));
+                        await Navigation.PushAsync(new PaymentPage(newSlsHdr[0].SlsHdrId));
                     }
                 }
             }

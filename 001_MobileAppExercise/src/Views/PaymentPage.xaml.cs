@@ -84,14 +84,14 @@ namespace MobileAppExercise.Views
             {
                 SlsPay selectedItem = e.RowData as SlsPay;
 
-                int response1 = await App.ItemRepo.DeleteSlsPayAsync(selectedItem.SlsPayId);
+                int deletedCount = await App.ItemRepo.DeleteSlsPayAsync(selectedItem.SlsPayId);
 
-                if (response1 > 0)
+                if (deletedCount > 0)
                 {
                     //Delete logging
                     Log.Information("Payment deleted {@SlsPay}", selectedItem);
                     await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile
-                    ("GaltaroSuccess.wav", "Success", "Payment deleted.", 1);
+                    ("GaltaroSuccess.wav", "Success", "Payment deleted.", ErrorOptions.TEXT);
 
                     //Update the returned customer balance
                     await App.ItemRepo.UpdateCustomerBalance(selectedItem.PayAmt, viewModel.Customer[0].CustomerId, "P", true);
@@ -110,7 +110,7 @@ namespace MobileAppExercise.Views
                     Log.Error("Failed to delete payment {@SlsPay}", selectedItem);
 
                     await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile
-                    ("GaltaroError.wav", "Success", "There was an issue processing your request.", 1);
+                    ("GaltaroError.wav", "Success", "There was an issue processing your request.", ErrorOptions.TEXT);
 
                 }
             }

@@ -22,7 +22,7 @@ namespace MobileAppExercise.Views
         private async void Item_Clicked(object sender, ItemSelectionChangedEventArgs e)
         {
 
-            int select_index = (int)(ReportsListView.DataSource.DisplayItems.IndexOf(this.ReportsListView.SelectedItem));
+            int select_index = ReportsListView.DataSource.DisplayItems.IndexOf(this.ReportsListView.SelectedItem);
 
             int reportId = ((Reports)this.ReportsListView.SelectedItem).ReportID;
 

@@ -239,34 +239,34 @@ namespace MobileAppExercise.Views
         {
             base.OnAppearing();
             Xamarin.Forms.Shell.Current.FlyoutBehavior = FlyoutBehavior.Disabled;
-            string direction = "";
-            string sortBy = (await App.ItemRepo.GetControlData())[0].SortStyle;
-            if (sortBy == "Item Code")    
+            string sortProperty = "";
+            string sortStyle = (await App.ItemRepo.GetControlData())[0].SortStyle;
+            if (sortStyle == "Item Code")    
             {
-                direction = "ItemDisplay";
+                sortProperty = "ItemDisplay";
             }
-            else if (sortBy == "I")
+            else if (sortStyle == "I")
             {
-                direction = "ItemDisplay";
+                sortProperty = "ItemDisplay";
             }
-            else if (sortBy == "Description")    
+            else if (sortStyle == "Description")    
             {
-                direction = "ItemDisplay";
+                sortProperty = "ItemDisplay";
             }
-            else if (sortBy == "Line #")    
+            else if (sortStyle == "Line #")    
             {
-                direction = "LineNum";
+                sortProperty = "LineNum";
             }
-            else if (sortBy == "L")   
+            else if (sortStyle == "L")   
             {
-                direction = "LineNum";
+                sortProperty = "LineNum";
             }
             else
             {
-                direction = "ItemDisplay";
+                sortProperty = "ItemDisplay";
             }
 
-            Sort(direction, "asc");
+            Sort(sortProperty, "asc");
             
         }
 

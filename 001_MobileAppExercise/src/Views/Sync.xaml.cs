@@ -70,10 +70,10 @@ namespace MobileAppExercise.Views
                 using (var response = await client.SendAsync(message, HttpCompletionOption.ResponseContentRead))
                 {
 
-                    using (var content1 = response.Content)
+                    using (var responseContent = response.Content)
                     {
-                        var resultSoftware = await content1.ReadAsAsync<Token>();
-                        strToken = resultSoftware.access_token;
+                        var token = await responseContent.ReadAsAsync<Token>();
+                        strToken = token.access_token;
                     }
                 }
 

@@ -338,11 +338,11 @@ namespace MobileAppExercise.Views
                 netSalesInfo.Draw(result.Page, new RectangleF(460, result.Bounds.Bottom + 40, 100, 15));
 
 
-                int totalAmtXPosition = 50;
+                int totalAmtYOffset = 50;
                 double discount = 0;
                 if (customer[0].Discount > 0)
                 {
-                    totalAmtXPosition = totalAmtXPosition + 10;
+                    totalAmtYOffset = totalAmtYOffset + 10;
                     discount = extPriceTotal * (customer[0].Discount/100);
 
                     PdfTextElement discountInfo = new PdfTextElement("Discount",
@@ -358,7 +358,7 @@ namespace MobileAppExercise.Views
                 double surchargeAmount = 0;
                 if (surcharge.Count > 0)
                 {
-                    totalAmtXPosition = totalAmtXPosition + 10;
+                    totalAmtYOffset = totalAmtYOffset + 10;
 
                     if (surcharge[0].surchargePct > 0)
                     {
@@ -370,21 +370,21 @@ namespace MobileAppExercise.Views
                     
                     PdfTextElement surchargeInfo = new PdfTextElement(surcharge[0].surchargeName,
                         new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold));
-                    surchargeInfo.Draw(result.Page, new RectangleF(330, result.Bounds.Bottom + totalAmtXPosition - 10, 100, 15));
+                    surchargeInfo.Draw(result.Page, new RectangleF(330, result.Bounds.Bottom + totalAmtYOffset - 10, 100, 15));
 
                     PdfTextElement surchargeAmountInfo = new PdfTextElement(string.Format("{0:C2}", surchargeAmount),
                         new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold));
-                    surchargeAmountInfo.Draw(result.Page, new RectangleF(460, result.Bounds.Bottom + totalAmtXPosition - 10, 100, 15));
+                    surchargeAmountInfo.Draw(result.Page, new RectangleF(460, result.Bounds.Bottom + totalAmtYOffset - 10, 100, 15));
                 }
 
 
                 PdfTextElement TotalAmountDue = new PdfTextElement("Total Amount Due",
                     new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold));
-                TotalAmountDue.Draw(result.Page, new RectangleF(330, result.Bounds.Bottom + totalAmtXPosition, 100, 15));
+                TotalAmountDue.Draw(result.Page, new RectangleF(330, result.Bounds.Bottom + totalAmtYOffset, 100, 15));
 
                 PdfTextElement TotalAmountInfo = new PdfTextElement(string.Format("{0:C2}", extPriceTotal - discount + surchargeAmount),
                     new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold));
-                TotalAmountInfo.Draw(result.Page, new RectangleF(460, result.Bounds.Bottom + totalAmtXPosition, 100, 15));
+                TotalAmountInfo.Draw(result.Page, new RectangleF(460, result.Bounds.Bottom + totalAmtYOffset, 100, 15));
 
 
 

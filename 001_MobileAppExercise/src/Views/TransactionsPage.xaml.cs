@@ -45,7 +45,7 @@ namespace MobileAppExercise.Views
             transactionsListView.GroupHeaderTemplate = CreateGroupHeaderTemplate();
             transactionsListView.RightSwipeTemplate = CreateDeleteSwipeTemplate();
             transactionsListView.ItemTemplate = new DataTemplate(new TransactionCellTemplate { root = this }.LoadDataTemplate);
-            MessagingCenter.Subscribe<System.Object, System.String>((System.Object)Xamarin.Forms.Application.Current, "RefreshTransactions", (sender, arg) =>
+            MessagingCenter.Subscribe<System.Object, System.String>(Xamarin.Forms.Application.Current, "RefreshTransactions", (sender, arg) =>
             {
 
                 viewModel.LoadTransaction();
@@ -61,9 +61,9 @@ namespace MobileAppExercise.Views
 
         async void Scrollview_Scrolled(object sender, ScrolledEventArgs e)
         {
-            var transactionCount = await App.ItemRepo.GetAllTransactions();
+            var transactions = await App.ItemRepo.GetAllTransactions();
 
-            if (transactionCount.Count >= 9)
+            if (transactions.Count >= 9)
             {
                 if (e.ScrollY == 0)
                 {
@@ -348,12 +348,12 @@ namespace MobileAppExercise.Views
                     message.Cc.Add(new MailboxAddress("", supportEmail));
                     message.Subject = $"Invoice {refNo}";
 
-                    System.IO.DirectoryInfo d = new DirectoryInfo(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "storage", "Download"));
+                    System.IO.DirectoryInfo downloadFolder = new DirectoryInfo(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "storage", "Download"));
                     var fullPath = "";
 
-                    if (d.Exists)
+                    if (downloadFolder.Exists)
                     {
-                        foreach (var file in d.GetFiles())
+                        foreach (var file in downloadFolder.GetFiles())
                         {
                             if (file.Name.StartsWith("Invoice_" + refNo + "_"))
                             {

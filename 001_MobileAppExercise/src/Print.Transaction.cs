@@ -28,7 +28,7 @@ namespace MobileAppExercise
             List<ColumnField> fieldList = new ColumnField().FieldList();
             double extPriceTotal = 0;
             double discountAmount = 0;
-            double? suchAmt = 0;
+            double? surchargeAmt = 0;
             if (controlData.Count > 0)
             {
                 if (controlData[0].MacAddress is null || controlData[0].MacAddress == "")
@@ -42,16 +42,11 @@ namespace MobileAppExercise
                     {
                         connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(controlData[0].MacAddress);
                         connection.Close();
-                        var slshdrGet = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
-                        List<SlsHdrDisplay> slshdr = slshdrGet;
-                        var itemCust = await App.ItemRepo.GetItemCustomerByIdAsync(slshdr[0].CustomerId);
-                        List<Customers> itemCustomer = itemCust;
-                        var chainGet = await App.ItemRepo.GetChainByChainId(itemCustomer[0].ChainId);
-                        var chain = chainGet;
-                        var istylGet = await App.ItemRepo.GetInvoiceStylesById(chain[0].InvoiceStyle);
-                        var itemCtrl = istylGet;
-                        var columnsGet = await App.ItemRepo.GetColumns(chain[0].InvoiceStyle);
-                        var itemColumns = columnsGet;
+                        List<SlsHdrDisplay> slshdr = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
+                        List<Customers> itemCustomer = await App.ItemRepo.GetItemCustomerByIdAsync(slshdr[0].CustomerId);
+                        var chain = await App.ItemRepo.GetChainByChainId(itemCustomer[0].ChainId);
+                        var invoiceStyles = await App.ItemRepo.GetInvoiceStylesById(chain[0].InvoiceStyle);
+                        var itemColumns = await App.ItemRepo.GetColumns(chain[0].InvoiceStyle);
                         List<Columns> selectedColumns = itemColumns.OrderBy(o => o.fieldSequence).ToList();
                         List<SlsLin> slsLinItems;
                         if (itemCustomer[0].Dex)
@@ -60,15 +55,11 @@ namespace MobileAppExercise
                         }
                         if (chain[0].SuppressZeros && transactionType == "I")
                         {
-                            var sppGet = await App.ItemRepo.GetSlsLinSuppressZerosAsync(slshdrId);
-                            var supressZeros = sppGet;
-                            slsLinItems = supressZeros;
+                            slsLinItems = await App.ItemRepo.GetSlsLinSuppressZerosAsync(slshdrId);
                         }
                         else
                         {
-                            var slsLinGet = await App.ItemRepo.GetSlsLinAsync(slshdrId);
-                            var itemsSls = slsLinGet;
-                            slsLinItems = itemsSls;
+                            slsLinItems = await App.ItemRepo.GetSlsLinAsync(slshdrId);
                         }
                         if (NullSafeToLower(itemCustomer[0].PrtInvoice2x) == "true" && transactionType != "O")
                         {
@@ -116,20 +107,20 @@ namespace MobileAppExercise
                             int caseTotal = 0;
                             int eachTotal = 0;
                             textData += "! U1 SETMAG 1 1 ! U1 SETBOLD 2 ! U1 SETBOLD 0 ";
-                            foreach (var a in slsLinItems)
+                            foreach (var line in slsLinItems)
                             {
-                                int orderedQty = a.CaseOrdQty * a.CaseCnt + a.OrdQty;
+                                int orderedQty = line.CaseOrdQty * line.CaseCnt + line.OrdQty;
                                 int caseQty = 0;
                                 int eachQty = 0;
-                                if (a.CaseCnt > 0)
+                                if (line.CaseCnt > 0)
                                 {
-                                    caseQty = (orderedQty / a.CaseCnt);
-                                    eachQty = (orderedQty % a.CaseCnt);
+                                    caseQty = (orderedQty / line.CaseCnt);
+                                    eachQty = (orderedQty % line.CaseCnt);
                                 }
-                                textData += "! U1 X 0 " + Truncate(a.ItemCode, 10) + " ! U1 X 100 " + Truncate(a.Description, 28) + " ! U1 X 450 " + Truncate(caseQty.ToString(), 10) + " ! U1 X 550 " + Truncate(eachQty.ToString(), 10) + " ! U1 X 650 " + Truncate("_____________", 15) + "\r\n";
+                                textData += "! U1 X 0 " + Truncate(line.ItemCode, 10) + " ! U1 X 100 " + Truncate(line.Description, 28) + " ! U1 X 450 " + Truncate(caseQty.ToString(), 10) + " ! U1 X 550 " + Truncate(eachQty.ToString(), 10) + " ! U1 X 650 " + Truncate("_____________", 15) + "\r\n";
                                 caseTotal += caseQty;
                                 eachTotal += eachQty;
-                                extPriceTotal += a.ExtPrice;
+                                extPriceTotal += line.ExtPrice;
                             }
                             textData += "\r\n\r\n ! U1 X 100 ! U1 SETSP 5 ! U1 SETBOLD 1 Total Qty: ! U1 SETSP 0 ! U1 X 450 " + Truncate(caseTotal.ToString(), 10) + " ! U1 X 550 " + Truncate(eachTotal.ToString(), 10) + "\r\n\r\n\r\n";
                             if (slshdr[0].PrtFlag != "Y")
@@ -142,24 +133,23 @@ namespace MobileAppExercise
                                 }
                                 if (itemCustomer[0].surchargeId != null)
                                 {
-                                    List<SlsHdr> iSlsHeader = await App.ItemRepo.GetSlsHdrById(slshdrId);
-                                    List<SlsHdr> sls = iSlsHeader;
+                                    List<SlsHdr> sls = await App.ItemRepo.GetSlsHdrById(slshdrId);
                                     List<Surcharges> surcharges = await App.ItemRepo.GetSurchargeById(itemCustomer[0].surchargeId);
                                     if (surcharges.Count > 0)
                                     {
                                         if (surcharges[0].surchargePct > 0)
                                         {
-                                            suchAmt = extPriceTotal * (surcharges[0].surchargePct / 100);
+                                            surchargeAmt = extPriceTotal * (surcharges[0].surchargePct / 100);
                                         }
                                         else if (surcharges[0].surchargeAmt > 0)
                                         {
-                                            suchAmt = surcharges[0].surchargeAmt;
+                                            surchargeAmt = surcharges[0].surchargeAmt;
                                         }
                                         await App.ItemRepo.SetSurcharge(slshdrId);
                                     }
                                     sls = null;
                                 }
-                                await App.ItemRepo.UpdateTrxBalance(slshdrId, (extPriceTotal - discountAmount) + ((double)suchAmt.Value));
+                                await App.ItemRepo.UpdateTrxBalance(slshdrId, (extPriceTotal - discountAmount) + surchargeAmt.Value);
                             }
                         }
                         else
@@ -203,13 +193,11 @@ namespace MobileAppExercise
 
                             textData += "! U1 SETBOLD 0 ! U1 X 0 " + slshdr[0].RefNo;
                             textData += "! U1 X 150 " + slshdr[0].ShipDate;
-                            var termsItem = await App.ItemRepo.GetTermsById(itemCustomer[0].TermsId);
-                            var terms = termsItem;
+                            var terms = await App.ItemRepo.GetTermsById(itemCustomer[0].TermsId);
                             if (terms.Count > 0) { textData += " ! U1 X 300 " + Truncate(terms[0].Code, 11); };
                             if (itemCustomer[0].DeptId != null)
                             {
-                                var deptItem = await App.ItemRepo.GetDeptById(itemCustomer[0].DeptId);
-                                var dept = deptItem;
+                                var dept = await App.ItemRepo.GetDeptById(itemCustomer[0].DeptId);
                                 if (dept.Count > 0) { textData += " ! U1 X 430 " + dept[0].Name; };
                             }
                             textData += " ! U1 X 580 " + slshdr[0].PO;
@@ -276,7 +264,7 @@ namespace MobileAppExercise
 
                             double netWeightPrint = 0;
                             double grossPricePrint = 0;
-                            double grossWeightPrint = 0;
+                            double netPricePrint = 0;
                             double extPricePrint = 0;
                             double tarePrint = 0;
                             double centsPrint = 0;
@@ -293,15 +281,15 @@ namespace MobileAppExercise
                             int labelLines = 0;
                             bool firstItem = true;
                             string reasonDescription = "";
-                            bool printHasDon = false;
+                            bool returnsStarted = false;
 
 
 
                             foreach (var item in slsLinItems)
                             {
-                                if (item.LineType == 1 && !printHasDon)
+                                if (item.LineType == 1 && !returnsStarted)
                                 {
-                                    printHasDon = true;
+                                    returnsStarted = true;
                                     connection.Write(UTF8Encoding.UTF8.GetBytes(textData));
                                     textData = "";
                                     await Task.Delay(1000);
@@ -390,14 +378,12 @@ namespace MobileAppExercise
 
                                     await App.ItemRepo.SlsLinRecalc(item.SlsLinId);
                                 }
-                                var slsLinAfterRecalc = await App.ItemRepo.GetSlsLinBySlsLinIdAsync(item.SlsLinId);
-                                List<SlsLin> sll = slsLinAfterRecalc;
+                                List<SlsLin> sll = await App.ItemRepo.GetSlsLinBySlsLinIdAsync(item.SlsLinId);
                                 await App.ItemRepo.UpdateSlsLinExtPrice(item.SlsLinId, Math.Round(sll[0].ExtPrice, 2, MidpointRounding.AwayFromZero));
 
-                                if (transactionType == "R" || printHasDon)
+                                if (transactionType == "R" || returnsStarted)
                                 {
-                                    var reason = await App.ItemRepo.GetReasonByReasonId(item.ReasonId);
-                                    List<Reason> reasons = reason;
+                                    List<Reason> reasons = await App.ItemRepo.GetReasonByReasonId(item.ReasonId);
                                     if (reasons.Count > 0)
                                     {
                                         if (reasonDescription == "")
@@ -416,7 +402,7 @@ namespace MobileAppExercise
 
                                     }
                                 }
-                                bool catchWeight = false;
+                                bool casePriced = false;
                                 foreach (var col in selectedColumns)
                                 {
                                     fieldname = "";
@@ -425,129 +411,128 @@ namespace MobileAppExercise
                                     {
                                         continue;
                                     }
-                                    string nString = "";
+                                    string cellText = "";
                                     switch (colTitle.Map)
                                     {
                                         case "[ItemCode]":
-                                            nString = item.ItemCode;
+                                            cellText = item.ItemCode;
                                             break;
                                         case "[ExtPrice]":
                                             fieldname = "totalExtPrice";
-                                            if (transactionType == "R" || printHasDon)
+                                            if (transactionType == "R" || returnsStarted)
                                             {
-                                                nString = string.Format("-{0:C2}", Math.Round(sll[0].ExtPrice, 2, MidpointRounding.AwayFromZero));
+                                                cellText = string.Format("-{0:C2}", Math.Round(sll[0].ExtPrice, 2, MidpointRounding.AwayFromZero));
                                             }
                                             else
                                             {
-                                                nString = string.Format("{0:C2}", Math.Round(sll[0].ExtPrice, 2, MidpointRounding.AwayFromZero));
+                                                cellText = string.Format("{0:C2}", Math.Round(sll[0].ExtPrice, 2, MidpointRounding.AwayFromZero));
                                             }
                                             break;
                                         case "[Description20]":
-                                            nString = item.Description;
+                                            cellText = item.Description;
                                             break;
                                         case "[Description30]":
-                                            nString = item.Description;
+                                            cellText = item.Description;
                                             break;
                                         case "[calcTotOrdQty]":
-                                            if (catchWeight)
+                                            if (casePriced)
                                             {
-                                                nString = item.CaseOrdQty.ToString();
+                                                cellText = item.CaseOrdQty.ToString();
                                             }
                                             else
                                             {
-                                                nString = (item.CaseOrdQty * item.CaseCnt + item.OrdQty).ToString();
+                                                cellText = (item.CaseOrdQty * item.CaseCnt + item.OrdQty).ToString();
                                             }
                                             break;
                                         case "[calcNetWgt]":
                                             fieldname = "totalNetWeight";
                                             if (item.UnitType == "E")
                                             {
-                                                var itemData = await App.ItemRepo.GetItemByItemIdAsync(item.ItemId);
-                                                var stdwItemMaster = itemData;
-                                                if (transactionType == "R" || printHasDon)
+                                                var stdwItemMaster = await App.ItemRepo.GetItemByItemIdAsync(item.ItemId);
+                                                if (transactionType == "R" || returnsStarted)
                                                 {
-                                                    nString = string.Format("{0:0.00}", ((item.PickQty + (item.CasePickQty * item.CaseCnt)) * stdwItemMaster[0].StdWgt) * -1);
+                                                    cellText = string.Format("{0:0.00}", ((item.PickQty + (item.CasePickQty * item.CaseCnt)) * stdwItemMaster[0].StdWgt) * -1);
                                                 }
                                                 else
                                                 {
-                                                    nString = string.Format("{0:0.00}", ((item.PickQty + (item.CasePickQty * item.CaseCnt)) * stdwItemMaster[0].StdWgt));
+                                                    cellText = string.Format("{0:0.00}", ((item.PickQty + (item.CasePickQty * item.CaseCnt)) * stdwItemMaster[0].StdWgt));
                                                 }
                                             }
                                             else
                                             {
-                                                if (transactionType == "R" || printHasDon)
+                                                if (transactionType == "R" || returnsStarted)
                                                 {
-                                                    nString = string.Format("{0:0.00}", ((item.GrossWgt - item.Tare) * -1));
+                                                    cellText = string.Format("{0:0.00}", ((item.GrossWgt - item.Tare) * -1));
                                                 }
                                                 else
                                                 {
-                                                    nString = string.Format("{0:0.00}", (item.GrossWgt - item.Tare));
+                                                    cellText = string.Format("{0:0.00}", (item.GrossWgt - item.Tare));
                                                 }
                                             }
                                             break;
                                         case "[calcNetPrc]":
-                                            if (item.UnitType == "E" && item.PickQty == 0 && item.CasePickQty > 0 && itemCtrl[0].casePricing)
+                                            if (item.UnitType == "E" && item.PickQty == 0 && item.CasePickQty > 0 && invoiceStyles[0].casePricing)
                                             {
-                                                catchWeight = true;
+                                                casePriced = true;
 
-                                                nString = string.Format("{0:C2}", (item.CaseCnt * item.GrossPrice) - item.CentsOff);
+                                                cellText = string.Format("{0:C2}", (item.CaseCnt * item.GrossPrice) - item.CentsOff);
                                             }
                                             else
                                             {
-                                                nString = string.Format("{0:C2}", item.GrossPrice - item.CentsOff);
+                                                cellText = string.Format("{0:C2}", item.GrossPrice - item.CentsOff);
                                             }
 
                                             break;
                                         case "[calcPrice]":
-                                            if (item.UnitType == "E" && item.PickQty == 0 && item.CasePickQty > 0 && itemCtrl[0].casePricing)
+                                            if (item.UnitType == "E" && item.PickQty == 0 && item.CasePickQty > 0 && invoiceStyles[0].casePricing)
                                             {
-                                                catchWeight = true;
-                                                nString = string.Format("{0:C2}", item.CaseCnt * item.GrossPrice);
+                                                casePriced = true;
+                                                cellText = string.Format("{0:C2}", item.CaseCnt * item.GrossPrice);
                                             }
                                             else
                                             {
-                                                nString = string.Format("{0:C2}", item.GrossPrice);
+                                                cellText = string.Format("{0:C2}", item.GrossPrice);
                                             }
                                             break;
                                         case "[CasePickQty]":
                                             fieldname = "totalCaseQty";
-                                            nString = item.CasePickQty.ToString();
+                                            cellText = item.CasePickQty.ToString();
                                             break;
                                         case "[PickQty]":
                                             fieldname = "totalPcQty";
-                                            nString = item.PickQty.ToString();
+                                            cellText = item.PickQty.ToString();
                                             break;
                                         case "[calcTotPickQty]":
                                             fieldname = "totalQty";
-                                            if (transactionType == "R" || printHasDon)
+                                            if (transactionType == "R" || returnsStarted)
                                             {
-                                                nString = ((item.CasePickQty * item.CaseCnt + item.PickQty) * -1).ToString();
+                                                cellText = ((item.CasePickQty * item.CaseCnt + item.PickQty) * -1).ToString();
                                             }
                                             else
                                             {
-                                                nString = (item.CasePickQty * item.CaseCnt + item.PickQty).ToString();
+                                                cellText = (item.CasePickQty * item.CaseCnt + item.PickQty).ToString();
                                             }
                                             break;
                                         case "[calcCents]":
                                             if (((NullSafeToLower(item.PromoPrcFlag) == "true" && NullSafeToLower(item.PromoShowCents) == "true") || NullSafeToLower(item.PromoPrcFlag) == "false") && item.CentsOff > 0)
                                             {
-                                                nString = string.Format("{0:C2}", item.CentsOff);
+                                                cellText = string.Format("{0:C2}", item.CentsOff);
                                             }
                                             break;
                                         case "[calcPriceUOM]":
-                                            if (catchWeight)
+                                            if (casePriced)
                                             {
-                                                nString = "CS";
+                                                cellText = "CS";
                                             }
                                             else
                                             {
                                                 if (item.UnitType.Contains("E"))
                                                 {
-                                                    nString = "EA";
+                                                    cellText = "EA";
                                                 }
                                                 else
                                                 {
-                                                    nString = "LB";
+                                                    cellText = "LB";
                                                 }
                                             }
                                             break;
@@ -577,17 +562,17 @@ namespace MobileAppExercise
 
                                         if (itemCols < 1)
                                         {
-                                            textData += "! U1 X 0 " + Truncate(nString, colTitle.Truncate) + " ";
+                                            textData += "! U1 X 0 " + Truncate(cellText, colTitle.Truncate) + " ";
                                         }
                                         else
                                         {
                                             if (colTitle.Map == "[calcTotPickQty]" || colTitle.Map == "[calcNetWgt]")
                                             {
-                                                textData += "! U1 X " + (colSpaces + (colSizes * 14) + 25) + " " + Truncate(nString, colTitle.Truncate) + " ";
+                                                textData += "! U1 X " + (colSpaces + (colSizes * 14) + 25) + " " + Truncate(cellText, colTitle.Truncate) + " ";
                                             }
                                             else
                                             {
-                                                textData += "! U1 X " + (colSpaces + (colSizes * 14)) + " " + Truncate(nString, colTitle.Truncate) + " ";
+                                                textData += "! U1 X " + (colSpaces + (colSizes * 14)) + " " + Truncate(cellText, colTitle.Truncate) + " ";
                                             }
 
 
@@ -604,7 +589,7 @@ namespace MobileAppExercise
 
                                         itemCols++;
 
-                                        double.TryParse(nString, out total);
+                                        double.TryParse(cellText, out total);
 
                                         if (firstItem)
                                         {
@@ -613,13 +598,12 @@ namespace MobileAppExercise
                                     }
                                 }
 
-                                var gsresult = selectedColumns.Find(x => x.uniqueFieldName == "[Upc]");
-                                if (gsresult != null)
+                                var upcColumn = selectedColumns.Find(x => x.uniqueFieldName == "[Upc]");
+                                if (upcColumn != null)
                                 {
-                                    if (itemCtrl[0].showBarcodes == false)
+                                    if (invoiceStyles[0].showBarcodes == false)
                                     {
-                                        var barcodeSearch = await App.ItemRepo.GetChainItemsById(itemCustomer[0].ChainId, item.ItemId);
-                                        var chainItems = barcodeSearch;
+                                        var chainItems = await App.ItemRepo.GetChainItemsById(itemCustomer[0].ChainId, item.ItemId);
                                         if (chainItems.Count > 0)
                                         {
                                             string upc = "";
@@ -639,10 +623,9 @@ namespace MobileAppExercise
 
                                 }
 
-                                if (itemCtrl[0].showBarcodes)
+                                if (invoiceStyles[0].showBarcodes)
                                 {
-                                    var barcodeSearch = await App.ItemRepo.GetChainItemsById(itemCustomer[0].ChainId, item.ItemId);
-                                    var chainItems = barcodeSearch;
+                                    var chainItems = await App.ItemRepo.GetChainItemsById(itemCustomer[0].ChainId, item.ItemId);
                                     if (chainItems.Count > 0)
                                     {
                                         string upc = "";
@@ -680,7 +663,7 @@ namespace MobileAppExercise
                                     }
                                 }
 
-                                if (!printHasDon)
+                                if (!returnsStarted)
                                 {
                                     totalCaseCnt += item.CaseCnt;
                                     totalCaseQty += item.CasePickQty;
@@ -688,8 +671,7 @@ namespace MobileAppExercise
                                     totalQty += (item.CasePickQty * item.CaseCnt) + item.PickQty;
                                     if (item.UnitType == "E")
                                     {
-                                        var stdwGet = await App.ItemRepo.GetItemByItemIdAsync(item.ItemId);
-                                        var stdw = stdwGet;
+                                        var stdw = await App.ItemRepo.GetItemByItemIdAsync(item.ItemId);
                                         netWeightPrint += (item.PickQty + (item.CasePickQty * item.CaseCnt)) * stdw[0].StdWgt;
                                     }
                                     else
@@ -697,7 +679,7 @@ namespace MobileAppExercise
                                         netWeightPrint += item.GrossWgt - item.Tare;
                                     }
                                     grossPricePrint += item.GrossPrice;
-                                    grossWeightPrint += item.GrossPrice - item.CentsOff;
+                                    netPricePrint += item.GrossPrice - item.CentsOff;
                                     tarePrint += item.Tare;
                                     centsPrint += item.CentsOff;
                                     yieldPricePrint += item.YieldPrice;
@@ -712,8 +694,7 @@ namespace MobileAppExercise
                                     totalQtyRet += (item.CasePickQty * item.CaseCnt) + item.PickQty;
                                     if (item.UnitType == "E")
                                     {
-                                        var stdwGet = await App.ItemRepo.GetItemByItemIdAsync(item.ItemId);
-                                        var stdw = stdwGet;
+                                        var stdw = await App.ItemRepo.GetItemByItemIdAsync(item.ItemId);
                                         netWeightPrintRet += (item.PickQty + (item.CasePickQty * item.CaseCnt)) * stdw[0].StdWgt;
                                     }
                                     else
@@ -742,7 +723,7 @@ namespace MobileAppExercise
                             connection.Write(UTF8Encoding.UTF8.GetBytes(textData));
                             textData = "";
                             await Task.Delay(1000);
-                            if (printHasDon == false)
+                            if (returnsStarted == false)
                             {
                                 textData += "\r\n ! U1 X 70 ! U1 SETSP 3 ! U1 SETBOLD 1 Sales Totals: ! U1 SETSP 0 ! U1 X 270 ";
                                 foreach (var label in totalLabels)
@@ -839,9 +820,9 @@ namespace MobileAppExercise
                                 }
                                 textData += "\r\n";
                             }
-                            //print Hasdonation totals
+                            //print return totals
 
-                            if (printHasDon)
+                            if (returnsStarted)
                             {
                                 extPriceTotal -= extPricePrintRet;
                             }
@@ -890,8 +871,7 @@ namespace MobileAppExercise
                                 textData += "\r\n ! U1 X 460 Discount: ! U1 X 699 " + string.Format("-{0:C2}", discountAmount);
                             }
                             await App.ItemRepo.GetSlsHdrById(slshdrId);
-                            var surchargeItem = await App.ItemRepo.GetSurchargeById(itemCustomer[0].surchargeId);
-                            var surcharges = surchargeItem;
+                            var surcharges = await App.ItemRepo.GetSurchargeById(itemCustomer[0].surchargeId);
                             if (surcharges.Count > 0)
                             {
                                 if (slshdr[0].PrtFlag != "Y")
@@ -900,31 +880,30 @@ namespace MobileAppExercise
                                 }
                                 if (surcharges[0].surchargePct > 0)
                                 {
-                                    suchAmt = extPriceTotal * (surcharges[0].surchargePct / 100);
-                                    textData += "\r\n ! U1 X 460 " + surcharges[0].surchargeName + "! U1 X 699 " + string.Format("{0:C2}", suchAmt);
+                                    surchargeAmt = extPriceTotal * (surcharges[0].surchargePct / 100);
+                                    textData += "\r\n ! U1 X 460 " + surcharges[0].surchargeName + "! U1 X 699 " + string.Format("{0:C2}", surchargeAmt);
                                 }
                                 else if (surcharges[0].surchargeAmt > 0)
                                 {
-                                    suchAmt = surcharges[0].surchargeAmt;
-                                    textData += "\r\n ! U1 X 460 " + surcharges[0].surchargeName + "! U1 X 699 " + string.Format("{0:C2}", suchAmt);
+                                    surchargeAmt = surcharges[0].surchargeAmt;
+                                    textData += "\r\n ! U1 X 460 " + surcharges[0].surchargeName + "! U1 X 699 " + string.Format("{0:C2}", surchargeAmt);
                                 }
                             }
                             if (transactionType == "R")
                             {
-                                textData += "\r\n ! U1 X 460 Total Amount Due: ! U1 X 702 " + string.Format("-{0:C2}", (extPriceTotal - discountAmount) + suchAmt);
+                                textData += "\r\n ! U1 X 460 Total Amount Due: ! U1 X 702 " + string.Format("-{0:C2}", (extPriceTotal - discountAmount) + surchargeAmt);
                             }
                             else
                             {
-                                textData += "\r\n ! U1 X 460 Total Amount Due: ! U1 X 699 " + string.Format("{0:C2}", (extPriceTotal - discountAmount) + suchAmt);
+                                textData += "\r\n ! U1 X 460 Total Amount Due: ! U1 X 699 " + string.Format("{0:C2}", (extPriceTotal - discountAmount) + surchargeAmt);
                             }
-                            var openAsync = await App.ItemRepo.GetOpenARByCustomer(itemCustomer[0].CustomerId);
-                            List<OpenAR> openArItems = openAsync;
+                            List<OpenAR> openArItems = await App.ItemRepo.GetOpenARByCustomer(itemCustomer[0].CustomerId);
                             if (transactionType != "O" && openArItems.Count == 0 && itemCustomer[0].PrtBal)
                             {
                                 textData += "\r\n ! U1 X 460 Previous Balance: ! U1 X 699 " + string.Format("{0:C2}", itemCustomer[0].Balance);
                             }
 
-                            if (itemCtrl[0].showCustComments && itemCustomer[0].Comments != "" && itemCustomer[0].Comments != null)
+                            if (invoiceStyles[0].showCustComments && itemCustomer[0].Comments != "" && itemCustomer[0].Comments != null)
                             {
                                 textData += "\r\n";
                                 textData += " ! U1 X 0 " + Truncate(itemCustomer[0].Comments, 50) + "\r\n";
@@ -933,7 +912,7 @@ namespace MobileAppExercise
                             {
                                 textData += "\r\n\r\n";
                             }
-                            if (itemCtrl[0].showChainComments && chain[0].Comments != "" && chain[0].Comments != null)
+                            if (invoiceStyles[0].showChainComments && chain[0].Comments != "" && chain[0].Comments != null)
                             {
                                 textData += "\r\n";
                                 textData += " ! U1 X 0 " + Truncate(chain[0].Comments, 50) + "\r\n";
@@ -942,7 +921,7 @@ namespace MobileAppExercise
                             {
                                 textData += "\r\n\r\n";
                             }
-                            if (itemCtrl[0].showComments && controlData[0].Comments != "" && controlData[0].Comments != null)
+                            if (invoiceStyles[0].showComments && controlData[0].Comments != "" && controlData[0].Comments != null)
                             {
                                 textData += "\r\n";
                                 textData += " ! U1 X 0 " + Truncate(controlData[0].Comments, 50) + "\r\n\r\n";
@@ -963,7 +942,7 @@ namespace MobileAppExercise
                             connection.Open();
                             connection.Write(UTF8Encoding.UTF8.GetBytes(textData));
                             string footerData = "";
-                            if (itemCtrl[0].SigLine == 1 && transactionType != "O")
+                            if (invoiceStyles[0].SigLine == 1 && transactionType != "O")
                             {
                                 footerData += "! U1 SETMAG 0 0 ! U1 SETLP 7 0 24 Signature: ________________________________________________________\r\n";
                             }
@@ -971,7 +950,7 @@ namespace MobileAppExercise
                             {
                                 footerData = "\r\n";
                             }
-                            if (itemCtrl[0].ThankYou == 1)
+                            if (invoiceStyles[0].ThankYou == 1)
                             {
                                 footerData += "! U1 SETLP 7 0 24 ! U1 SETMAG 1 1 ! U1 SETBOLD 2                               Thank you ";
                             }
@@ -981,8 +960,7 @@ namespace MobileAppExercise
 
                             if (printCopy && transactionType != "O")
                             {
-                                var openARItem3 = await App.ItemRepo.GetOpenARByCustomer(itemCust[0].CustomerId);
-                                List<OpenAR> OpenARItems = openARItem3;
+                                List<OpenAR> OpenARItems = await App.ItemRepo.GetOpenARByCustomer(itemCustomer[0].CustomerId);
                                 if (OpenARItems.Count > 0)
                                 {
                                     textData = "";
@@ -1016,7 +994,7 @@ namespace MobileAppExercise
                                         textData += "! U1 X 0 " + openAR.refNo + " ! U1 X 300 " + type + " ! U1 X 500 " + openAR.trxDate.ToString("MM/dd/yyyy") + " ! U1 X 700 " + string.Format("{0:C2}", openAR.openAmount)
                                             + "\r\n";
 
-                                        sumTotal = sumTotal + (double)openAR.openAmount;
+                                        sumTotal = sumTotal + openAR.openAmount;
 
                                     }
                                     textData += "\r\n\r\n ! U1 X 300 ! U1 SETBOLD 2 Total QB AR / Previous Balance: ! U1 X 700 " + string.Format("{0:C2}", sumTotal);
@@ -1043,9 +1021,9 @@ namespace MobileAppExercise
                         }
                         connection = null;
                         slshdr = null;
-                        itemCust = null;
+                        itemCustomer = null;
                         chain = null;
-                        itemCtrl = null;
+                        invoiceStyles = null;
                         itemColumns = null;
                         slsLinItems = null;
                         zplData = null;
@@ -1084,21 +1062,18 @@ namespace MobileAppExercise
                     {
                         if (!dex)
                         {
-                            var slshdrGet = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
-                            List<SlsHdrDisplay> slshdr = slshdrGet;
-                            var slsLinGet = await App.ItemRepo.GetSlsLinAsync(slshdrId);
-                            List<SlsLin> slsLinItems = slsLinGet;
+                            List<SlsHdrDisplay> slshdr = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
+                            List<SlsLin> slsLinItems = await App.ItemRepo.GetSlsLinAsync(slshdrId);
                             if (slshdr[0].PrtFlag != "Y")
                             {
                                 foreach (var sli in slsLinItems)
                                 {
-                                    var truckItemGet = await App.ItemRepo.GetTruckItemData(sli.ItemId);
-                                    var truckItem = truckItemGet;
-                                    var gwItemUnits = sli.CasePickQty * sli.CaseCnt + sli.PickQty;
-                                    double gwGrossWeight = sli.GrossWgt - sli.Tare;
-                                    await UpdateInventory(controlData, truckItem, sli.ItemId, sli.ItemCode, gwItemUnits, gwGrossWeight, false);
+                                    var truckItem = await App.ItemRepo.GetTruckItemData(sli.ItemId);
+                                    var lineQty = sli.CasePickQty * sli.CaseCnt + sli.PickQty;
+                                    double lineNetWeight = sli.GrossWgt - sli.Tare;
+                                    await UpdateInventory(controlData, truckItem, sli.ItemId, sli.ItemCode, lineQty, lineNetWeight, false);
                                 }
-                                await App.ItemRepo.UpdateCustomerBalance(extPriceTotal - discountAmount + ((double)suchAmt.Value), slshdr[0].CustomerId, slshdr[0].Type, false);
+                                await App.ItemRepo.UpdateCustomerBalance(extPriceTotal - discountAmount + surchargeAmt.Value, slshdr[0].CustomerId, slshdr[0].Type, false);
                             }
 
                             var statusUpdate = await App.ItemRepo.SetTransactionPrtFlag("Y", slshdrId, transactionType);
@@ -1106,7 +1081,7 @@ namespace MobileAppExercise
                             {
                                 MessagingCenter.Send((object)Application.Current, "RefreshTransactions", "");
                             }
-                            await App.ItemRepo.UpdateTrxBalance(slshdrId, (extPriceTotal - discountAmount) + ((double)suchAmt.Value));
+                            await App.ItemRepo.UpdateTrxBalance(slshdrId, (extPriceTotal - discountAmount) + surchargeAmt.Value);
                             slshdr = null;
                         }
                     }
@@ -1140,21 +1115,18 @@ namespace MobileAppExercise
                     Dex(slshdrId);
 
                 }
-                var slshdrGet = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
-                List<SlsHdrDisplay> slshdr = slshdrGet;
-                var slsLinGet = await App.ItemRepo.GetSlsLinAsync(slshdrId);
-                List<SlsLin> slsLinItems = slsLinGet;
+                List<SlsHdrDisplay> slshdr = await App.ItemRepo.GetSlsHdrByIdAsync(slshdrId);
+                List<SlsLin> slsLinItems = await App.ItemRepo.GetSlsLinAsync(slshdrId);
                 if (slshdr[0].PrtFlag != "Y")
                 {
                     foreach (var sli in slsLinItems)
                     {
-                        var truckItemGet = await App.ItemRepo.GetTruckItemData(sli.ItemId);
-                        var truckItem = truckItemGet;
-                        var gwItemUnits = sli.CasePickQty * sli.CaseCnt + sli.PickQty;
-                        double gwGrossWeight = sli.GrossWgt - sli.Tare;
-                        await UpdateInventory(controlData, truckItem, sli.ItemId, sli.ItemCode, gwItemUnits, gwGrossWeight, false);
+                        var truckItem = await App.ItemRepo.GetTruckItemData(sli.ItemId);
+                        var lineQty = sli.CasePickQty * sli.CaseCnt + sli.PickQty;
+                        double lineNetWeight = sli.GrossWgt - sli.Tare;
+                        await UpdateInventory(controlData, truckItem, sli.ItemId, sli.ItemCode, lineQty, lineNetWeight, false);
                     }
-                    await App.ItemRepo.UpdateCustomerBalance(extPriceTotal - discountAmount + ((double)suchAmt.Value), slshdr[0].CustomerId, slshdr[0].Type, false);
+                    await App.ItemRepo.UpdateCustomerBalance(extPriceTotal - discountAmount + surchargeAmt.Value, slshdr[0].CustomerId, slshdr[0].Type, false);
                 }
 
                 var statusUpdate = await App.ItemRepo.SetTransactionPrtFlag("Y", slshdrId, transactionType);
@@ -1162,7 +1134,7 @@ namespace MobileAppExercise
                 {
                     MessagingCenter.Send((object)Application.Current, "RefreshTransactions", "");
                 }
-                await App.ItemRepo.UpdateTrxBalance(slshdrId, (extPriceTotal - discountAmount) + ((double)suchAmt.Value));
+                await App.ItemRepo.UpdateTrxBalance(slshdrId, (extPriceTotal - discountAmount) + surchargeAmt.Value);
                 slshdr = null;
             }
 

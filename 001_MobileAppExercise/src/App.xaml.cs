@@ -286,10 +286,10 @@ namespace MobileAppExercise
             formatter = new Serilog.Formatting.Json.JsonFormatter();
 
             string extDir = Backup.GetExternalSdCardPathEx();
-            string folderSdCard = System.IO.Path.Combine(extDir, "QUAVITEC/logs/log.json");
+            string logFilePath = System.IO.Path.Combine(extDir, "QUAVITEC/logs/log.json");
             // The size limit 1073741824 is 1024 × 1024 × 1024 bytes, or 1 GiB; once the file
             // reaches it, Serilog stops writing to it.
-            Log.Logger = lconf.WriteTo.File(formatter, folderSdCard, fileSizeLimitBytes: 1073741824).CreateLogger();
+            Log.Logger = lconf.WriteTo.File(formatter, logFilePath, fileSizeLimitBytes: 1073741824).CreateLogger();
         }
 
         protected override void OnResume()

@@ -1261,9 +1261,9 @@ namespace MobileAppExercise
         {
             string queryString;
             List<SlsHdr> transaction = await GetSlsHdrById(slshdrId);
-            var items = await GetItemCustomerByIdAsync(transaction[0].CustomerId);
+            var customers = await GetItemCustomerByIdAsync(transaction[0].CustomerId);
             queryString = $"UPDATE SlsHdr SET Discount = ? WHERE SlsHdrId = ?";
-            return await conn.ExecuteAsync(queryString, items[0].Discount, slshdrId);
+            return await conn.ExecuteAsync(queryString, customers[0].Discount, slshdrId);
         }
 
         public async System.Threading.Tasks.Task<int> SetVolumeDiscount(int slshdrId, double discount)
@@ -1276,8 +1276,8 @@ namespace MobileAppExercise
         {
             string queryString;
             List<SlsHdr> transaction = await GetSlsHdrById(slshdrId);
-            var items = await GetItemCustomerByIdAsync(transaction[0].CustomerId);
-            var surcharges = await GetSurchargeById(items[0].surchargeId);
+            var customers = await GetItemCustomerByIdAsync(transaction[0].CustomerId);
+            var surcharges = await GetSurchargeById(customers[0].surchargeId);
             queryString = $"UPDATE SlsHdr SET surchargeId = ?, surchargePct = ?, surchargeAmt = ? WHERE SlsHdrId = ?";
 
             if (surcharges.Count > 0)
@@ -1291,8 +1291,8 @@ namespace MobileAppExercise
         {
             List<SlsHdr> transaction = await GetSlsHdrById(slshdrId);
             string queryString;
-            var items = await GetItemCustomerByIdAsync(transaction[0].CustomerId);
-            var surcharges = await GetSurchargeById(items[0].surchargeId);
+            var customers = await GetItemCustomerByIdAsync(transaction[0].CustomerId);
+            var surcharges = await GetSurchargeById(customers[0].surchargeId);
             if (surcharges.Count == 0)
             {
                 return 0;
@@ -1608,27 +1608,27 @@ namespace MobileAppExercise
         public async System.Threading.Tasks.Task<List<SlsLin>> GetSlsLinAsync(int slsHdrId)
         {
             string sortQuery = "";
-            string result = "";
+            string sortStyle = "";
             var controls = await GetControlData();
-            result = controls[0].SortStyle;
+            sortStyle = controls[0].SortStyle;
 
-            if (result == "Item Code" || result == "I")
+            if (sortStyle == "Item Code" || sortStyle == "I")
             {
                 sortQuery = "Items.ItemCode";
             }
-            else if (result == "Description")
+            else if (sortStyle == "Description")
             {
                 sortQuery = "Items.Description";
             }
-            else if (result == "Line #" || result == "L")
+            else if (sortStyle == "Line #" || sortStyle == "L")
             {
                 sortQuery = "SlsLin.LineNum";
             }
-            else if (result == "C")
+            else if (sortStyle == "C")
             {
                 sortQuery = "CatDesc";
             }
-            else if (result == "B")
+            else if (sortStyle == "B")
             {
                 sortQuery = "Items.BinLoc";
 
@@ -1641,27 +1641,27 @@ namespace MobileAppExercise
         public async System.Threading.Tasks.Task<List<SlsLin>> GetSlsLinSuppressZerosAsync(int slsHdrId)
         {
             string sortQuery = "";
-            string result = "";
+            string sortStyle = "";
             var controls = await GetControlData();
-            result = controls[0].SortStyle;
+            sortStyle = controls[0].SortStyle;
 
-            if (result == "Item Code" || result == "I")
+            if (sortStyle == "Item Code" || sortStyle == "I")
             {
                 sortQuery = "Items.ItemCode";
             }
-            else if (result == "Description")
+            else if (sortStyle == "Description")
             {
                 sortQuery = "Items.Description";
             }
-            else if (result == "Line #" || result == "L")
+            else if (sortStyle == "Line #" || sortStyle == "L")
             {
                 sortQuery = "SlsLin.LineNum";
             }
-            else if (result == "C")
+            else if (sortStyle == "C")
             {
                 sortQuery = "CatDesc";
             }
-            else if (result == "B")
+            else if (sortStyle == "B")
             {
                 sortQuery = "Items.BinLoc";
 

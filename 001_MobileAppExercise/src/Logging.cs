@@ -37,15 +37,15 @@ namespace MobileAppExercise
         {
             try
             {
-                string path1 = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath).AbsolutePath;
-                path1 = System.IO.Path.Combine(path1, "QUAVITEC/logs/log.txt");
-                string path2 = GetExternalSdCardPathEx();
-                DependencyService.Get<MobileAppExercise.IAccessFileService>().CreateSDDir(path2);
-                path2 = System.IO.Path.Combine(path2, "QUAVITEC/logs/logTest.txt");
+                string sourcePath = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath).AbsolutePath;
+                sourcePath = System.IO.Path.Combine(sourcePath, "QUAVITEC/logs/log.txt");
+                string backupPath = GetExternalSdCardPathEx();
+                DependencyService.Get<MobileAppExercise.IAccessFileService>().CreateSDDir(backupPath);
+                backupPath = System.IO.Path.Combine(backupPath, "QUAVITEC/logs/logTest.txt");
 
-                using (SQLiteConnection database = new SQLiteConnection(path1, true))
+                using (SQLiteConnection database = new SQLiteConnection(sourcePath, true))
                 {
-                    database.Backup(path2, "main");
+                    database.Backup(backupPath, "main");
                 }
                 return true;
             }

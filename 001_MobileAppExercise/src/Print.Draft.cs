@@ -217,14 +217,14 @@ namespace MobileAppExercise
                         var fixPosX = 0;
                         var lineCount = 0;
                         var fixPos = true;
-                        var fixPosX2 = "";
-                        bool fixRetPosX = false;
+                        var lastReasonDescription = "";
+                        bool returnsStarted = false;
                         //Do all the lines... THE BIG ONE
                         foreach (var e in sls)
                         {
-                            if (e.LineType == 1 && !fixRetPosX) //First return line: the sales totals go above the returns
+                            if (e.LineType == 1 && !returnsStarted) //First return line: the sales totals go above the returns
                             {
-                                fixRetPosX = true;
+                                returnsStarted = true;
                                 connection.Write(Encoding.UTF8.GetBytes(txt));
                                 txt = "";
                                 await Task.Delay(1000);
@@ -297,15 +297,15 @@ namespace MobileAppExercise
                                 var rt = await App.ItemRepo.GetReasonByReasonId(e.ReasonId);
                                 if (rt.Count > 0)
                                 {
-                                    if (fixPosX2 == "")
+                                    if (lastReasonDescription == "")
                                     {
                                         txt += "! U1 X 0 RETURNS - " + rt[0].Description + "\r\n";
-                                        fixPosX2 = rt[0].Description;
+                                        lastReasonDescription = rt[0].Description;
                                     }
-                                    else if (fixPosX2 != rt[0].Description)
+                                    else if (lastReasonDescription != rt[0].Description)
                                     {
                                         txt += "! U1 X 0 RETURNS - " + rt[0].Description + "\r\n";
-                                        fixPosX2 = rt[0].Description;
+                                        lastReasonDescription = rt[0].Description;
                                     }
                                 }
                             }
@@ -321,42 +321,42 @@ namespace MobileAppExercise
                                     continue;
                                 }
 
-                                var test2 = "";
+                                var cellText = "";
                                 switch (cobj.Map)
                                 {
                                     case "[ItemCode]":
-                                        test2 = e.ItemCode;
+                                        cellText = e.ItemCode;
                                         break;
                                     case "[Description20]":
-                                        test2 = e.Description;
+                                        cellText = e.Description;
                                         break;
                                     case "[Description30]":
-                                        test2 = e.Description;
+                                        cellText = e.Description;
                                         break;
                                     case "[ExtPrice]":
                                         field = "totalExtPrice";
                                         if (transactionType == "R")
-                                            test2 = String.Format("-{0:C2}", Math.Round(sl[0].ExtPrice, 2, MidpointRounding.AwayFromZero)); 
+                                            cellText = String.Format("-{0:C2}", Math.Round(sl[0].ExtPrice, 2, MidpointRounding.AwayFromZero)); 
                                         else
-                                            test2 = String.Format("{0:C2}", Math.Round(sl[0].ExtPrice, 2, MidpointRounding.AwayFromZero));
+                                            cellText = String.Format("{0:C2}", Math.Round(sl[0].ExtPrice, 2, MidpointRounding.AwayFromZero));
                                         break;
                                     case "[calcTotOrdQty]":
                                         if (shortShipGrey)
                                         {
-                                            test2 = e.CaseOrdQty + "";
+                                            cellText = e.CaseOrdQty + "";
                                         }
                                         else
                                         {
-                                            test2 = e.CaseOrdQty * e.CaseCnt + e.OrdQty + "";
+                                            cellText = e.CaseOrdQty * e.CaseCnt + e.OrdQty + "";
                                         }
                                         break;
                                     case "[CasePickQty]":
                                         field = "totalCaseQty";
-                                        test2 = e.CasePickQty + "";
+                                        cellText = e.CasePickQty + "";
                                         break;
                                     case "[PickQty]":
                                         field = "totalPcQty";
-                                        test2 = e.PickQty + "";
+                                        cellText = e.PickQty + "";
                                         break;
                                     case "[calcNetWgt]":
                                         field = "totalNetWeight";
@@ -364,17 +364,17 @@ namespace MobileAppExercise
                                         {
                                             var items = await App.ItemRepo.GetItemByItemIdAsync(e.ItemId);
 
-                                            if (transactionType == "R" || fixRetPosX) //Should we gray out this number
-                                                test2 = (String.Format("{0:0.00}", ((e.PickQty + (e.CasePickQty * e.CaseCnt)) * items[0].StdWgt) * -1));
+                                            if (transactionType == "R" || returnsStarted) //Should we gray out this number
+                                                cellText = (String.Format("{0:0.00}", ((e.PickQty + (e.CasePickQty * e.CaseCnt)) * items[0].StdWgt) * -1));
                                             else
-                                                test2 = (String.Format("{0:0.00}", ((e.PickQty + (e.CasePickQty * e.CaseCnt)) * items[0].StdWgt)));
+                                                cellText = (String.Format("{0:0.00}", ((e.PickQty + (e.CasePickQty * e.CaseCnt)) * items[0].StdWgt)));
                                         }
                                         else
                                         {
-                                            if (transactionType == "R" || fixRetPosX) //Should we gray out this number
-                                                test2 = (String.Format("{0:0.00}", ((e.GrossWgt - e.Tare) * -1)));
+                                            if (transactionType == "R" || returnsStarted) //Should we gray out this number
+                                                cellText = (String.Format("{0:0.00}", ((e.GrossWgt - e.Tare) * -1)));
                                             else
-                                                test2 = (String.Format("{0:0.00}", (e.GrossWgt - e.Tare)));
+                                                cellText = (String.Format("{0:0.00}", (e.GrossWgt - e.Tare)));
                                         }
                                         break;
                                     case "[calcNetPrc]":
@@ -383,11 +383,11 @@ namespace MobileAppExercise
                                         if (e.UnitType == "E" && e.PickQty == 0 && e.CasePickQty > 0 && inv[0].casePricing) //Case Pricing and Case QTY and EA
                                         {
                                             shortShipGrey = true;
-                                            test2 = String.Format("{0:C2}", (e.CaseCnt * e.GrossPrice) - e.CentsOff);
+                                            cellText = String.Format("{0:C2}", (e.CaseCnt * e.GrossPrice) - e.CentsOff);
                                         }
                                         else
                                         {
-                                            test2 = String.Format("{0:C2}", e.GrossPrice - e.CentsOff);
+                                            cellText = String.Format("{0:C2}", e.GrossPrice - e.CentsOff);
                                         }
                                         break;
                                     case "[calcPrice]":
@@ -396,42 +396,42 @@ namespace MobileAppExercise
                                         if (e.UnitType == "E" && e.PickQty == 0 && e.CasePickQty > 0 && inv[0].casePricing) //Case Pricing and Case QTY and EA
                                         {
                                             shortShipGrey = true;
-                                            test2 = String.Format("{0:C2}", e.CaseCnt * e.GrossPrice);
+                                            cellText = String.Format("{0:C2}", e.CaseCnt * e.GrossPrice);
                                         }
                                         else
                                         {
-                                            test2 = String.Format("{0:C2}", e.GrossPrice);
+                                            cellText = String.Format("{0:C2}", e.GrossPrice);
                                         }
                                         break;
                                     case "[calcCents]":
                                         if ((NullSafeToLower(e.PromoPrcFlag) == "true" && NullSafeToLower(e.PromoShowCents) == "true" || NullSafeToLower(e.PromoPrcFlag) == "false") && e.CentsOff > 0)
                                         {
-                                            test2 = String.Format("{0:C2}", e.CentsOff);
+                                            cellText = String.Format("{0:C2}", e.CentsOff);
                                         }
                                         break;
                                     case "[calcTotPickQty]":
                                         field = "totalQty";
                                         if (transactionType == "R")
-                                            test2 = (((e.CasePickQty * e.CaseCnt) + e.PickQty) * -1)  + "";
+                                            cellText = (((e.CasePickQty * e.CaseCnt) + e.PickQty) * -1)  + "";
                                         else
-                                            test2 = ((e.CasePickQty * e.CaseCnt) + e.PickQty) + "";
+                                            cellText = ((e.CasePickQty * e.CaseCnt) + e.PickQty) + "";
                                         break;
                                     case "[Upc]":
                                         break;
                                     case "[calcPriceUOM]":
                                         if (shortShipGrey)
                                         {
-                                            test2 = "CS";
+                                            cellText = "CS";
                                         }
                                         else
                                         {
                                             if (e.UnitType.Contains("E"))
                                             {
-                                                test2 = "EA";
+                                                cellText = "EA";
                                             }
                                             else
                                             {
-                                                test2 = "LB";
+                                                cellText = "LB";
                                             }
                                         }
                                         break;
@@ -458,17 +458,17 @@ namespace MobileAppExercise
                                     }
                                     if (fieldX < 1)
                                     {
-                                        txt += "! U1 X 0 " + Truncate(test2, cobj.Truncate) + " ";
+                                        txt += "! U1 X 0 " + Truncate(cellText, cobj.Truncate) + " ";
                                     }
                                     else
                                     {
                                         if (cobj.Map == "[calcTotPickQty]" || cobj.Map == "[calcNetWgt]")
                                         {
-                                            txt += "! U1 X " + (pos + (size * 14) + 25) + " " + Truncate(test2, cobj.Truncate) + " ";
+                                            txt += "! U1 X " + (pos + (size * 14) + 25) + " " + Truncate(cellText, cobj.Truncate) + " ";
                                         }
                                         else
                                         {
-                                            txt += "! U1 X " + (pos + (size * 14)) + " " + Truncate(test2, cobj.Truncate) + " ";
+                                            txt += "! U1 X " + (pos + (size * 14)) + " " + Truncate(cellText, cobj.Truncate) + " ";
                                         }
                                     }
                                     if (i < 1)
@@ -482,7 +482,7 @@ namespace MobileAppExercise
                                     size = cobj.Size;
                                     fieldX++;
                                     double trymove = 0;
-                                    Double.TryParse(test2, out trymove);
+                                    Double.TryParse(cellText, out trymove);
                                     //Send to list of columns position to use later
                                     if (fixPos)
                                         fixPosList.Add(new KeyValuePair<string, int>(field, fixPosX));
@@ -495,15 +495,15 @@ namespace MobileAppExercise
                                 var citems = await App.ItemRepo.GetChainItemsById(cv[0].ChainId,e.ItemId);
                                 if (citems.Count > 0)
                                 {
-                                    var temp = "";
+                                    var upc = "";
                                     if (citems[0].ChainItem.Length < 12)
                                     {
                                         var chk = GetCheckSum(citems[0].ChainItem);
-                                        temp = citems[0].ChainItem += chk;
+                                        upc = citems[0].ChainItem += chk;
                                     }
                                     else
-                                        temp = citems[0].ChainItem;
-                                    txt += "\r\n! U1 X 0 UPC: " + temp;
+                                        upc = citems[0].ChainItem;
+                                    txt += "\r\n! U1 X 0 UPC: " + upc;
                                 }
                             }
                             if (inv[0].showBarcodes)
@@ -511,21 +511,21 @@ namespace MobileAppExercise
                                 var citems = await App.ItemRepo.GetChainItemsById(cv[0].ChainId, e.ItemId);
                                 if (citems.Count > 0)
                                 {
-                                    var temp = "";
+                                    var upc = "";
                                     if (citems[0].ChainItem.Length < 12)
                                     {
                                         var chk = GetCheckSum(citems[0].ChainItem);
-                                        temp = citems[0].ChainItem += chk;
+                                        upc = citems[0].ChainItem += chk;
                                     }
                                     else
-                                        temp = citems[0].ChainItem;
+                                        upc = citems[0].ChainItem;
                                     txt += "! U1 X 0 \r\n" +
                                             "! UTILITIES \r\n" +
                                             "LEFT \r\n" +
-                                            "BARCODE UPCA 2 1 45 0 20 " + temp + "\r\n" +
+                                            "BARCODE UPCA 2 1 45 0 20 " + upc + "\r\n" +
                                             "BARCODE-TEXT OFF \r\n" +
                                             "PRINT\r\n\r\n\r\n" +
-                                            "! U1 X 0 " + "! U1 SETSP 4    " + temp + " " + "! U1 SETSP 0 \r\n";
+                                            "! U1 X 0 " + "! U1 SETSP 4    " + upc + " " + "! U1 SETSP 0 \r\n";
                                 }
                                 else
                                 {
@@ -533,7 +533,7 @@ namespace MobileAppExercise
                                 }
                             }
 
-                            if (!fixRetPosX)
+                            if (!returnsStarted)
                             {
                                 //Save the current data for totals
                                 totalCaseQty += e.CasePickQty;
@@ -601,7 +601,7 @@ namespace MobileAppExercise
                         connection.Write(Encoding.UTF8.GetBytes(txt));
                         txt = "";
                         await Task.Delay(1000);
-                        if (fixRetPosX == false)
+                        if (returnsStarted == false)
                         {
                             txt += "\r\n ! U1 X 70 ! U1 SETSP 3 ! U1 SETBOLD 1 Sales Totals: ! U1 SETSP 0 ! U1 X 270 ";
                             foreach (var x in fixPosList)
@@ -682,7 +682,7 @@ namespace MobileAppExercise
                         }
 
                         //Subtract the return total if there is a return section
-                        if (fixRetPosX == true)
+                        if (returnsStarted == true)
                             totalPrice -= totalNetPrcPrice;
 
                         //Net sales line

@@ -173,15 +173,15 @@ namespace MobileAppExercise
                     {
                         List<Items> itemList = await App.ItemRepo.GetItemByItemIdAsync(invTrx.ItemId);
                         List<TruckItem> truckItemList = await App.ItemRepo.GetTruckItemData(invTrx.ItemId);
-                        int qty = (int)(invTrx.CaseQty * itemList[0].CaseCnt + invTrx.Qty);
+                        int qty = invTrx.CaseQty * itemList[0].CaseCnt + invTrx.Qty;
 
                         if (invTrx.Type == "P")
                         {
-                            await UpdatePhysicalInventory(control, truckItemList, invTrx.ItemId, invTrx.ItemCode, (int)qty, invTrx.Weight);
+                            await UpdatePhysicalInventory(control, truckItemList, invTrx.ItemId, invTrx.ItemCode, qty, invTrx.Weight);
                         }
                         else
                         {
-                            await UpdateInventory(control, truckItemList, invTrx.ItemId, invTrx.ItemCode, (int)qty, invTrx.Weight, true);
+                            await UpdateInventory(control, truckItemList, invTrx.ItemId, invTrx.ItemCode, qty, invTrx.Weight, true);
                         }
 
                         await App.ItemRepo.PostInventory(invTrx.InvTrxId);

@@ -151,14 +151,14 @@ namespace MobileAppExercise
                             //reset to Zpl language
                             connection.Write(System.Text.Encoding.UTF8.GetBytes("! U1 setvar \"device.languages\" \"zpl\"\r\n"));
                             connection.Write(System.Text.Encoding.UTF8.GetBytes("! U1 setvar \"device.pnp_option\" \"zpl\"\r\n"));
-                            var printPayment = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connection);
+                            var printer = Zebra.Sdk.Printer.ZebraPrinterFactory.GetInstance(connection);
                             // ^POI inverts the print orientation and ^LL120 sets a 120-dot label
                             // length for the image that follows.
                             connection.Write(System.Text.Encoding.UTF8.GetBytes("^XA^POI^LL120^XZ\r\n"));
                             // The image is placed at x=250, y=0 and scaled to 450x140 dots.
                             // Passing false for insideFormat lets the SDK wrap it in its own ZPL
                             // format.
-                            printPayment.PrintImage(img, 250, 0, 450, 140, false);
+                            printer.PrintImage(img, 250, 0, 450, 140, false);
                             var Copy = "! U1 SETMAG 0 0 ! U1 SETSP 0 ! U1 SETLP 7 0 24 Signature: ________________________________________________________\r\n";
                             Copy += "! U1 SETLP 7 0 24 ! U1 SETMAG 0 0                                Thank you";
                             // Switch back to line-print mode so the signature line and "Thank you"
@@ -332,8 +332,8 @@ namespace MobileAppExercise
                             connection.Write(System.Text.Encoding.UTF8.GetBytes(toPrint));
                             // The trailing line feeds advance the paper so "Thank you" is not cut
                             // off at the tear edge.
-                            var this_sig = "\r\n! U1 SETLP 7 0 24 ! U1 SETMAG 1 1 ! U1 SETBOLD 2 \r\n                               Thank you \r\n\r\n\r\n    \r\n\r\n\r\n";
-                            connection.Write(System.Text.Encoding.UTF8.GetBytes(this_sig));
+                            var thankYou = "\r\n! U1 SETLP 7 0 24 ! U1 SETMAG 1 1 ! U1 SETBOLD 2 \r\n                               Thank you \r\n\r\n\r\n    \r\n\r\n\r\n";
+                            connection.Write(System.Text.Encoding.UTF8.GetBytes(thankYou));
                             //Backup the database after printing
                             await Backup.DoBackup();
 

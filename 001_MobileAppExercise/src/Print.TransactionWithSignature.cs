@@ -23,26 +23,26 @@ namespace MobileAppExercise
             Shell.SetNavBarIsVisible(page, false);
             page.Content.IsEnabled = false;
 
-            var print = new List<Models.Control>();
+            var controlData = new List<Models.Control>();
 
-            print = await App.ItemRepo.GetControlData();
+            controlData = await App.ItemRepo.GetControlData();
 
             var fieldClass = new Models.ColumnField();
 
             var fieldList = fieldClass.FieldList();
 
-            var logo = Zebra.Sdk.Graphics.Shared.ZebraImageFactory.Current.GetImage(sigPath);
+            var signature = Zebra.Sdk.Graphics.Shared.ZebraImageFactory.Current.GetImage(sigPath);
 
             Double subTot, dscnt;
-            Double? surchage;
+            Double? surchargeAmt;
 
             subTot = dscnt = 0;
 
-            surchage = 0;
+            surchargeAmt = 0;
 
-            if (print.Count > 0)
+            if (controlData.Count > 0)
             {
-                if (print[0].MacAddress == null || print[0].MacAddress == "")
+                if (controlData[0].MacAddress == null || controlData[0].MacAddress == "")
                 {
                     await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "You are not connected to a printer.\n\nConnect to a printer by navigating to Settings --> Connect Printer, and try again.", ErrorOptions.TEXT);
                 }
@@ -51,7 +51,7 @@ namespace MobileAppExercise
                     Zebra.Sdk.Comm.Connection connection = null;
                     try
                     {
-                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(print[0].MacAddress);
+                        connection = DependencyService.Get<IConnectionManager>().GetBluetoothConnection(controlData[0].MacAddress);
 
                         connection.Close();
 
@@ -88,13 +88,13 @@ namespace MobileAppExercise
                             printSecondCopy = true;
                         }
 
-                        String zpl = print[0].logoZPL + "^XZ";
+                        String zpl = controlData[0].logoZPL + "^XZ";
 
                         String invoice = "";
 
                         connection.Open();
 
-                        if (print[0].PrintLogo)
+                        if (controlData[0].PrintLogo)
                         {
                             connection.Write(Encoding.UTF8.GetBytes("! U1 setvar \"device.languages\" \"zpl\"\r\n"));
                             connection.Write(Encoding.UTF8.GetBytes("! U1 setvar \"device.pnp_option\" \"zpl\"\r\n"));
@@ -113,17 +113,17 @@ namespace MobileAppExercise
                             "! UTILITIES JOURNAL SETFF 50 5 PRINT ! U1 SETMAG 0 0 ! U1 SETLP 7 0 30 ! U1 SETBOLD 1 " + DateTime.Now.ToString("MM/dd/yyyy") +
                             "! U1 X 350 ORDER ! U1 X 650 " + DateTime.Now.ToString("hh:mm:ss:tt", CultureInfo.InvariantCulture) + "\r\n";
 
-                            if (IsBoarsHeadPurveyor(print))
+                            if (IsBoarsHeadPurveyor(controlData))
                             {
-                                invoice = invoice + "! U1 SETLP 7 2 40 ! U1 SETSP 1 " + print[0].Name +
-                                "\r\n! U1 SETLP 7 0 20 ! U1 SETSP 0 " + "An Authorized Local Purveyor of the Boar's Head Brand Products" + "\r\n" + print[0].Address + "\r\n" + print[0].City + "," + print[0].State + " " +
-                                print[0].Zip + "\r\nPhone: " + print[0].Phone + "\r\n";
+                                invoice = invoice + "! U1 SETLP 7 2 40 ! U1 SETSP 1 " + controlData[0].Name +
+                                "\r\n! U1 SETLP 7 0 20 ! U1 SETSP 0 " + "An Authorized Local Purveyor of the Boar's Head Brand Products" + "\r\n" + controlData[0].Address + "\r\n" + controlData[0].City + "," + controlData[0].State + " " +
+                                controlData[0].Zip + "\r\nPhone: " + controlData[0].Phone + "\r\n";
                             }
                             else
                             {
-                                invoice = invoice + "! U1 SETLP 7 2 40 ! U1 SETSP 1 " + print[0].Name +
-                                "\r\n! U1 SETLP 7 0 20 ! U1 SETSP 0 " + print[0].Address + "\r\n" + print[0].City + "," + print[0].State + " " +
-                                print[0].Zip + "\r\nPhone: " + print[0].Phone + "\r\n";
+                                invoice = invoice + "! U1 SETLP 7 2 40 ! U1 SETSP 1 " + controlData[0].Name +
+                                "\r\n! U1 SETLP 7 0 20 ! U1 SETSP 0 " + controlData[0].Address + "\r\n" + controlData[0].City + "," + controlData[0].State + " " +
+                                controlData[0].Zip + "\r\nPhone: " + controlData[0].Phone + "\r\n";
                             }
 
                             invoice = invoice +
@@ -179,11 +179,11 @@ namespace MobileAppExercise
                                     {
                                         if (orderSurcharge[0].surchargePct > 0)
                                         {
-                                            surchage = subTot * (orderSurcharge[0].surchargePct / 100);
+                                            surchargeAmt = subTot * (orderSurcharge[0].surchargePct / 100);
                                         }
                                         else if (orderSurcharge[0].surchargeAmt > 0)
                                         {
-                                            surchage = orderSurcharge[0].surchargeAmt;
+                                            surchargeAmt = orderSurcharge[0].surchargeAmt;
                                         }
 
                                         await App.ItemRepo.SetSurcharge(slshdrId);
@@ -192,7 +192,7 @@ namespace MobileAppExercise
                                     slsHdrData = null;
                                 }
 
-                                await App.ItemRepo.UpdateTrxBalance(slshdrId, subTot - dscnt + surchage.Value);
+                                await App.ItemRepo.UpdateTrxBalance(slshdrId, subTot - dscnt + surchargeAmt.Value);
                             }
                         }
                         else
@@ -223,26 +223,26 @@ namespace MobileAppExercise
                                 "! U1 X 350 " + title + "! U1 X 650 " + DateTime.Now.ToString("hh:mm:ss:tt", CultureInfo.InvariantCulture) + "\r\n";
                             }
 
-                            if (IsBoarsHeadPurveyor(print))
+                            if (IsBoarsHeadPurveyor(controlData))
                             {
-                                invoice = invoice + "! U1 SETLP 7 2 40 ! U1 SETSP 1 " + print[0].Name +
+                                invoice = invoice + "! U1 SETLP 7 2 40 ! U1 SETSP 1 " + controlData[0].Name +
                                 "\r\n! U1 SETLP 7 0 20 ! U1 SETSP 0 An Authorized Local Purveyor of the Boar's Head Brand Products\r\n";
                             }
                             else
                             {
-                                invoice = invoice + "! U1 SETLP 7 2 40 ! U1 SETSP 1 " + print[0].Name +
+                                invoice = invoice + "! U1 SETLP 7 2 40 ! U1 SETSP 1 " + controlData[0].Name +
                                 "\r\n! U1 SETLP 7 0 20 ! U1 SETSP 0 ";
                             }
 
-                            invoice = invoice + print[0].Address + "\r\n" + print[0].City + "," + print[0].State + " " +
-                                print[0].Zip + "\r\nPhone: " + print[0].Phone + "\r\n";
+                            invoice = invoice + controlData[0].Address + "\r\n" + controlData[0].City + "," + controlData[0].State + " " +
+                                controlData[0].Zip + "\r\nPhone: " + controlData[0].Phone + "\r\n";
 
                             invoice +=
                                 "! U1 SETLP 7 0 15 ! U1 SETMAG 1 1 ! U1 SETBOLD 2 ! U1 X 0 Ship To ! U1 X 350 Route ! U1 X 480 Bill To\r\n" +
                                 "! U1 X 0 ---------------------------------------------------------------------\r\n";
 
                             invoice = invoice +
-                                "! U1 SETBOLD 0 ! U1 X 0 " + customer[0].Name + " ! U1 X 350 " + print[0].TruckCode + " ! U1 X 480 " + customer[0].Name +
+                                "! U1 SETBOLD 0 ! U1 X 0 " + customer[0].Name + " ! U1 X 350 " + controlData[0].TruckCode + " ! U1 X 480 " + customer[0].Name +
                                 "\r\n ! U1 X 0 " + customer[0].Address + " ! U1 X 480 " + customer[0].Address +
                                 "\r\n ! U1 X 0 " + customer[0].City + ", " + customer[0].State + " " + customer[0].Zip + " ! U1 X 480 " + customer[0].City + ", " + customer[0].State + " " + customer[0].Zip +
                                 "\r\n ! U1 X 0 " + customer[0].Phone1 + " ! U1 X 480 " + customer[0].Phone1 + "\r\n\r\n";
@@ -330,7 +330,7 @@ namespace MobileAppExercise
                                 "! U1 X 0 ---------------------------------------------------------------------\r\n" +
                                 "! U1 SETMAG 1 1 ! U1 SETBOLD 0 ";
 
-                            double cases = 0, pieces = 0, ordCs = 0, ordPcs = 0, extWgt = 0, netWgt = 0, cntOff = 0, tare = 0, grossPrc = 0, yldPrc = 0, extYld = 0, oIExt = 0;
+                            double cases = 0, pieces = 0, caseCntTotal = 0, qtyTotal = 0, netWeightTotal = 0, grossPriceTotal = 0, cntOff = 0, tare = 0, netPriceTotal = 0, yldPrc = 0, extYld = 0, ordQtyTotal = 0;
                             double retCases = 0, retPieces = 0, retQty = 0, retWgt = 0, retExt = 0;
 
                             var totals = new List<KeyValuePair<string, int>>();
@@ -339,7 +339,7 @@ namespace MobileAppExercise
 
                             bool first = true, returnHdr = false;
 
-                            string rResn = "";
+                            string reasonDescription = "";
 
                             foreach (var lin in slsLinData)
                             {
@@ -380,21 +380,21 @@ namespace MobileAppExercise
                                             case "totalQty":
                                                 if (transactionType == "R")
                                                 {
-                                                    invoice += "! U1 X " + total.Value + " " + (ordPcs * -1).ToString();
+                                                    invoice += "! U1 X " + total.Value + " " + (qtyTotal * -1).ToString();
                                                 }
                                                 else
                                                 {
-                                                    invoice += "! U1 X " + total.Value + " " + ordPcs.ToString();
+                                                    invoice += "! U1 X " + total.Value + " " + qtyTotal.ToString();
                                                 }
                                                 break;
                                             case "totalNetWeight":
                                                 if (transactionType == "R")
                                                 {
-                                                    invoice += "! U1 X " + total.Value + " " + string.Format("-{0:0.00}", extWgt);
+                                                    invoice += "! U1 X " + total.Value + " " + string.Format("-{0:0.00}", netWeightTotal);
                                                 }
                                                 else
                                                 {
-                                                    invoice += "! U1 X " + total.Value + " " + string.Format("{0:0.00}", extWgt);
+                                                    invoice += "! U1 X " + total.Value + " " + string.Format("{0:0.00}", netWeightTotal);
                                                 }
                                                 break;
                                             case "totalExtPrice":
@@ -410,11 +410,11 @@ namespace MobileAppExercise
                                             case "totalOrdQty":
                                                 if (transactionType == "R")
                                                 {
-                                                    invoice += "! U1 X " + total.Value + " " + (oIExt * -1).ToString();
+                                                    invoice += "! U1 X " + total.Value + " " + (ordQtyTotal * -1).ToString();
                                                 }
                                                 else
                                                 {
-                                                    invoice += "! U1 X " + total.Value + " " + oIExt.ToString();
+                                                    invoice += "! U1 X " + total.Value + " " + ordQtyTotal.ToString();
                                                 }
                                                 break;
                                         }
@@ -446,15 +446,15 @@ namespace MobileAppExercise
 
                                     if (reason.Count > 0)
                                     {
-                                        if (rResn == "")
+                                        if (reasonDescription == "")
                                         {
                                             invoice += "! U1 X 0 RETURNS - " + reason[0].Description + "\r\n";
-                                            rResn = reason[0].Description;
+                                            reasonDescription = reason[0].Description;
                                         }
-                                        else if (rResn != reason[0].Description)
+                                        else if (reasonDescription != reason[0].Description)
                                         {
                                             invoice += "! U1 X 0 RETURNS - " + reason[0].Description + "\r\n";
-                                            rResn = reason[0].Description;
+                                            reasonDescription = reason[0].Description;
                                         }
                                     }
                                 }
@@ -663,21 +663,21 @@ namespace MobileAppExercise
 
                                 if ((orderedColumns.Find(x => x.uniqueFieldName == "[Upc]") != null) && !invoiceStyles[0].showBarcodes)
                                 {
-                                    var chItmId = await App.ItemRepo.GetChainItemsById(customer[0].ChainId, lin.ItemId);
+                                    var chainItems = await App.ItemRepo.GetChainItemsById(customer[0].ChainId, lin.ItemId);
 
-                                    if (chItmId.Count > 0)
+                                    if (chainItems.Count > 0)
                                     {
                                         string chainItem = "";
 
-                                        if (chItmId[0].ChainItem.Length < 12)
+                                        if (chainItems[0].ChainItem.Length < 12)
                                         {
-                                            string checkDigit = GetCheckSum(chItmId[0].ChainItem);
+                                            string checkDigit = GetCheckSum(chainItems[0].ChainItem);
 
-                                            chainItem = chItmId[0].ChainItem += checkDigit;
+                                            chainItem = chainItems[0].ChainItem += checkDigit;
                                         }
                                         else
                                         {
-                                            chainItem = chItmId[0].ChainItem;
+                                            chainItem = chainItems[0].ChainItem;
                                         }
 
                                         invoice += "\r\n! U1 X 0 UPC: " + chainItem;
@@ -686,21 +686,21 @@ namespace MobileAppExercise
 
                                 if (invoiceStyles[0].showBarcodes)
                                 {
-                                    var chItmId = await App.ItemRepo.GetChainItemsById(customer[0].ChainId, lin.ItemId);
+                                    var chainItems = await App.ItemRepo.GetChainItemsById(customer[0].ChainId, lin.ItemId);
 
-                                    if (chItmId.Count > 0)
+                                    if (chainItems.Count > 0)
                                     {
                                         string chainItem = "";
 
-                                        if (chItmId[0].ChainItem.Length < 12)
+                                        if (chainItems[0].ChainItem.Length < 12)
                                         {
-                                            string checkDigit = GetCheckSum(chItmId[0].ChainItem);
+                                            string checkDigit = GetCheckSum(chainItems[0].ChainItem);
 
-                                            chainItem = chItmId[0].ChainItem += checkDigit;
+                                            chainItem = chainItems[0].ChainItem += checkDigit;
                                         }
                                         else
                                         {
-                                            chainItem = chItmId[0].ChainItem;
+                                            chainItem = chainItems[0].ChainItem;
                                         }
 
                                         invoice += "! U1 X 0 \r\n" +
@@ -720,28 +720,28 @@ namespace MobileAppExercise
                                 {
                                     cases += lin.CasePickQty;
                                     pieces += lin.PickQty;
-                                    ordCs += lin.CaseCnt;
-                                    ordPcs += (lin.CasePickQty * lin.CaseCnt + lin.PickQty);
+                                    caseCntTotal += lin.CaseCnt;
+                                    qtyTotal += (lin.CasePickQty * lin.CaseCnt + lin.PickQty);
 
                                     if (lin.UnitType == "E")
                                     {
                                         var itemOD = await App.ItemRepo.GetItemByItemIdAsync(lin.ItemId);
 
-                                        extWgt += ((lin.PickQty + lin.CasePickQty * lin.CaseCnt) * itemOD[0].StdWgt);
+                                        netWeightTotal += ((lin.PickQty + lin.CasePickQty * lin.CaseCnt) * itemOD[0].StdWgt);
                                     }
                                     else
                                     {
-                                        extWgt += (lin.GrossWgt - lin.Tare);
+                                        netWeightTotal += (lin.GrossWgt - lin.Tare);
                                     }
 
-                                    netWgt += (lin.GrossPrice);
-                                    grossPrc += (lin.GrossPrice - lin.CentsOff);
+                                    grossPriceTotal += (lin.GrossPrice);
+                                    netPriceTotal += (lin.GrossPrice - lin.CentsOff);
                                     tare += lin.Tare;
                                     cntOff += lin.CentsOff;
                                     yldPrc += lin.YieldPrice;
                                     extYld += lin.ExtYield;
                                     subTot += Math.Round(linData[0].ExtPrice, 2, MidpointRounding.AwayFromZero);
-                                    oIExt += lin.OrdQty;
+                                    ordQtyTotal += lin.OrdQty;
                                 }
                                 else
                                 {
@@ -819,21 +819,21 @@ namespace MobileAppExercise
                                         case "totalQty":
                                             if (transactionType == "R")
                                             {
-                                                invoice += "! U1 X " + total.Value + " " + (ordPcs * -1).ToString();
+                                                invoice += "! U1 X " + total.Value + " " + (qtyTotal * -1).ToString();
                                             }
                                             else
                                             {
-                                                invoice += "! U1 X " + total.Value + " " + ordPcs.ToString();
+                                                invoice += "! U1 X " + total.Value + " " + qtyTotal.ToString();
                                             }
                                             break;
                                         case "totalNetWeight":
                                             if (transactionType == "R")
                                             {
-                                                invoice += "! U1 X " + total.Value + " " + string.Format("-{0:0.00}", extWgt);
+                                                invoice += "! U1 X " + total.Value + " " + string.Format("-{0:0.00}", netWeightTotal);
                                             }
                                             else
                                             {
-                                                invoice += "! U1 X " + total.Value + " " + string.Format("{0:0.00}", extWgt);
+                                                invoice += "! U1 X " + total.Value + " " + string.Format("{0:0.00}", netWeightTotal);
                                             }
                                             break;
                                         case "totalExtPrice":
@@ -849,11 +849,11 @@ namespace MobileAppExercise
                                         case "totalOrdQty":
                                             if (transactionType == "R")
                                             {
-                                                invoice += "! U1 X " + total.Value + " " + (oIExt * -1).ToString();
+                                                invoice += "! U1 X " + total.Value + " " + (ordQtyTotal * -1).ToString();
                                             }
                                             else
                                             {
-                                                invoice += "! U1 X " + total.Value + " " + oIExt.ToString();
+                                                invoice += "! U1 X " + total.Value + " " + ordQtyTotal.ToString();
                                             }
                                             break;
                                     }
@@ -943,11 +943,7 @@ namespace MobileAppExercise
 
                             await App.ItemRepo.GetSlsHdrById(slshdrId);
 
-                            var surcharge = await App.ItemRepo.GetSurchargeById(customer[0].surchargeId);
-
-                            List<Models.Surcharges> surchargeData;
-
-                            surchargeData = surcharge;
+                            List<Models.Surcharges> surchargeData = await App.ItemRepo.GetSurchargeById(customer[0].surchargeId);
 
                             if (surchargeData.Count > 0)
                             {
@@ -958,25 +954,25 @@ namespace MobileAppExercise
 
                                 if (surchargeData[0].surchargePct > 0)
                                 {
-                                    surchage = subTot * (surchargeData[0].surchargePct / 100);
+                                    surchargeAmt = subTot * (surchargeData[0].surchargePct / 100);
 
-                                    invoice += "\r\n ! U1 X 460 " + surchargeData[0].surchargeName + "! U1 X 699 " + string.Format("{0:C2}", surchage);
+                                    invoice += "\r\n ! U1 X 460 " + surchargeData[0].surchargeName + "! U1 X 699 " + string.Format("{0:C2}", surchargeAmt);
                                 }
                                 else if (surchargeData[0].surchargeAmt > 0)
                                 {
-                                    surchage = surchargeData[0].surchargeAmt;
+                                    surchargeAmt = surchargeData[0].surchargeAmt;
 
-                                    invoice += "\r\n ! U1 X 460 " + surchargeData[0].surchargeName + "! U1 X 699 " + string.Format("{0:C2}", surchage);
+                                    invoice += "\r\n ! U1 X 460 " + surchargeData[0].surchargeName + "! U1 X 699 " + string.Format("{0:C2}", surchargeAmt);
                                 }
                             }
 
                             if (transactionType == "R")
                             {
-                                invoice += "\r\n ! U1 X 460 Total Amount Due: ! U1 X 702 " + string.Format("-{0:C2}", ((subTot - dscnt) + surchage));
+                                invoice += "\r\n ! U1 X 460 Total Amount Due: ! U1 X 702 " + string.Format("-{0:C2}", ((subTot - dscnt) + surchargeAmt));
                             }
                             else
                             {
-                                invoice += "\r\n ! U1 X 460 Total Amount Due: ! U1 X 699 " + string.Format("{0:C2}", ((subTot - dscnt) + surchage));
+                                invoice += "\r\n ! U1 X 460 Total Amount Due: ! U1 X 699 " + string.Format("{0:C2}", ((subTot - dscnt) + surchargeAmt));
                             }
 
                             var openAR = await App.ItemRepo.GetOpenARByCustomer(customer[0].CustomerId);
@@ -1012,11 +1008,11 @@ namespace MobileAppExercise
                                 invoice += "\r\n\r\n";
                             }
 
-                            if (invoiceStyles[0].showComments && print[0].Comments != "" && print[0].Comments != null)
+                            if (invoiceStyles[0].showComments && controlData[0].Comments != "" && controlData[0].Comments != null)
                             {
                                 invoice += "\r\n";
                                 invoice += "! U1 X 0 System Comments: ";
-                                invoice += " ! U1 X 400 " + Truncate(print[0].Comments, 50) + "\r\n\r\n";
+                                invoice += " ! U1 X 400 " + Truncate(controlData[0].Comments, 50) + "\r\n\r\n";
                             }
                             else
                             {
@@ -1024,7 +1020,7 @@ namespace MobileAppExercise
                             }
 
                             totals = null;
-                            rResn = null;
+                            reasonDescription = null;
                             surchargeData = null;
                         }
 
@@ -1040,21 +1036,21 @@ namespace MobileAppExercise
                                 connection.Write(Encoding.UTF8.GetBytes("! U1 setvar \"device.languages\" \"zpl\"\r\n"));
                                 connection.Write(Encoding.UTF8.GetBytes("! U1 setvar \"device.pnp_option\" \"zpl\"\r\n"));
 
-                                var zp = ZebraPrinterFactory.GetInstance(connection);
+                                var printer = ZebraPrinterFactory.GetInstance(connection);
 
                                 connection.Write(Encoding.UTF8.GetBytes("^XA^POI^LL120^XZ\r\n"));
 
-                                zp.PrintImage(logo, 250, 0, 450, 140, false);
+                                printer.PrintImage(signature, 250, 0, 450, 140, false);
                             }
 
                             if (invoiceStyles[0].ThankYou == 1)
                             {
-                                String header = "\r\n\r\n" + "! U1 SETLP 7 0 24 ! U1 SETMAG 0 0                               Thank you";
+                                String thankYou = "\r\n\r\n" + "! U1 SETLP 7 0 24 ! U1 SETMAG 0 0                               Thank you";
 
                                 connection.Write(Encoding.UTF8.GetBytes("! U1 setvar \"device.languages\" \"line_print\"\r\n"));
                                 connection.Write(Encoding.UTF8.GetBytes("! U1 setvar \"device.pnp_option\" \"cpcl\"\r\n"));
 
-                                connection.Write(Encoding.UTF8.GetBytes(header));
+                                connection.Write(Encoding.UTF8.GetBytes(thankYou));
                             }
 
                             if (Print.printCopy && transactionType != "O")
@@ -1115,11 +1111,11 @@ namespace MobileAppExercise
                             await Backup.DoBackup();
 
                             printed = true;
-                            Log.Information("{@Transaction} printed to {Printer}", slsHdr, print[0].MacAddress);
+                            Log.Information("{@Transaction} printed to {Printer}", slsHdr, controlData[0].MacAddress);
                         }
                         catch (Exception ex)
                         {
-                            Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, slsHdr, print[0].MacAddress);
+                            Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, slsHdr, controlData[0].MacAddress);
                             await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                         }
                         finally
@@ -1135,7 +1131,7 @@ namespace MobileAppExercise
                     catch (Exception ex)
                     {
                         connection?.Close();
-                        Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, print[0].MacAddress);
+                        Log.Error("There was an {@Error} printing {@Transaction} to {Printer}", ex, controlData[0].MacAddress);
                         await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeError.wav", "Error", "There was an issue printing.", ErrorOptions.TEXT);
                     }
                 }
@@ -1160,9 +1156,7 @@ namespace MobileAppExercise
                         msg = "✔\n\nTransaction print OK?";
                     }
 
-                    var boolReturn = await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Attention", msg, 2);
-
-                    if (boolReturn)
+                    if (await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Attention", msg, 2))
                     {
                         if (!dexItem)
                         {
@@ -1176,12 +1170,12 @@ namespace MobileAppExercise
                                     var truckData = await App.ItemRepo.GetTruckItemData(lin.ItemId);
 
                                     int totQty = lin.CasePickQty * lin.CaseCnt + lin.PickQty;
-                                    double tareGrs = lin.GrossWgt - lin.Tare;
+                                    double lineNetWeight = lin.GrossWgt - lin.Tare;
 
-                                    await UpdateInventory(print, truckData, lin.ItemId, lin.ItemCode, totQty, tareGrs, false);
+                                    await UpdateInventory(controlData, truckData, lin.ItemId, lin.ItemCode, totQty, lineNetWeight, false);
                                 }
 
-                                await App.ItemRepo.UpdateCustomerBalance(subTot - dscnt + surchage.Value, slsHdr2[0].CustomerId, slsHdr2[0].Type, false);
+                                await App.ItemRepo.UpdateCustomerBalance(subTot - dscnt + surchargeAmt.Value, slsHdr2[0].CustomerId, slsHdr2[0].Type, false);
                             }
 
                             if (await App.ItemRepo.SetTransactionPrtFlag("Y", slshdrId, transactionType) > 0)
@@ -1189,7 +1183,7 @@ namespace MobileAppExercise
                                 Xamarin.Forms.MessagingCenter.Send<object, string>(Application.Current, "RefreshTransactions", "");
                             }
 
-                            await App.ItemRepo.UpdateTrxBalance(slshdrId, subTot - dscnt + surchage.Value);
+                            await App.ItemRepo.UpdateTrxBalance(slshdrId, subTot - dscnt + surchargeAmt.Value);
                         }
                     }
                     else
@@ -1219,9 +1213,7 @@ namespace MobileAppExercise
             {
                 string msg = "✔\n\nDex Invoice?";
 
-                var boolReturn2 = await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Attention", msg, 2);
-
-                if (boolReturn2)
+                if (await DependencyService.Get<IDisplayAlert>().DisplayErrorPlayAudioFile("XtremeSuccess.wav", "Attention", msg, 2))
                 {
                     Dex(slshdrId);
                 }
@@ -1236,12 +1228,12 @@ namespace MobileAppExercise
                         var truckData = await App.ItemRepo.GetTruckItemData(lin.ItemId);
 
                         int totQty = lin.CasePickQty * lin.CaseCnt + lin.PickQty;
-                        double tareGrs = lin.GrossWgt - lin.Tare;
+                        double lineNetWeight = lin.GrossWgt - lin.Tare;
 
-                        await UpdateInventory(print, truckData, lin.ItemId, lin.ItemCode, totQty, tareGrs, false);
+                        await UpdateInventory(controlData, truckData, lin.ItemId, lin.ItemCode, totQty, lineNetWeight, false);
                     }
 
-                    await App.ItemRepo.UpdateCustomerBalance(subTot - dscnt + surchage.Value, slsHdr2[0].CustomerId, slsHdr2[0].Type, false);
+                    await App.ItemRepo.UpdateCustomerBalance(subTot - dscnt + surchargeAmt.Value, slsHdr2[0].CustomerId, slsHdr2[0].Type, false);
                 }
 
                 if (await App.ItemRepo.SetTransactionPrtFlag("Y", slshdrId, transactionType) > 0)
@@ -1249,7 +1241,7 @@ namespace MobileAppExercise
                     Xamarin.Forms.MessagingCenter.Send<object, string>(Application.Current, "RefreshTransactions", "");
                 }
 
-                await App.ItemRepo.UpdateTrxBalance(slshdrId, subTot - dscnt + surchage.Value);
+                await App.ItemRepo.UpdateTrxBalance(slshdrId, subTot - dscnt + surchargeAmt.Value);
             }
 
             Shell.SetNavBarIsVisible(page, true);

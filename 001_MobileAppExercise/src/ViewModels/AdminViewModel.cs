@@ -14,11 +14,11 @@ namespace MobileAppExercise.ViewModels
 
         public async void LoadSettings()
         {
-            List<Control> c = await App.ItemRepo.GetControlData();
+            List<Control> controls = await App.ItemRepo.GetControlData();
 
-            if (c.Count > 0)
+            if (controls.Count > 0)
             {
-                Settings = c[0];
+                Settings = controls[0];
             }
         }
 

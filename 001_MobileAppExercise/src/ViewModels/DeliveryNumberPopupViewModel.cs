@@ -57,14 +57,14 @@ namespace MobileAppExercise.ViewModels
             // Host and port are settings that default to the company's SFTP server.
             var sftpHost = Application.Current.Properties.ContainsKey("sftpHost") ? Application.Current.Properties["sftpHost"].ToString() : "files.example";
             var sftpPort = Application.Current.Properties.ContainsKey("sftpPort") ? Convert.ToInt32(Application.Current.Properties["sftpPort"]) : 22;
-            var connNfo = new ConnectionInfo(sftpHost, sftpPort, "svc_sync",
+            var connectionInfo = new ConnectionInfo(sftpHost, sftpPort, "svc_sync",
                     new PasswordAuthenticationMethod("svc_sync", "PASSWORD_PLACEHOLDER"), 
                     new PrivateKeyAuthenticationMethod("rsa.key")
                 );
 
             try
             {
-            using (SftpClient sftpClient = new SftpClient(connNfo))
+            using (SftpClient sftpClient = new SftpClient(connectionInfo))
             {
                 // The server's host key is kept at the first connection; a later connection goes
                 // on only when the server shows the same key.
@@ -89,24 +89,24 @@ namespace MobileAppExercise.ViewModels
                     // Pads the customer code to six characters before the delivery number, so code
                     // "1234" and delivery "567" match file "1234xx567". Other code lengths get no
                     // padding.
-                    var xxx = "";
+                    var padding = "";
 
                     switch (control[0].CustCode.Length)
                     {
                         case 3:
-                            xxx = "xxx";
+                            padding = "xxx";
                             break;
                         case 4:
-                            xxx = "xx";
+                            padding = "xx";
                             break;
                         case 5:
-                            xxx = "x";
+                            padding = "x";
                             break;
                     }
 
                     // Only the first matching file is processed; the break below ends the
                     // directory scan.
-                    if (file.Name == control[0].CustCode + xxx + DeliveryNum)
+                    if (file.Name == control[0].CustCode + padding + DeliveryNum)
                     {
                         var allLines = new StreamReader(sftpClient.OpenRead(file.FullName)).ReadToEnd();
                         // Drops everything before the first "ITEM" so the CSV header starts there.
@@ -168,22 +168,22 @@ namespace MobileAppExercise.ViewModels
                                         invTrx.Qty = ftpFile.QTY;
                                     }
 
-                                    double BBW;
+                                    double bw;
 
                                     try
                                     {
                                         // BW is parsed with a dot as the decimal point, as the file
                                         // writes it; any parse failure books a weight of 0.
-                                        BBW = Convert.ToDouble(ftpFile.BW, CultureInfo.InvariantCulture);
+                                        bw = Convert.ToDouble(ftpFile.BW, CultureInfo.InvariantCulture);
                                     }
                                     catch
                                     {
-                                        BBW = 0;
+                                        bw = 0;
                                     }
 
                                     if (ftpFile.CW == "S" || ftpFile.CW == "Y")
                                     {
-                                        invTrx.Weight = BBW;
+                                        invTrx.Weight = bw;
                                     }
                                     else
                                     {
@@ -259,7 +259,7 @@ namespace MobileAppExercise.ViewModels
 
                                     invTrx.Posted = 48;
                                     invTrx.CW = ftpFile.CW;
-                                    invTrx.BW = BBW;
+                                    invTrx.BW = bw;
                                     invTrx.Price = ftpFile.PRICE;
                                     invTrx.PUM = ftpFile.PUM;
 

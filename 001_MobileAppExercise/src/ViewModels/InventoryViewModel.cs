@@ -78,7 +78,7 @@ namespace MobileAppExercise.ViewModels
             // instead.
             if (Inventory?.Count > 0)
             {
-                // A single purchase ("P") transaction is enough to route through the adjustments
+                // A single physical count ("P") transaction is enough to route through the adjustments
                 // popup. Otherwise posting goes straight to the print sequence.
                 if (Inventory.Find(x => x.Type == "P") != null)
                 {

@@ -35,11 +35,10 @@ namespace MobileAppExercise.ViewModels
 
             Task.Run<ObservableCollection<Items>>(async () =>
             {
-                var i = await App.ItemRepo.GetAllItemsAsync();
-                return items = new ObservableCollection<Items>(i);
+                var allItems = await App.ItemRepo.GetAllItemsAsync();
+                return items = new ObservableCollection<Items>(allItems);
             }).Wait();
-            List<Items> itemsCast = items.ToList();
-            Items = new ObservableCollection<Items>(itemsCast);
+            Items = new ObservableCollection<Items>(items.ToList());
 
             SearchText = vm.EntryItem;
             Searching(vm.EntryItem);
@@ -56,11 +55,10 @@ namespace MobileAppExercise.ViewModels
 
             Task.Run<ObservableCollection<Items>>(async () =>
             {
-                var i = await App.ItemRepo.GetAllItemsAsync();
-                return items = new ObservableCollection<Items>(i);
+                var allItems = await App.ItemRepo.GetAllItemsAsync();
+                return items = new ObservableCollection<Items>(allItems);
             }).Wait();
-            List<Items> itemsCast = items.ToList();
-            Items = new ObservableCollection<Items>(itemsCast);
+            Items = new ObservableCollection<Items>(items.ToList());
 
             SearchText = vm.EntryItem;
             Searching(vm.EntryItem);
@@ -77,11 +75,10 @@ namespace MobileAppExercise.ViewModels
 
             Task.Run<ObservableCollection<Items>>(async () =>
             {
-                var i = await App.ItemRepo.GetAllItemsAsync();
-                return items = new ObservableCollection<Items>(i);
+                var allItems = await App.ItemRepo.GetAllItemsAsync();
+                return items = new ObservableCollection<Items>(allItems);
             }).Wait();
-            List<Items> itemsCast = items.ToList();
-            Items = new ObservableCollection<Items>(itemsCast);
+            Items = new ObservableCollection<Items>(items.ToList());
 
             SearchText = vm.EntryItem;
             Searching(vm.EntryItem);
@@ -96,11 +93,11 @@ namespace MobileAppExercise.ViewModels
             {
                 if(inventory)
                 {
-                    List<Items> itemsCast2 =
+                    List<Items> filteredItems =
                         items.Where(w => w.Description.ToLower().Contains(text.ToLower()) ||
                                     w.ItemCode.ToString().Contains(text) ||
                                     w.ItemDisplay.ToLower().Contains(text.ToLower())).ToList();
-                    Items = new ObservableCollection<Items>(itemsCast2);
+                    Items = new ObservableCollection<Items>(filteredItems);
 
                     if (invViewModel != null)
                     {
@@ -112,11 +109,11 @@ namespace MobileAppExercise.ViewModels
                 }
                 else
                 {
-                    List<Items> itemsCast2 =
+                    List<Items> filteredItems =
                 items.Where(w => w.Description.ToLower().Contains(text.ToLower()) ||
                             w.ItemCode.ToString().Contains(text) ||
                             w.ItemDisplay.ToLower().Contains(text.ToLower())).ToList();
-                    Items = new ObservableCollection<Items>(itemsCast2);
+                    Items = new ObservableCollection<Items>(filteredItems);
 
                     var filteredTransferItems = viewModel.items.Where(
                          x => x.Description.ToLower().Contains(text.ToLower()) ||
@@ -130,8 +127,8 @@ namespace MobileAppExercise.ViewModels
                 
                 Task.Run<ObservableCollection<Items>>(async () =>
                 {
-                    var i = await App.ItemRepo.GetAllItemsAsync();
-                    return items = new ObservableCollection<Items>(i);
+                    var allItems = await App.ItemRepo.GetAllItemsAsync();
+                    return items = new ObservableCollection<Items>(allItems);
                 }).Wait();
                 Items = items;
             }

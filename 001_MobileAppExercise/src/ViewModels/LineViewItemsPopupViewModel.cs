@@ -25,8 +25,8 @@ namespace MobileAppExercise.ViewModels
 
                 Task.Run(async () =>
                 {
-                    var temp = await App.ItemRepo.GetSlsLinAsync(SlshdrId);
-                    Transaction = new ObservableCollection<SlsLin>(temp);
+                    var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId);
+                    Transaction = new ObservableCollection<SlsLin>(lines);
                 }).Wait();
 
                 OnPropertyChanged("SlshdrId");
@@ -46,8 +46,8 @@ namespace MobileAppExercise.ViewModels
 
                 Task.Run(async () =>
                 {
-                    var temp = await App.ItemRepo.GetSlsLinAsync(SlshdrId, sort);
-                    Transaction = new ObservableCollection<SlsLin>(temp);
+                    var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId, sort);
+                    Transaction = new ObservableCollection<SlsLin>(lines);
                 }).Wait();
             }
         }
@@ -209,12 +209,12 @@ namespace MobileAppExercise.ViewModels
 
             Task.Run(async () =>
             {
-                var transaction = await App.ItemRepo.GetSlsLinAsync(SlshdrId);
-                Transaction = new ObservableCollection<SlsLin>(transaction);
+                var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId);
+                Transaction = new ObservableCollection<SlsLin>(lines);
             }).Wait();
 
-            var temp = Transaction.OrderBy(x => x.ItemCode).ToList();
-            Transaction = new ObservableCollection<SlsLin>(temp);
+            var sortedLines = Transaction.OrderBy(x => x.ItemCode).ToList();
+            Transaction = new ObservableCollection<SlsLin>(sortedLines);
 
             ItemSortDirection = "ASC";
             PcQtySortDirection = "ASC";
@@ -256,7 +256,7 @@ namespace MobileAppExercise.ViewModels
             }
         }
 
-        void SortDirection(ref string sortDirection)
+        void ToggleSortDirection(ref string sortDirection)
         {
             if (sortDirection == "ASC")
             {
@@ -274,12 +274,12 @@ namespace MobileAppExercise.ViewModels
         }
         void SortByItem()
         {
-            SortDirection(ref itemSortDirection);
+            ToggleSortDirection(ref itemSortDirection);
 
             Task.Run(async () =>
             {
-                var temp = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "Item Code", ItemSortDirection);
-                Transaction = new ObservableCollection<SlsLin>(temp);
+                var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "Item Code", ItemSortDirection);
+                Transaction = new ObservableCollection<SlsLin>(lines);
             }).Wait();
         }
 
@@ -289,12 +289,12 @@ namespace MobileAppExercise.ViewModels
         }
         void SortByPCQty()
         {
-            SortDirection(ref pcQtySortDirection);
+            ToggleSortDirection(ref pcQtySortDirection);
 
             Task.Run(async () =>
             {
-                var temp = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "PC", PcQtySortDirection);
-                Transaction = new ObservableCollection<SlsLin>(temp);
+                var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "PC", PcQtySortDirection);
+                Transaction = new ObservableCollection<SlsLin>(lines);
             }).Wait();
         }
 
@@ -304,12 +304,12 @@ namespace MobileAppExercise.ViewModels
         }
         void SortByCSQty()
         {
-            SortDirection(ref csQtySortDirection);
+            ToggleSortDirection(ref csQtySortDirection);
 
             Task.Run(async () =>
             {
-                var temp = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "CS", CsQtySortDirection);
-                Transaction = new ObservableCollection<SlsLin>(temp);
+                var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "CS", CsQtySortDirection);
+                Transaction = new ObservableCollection<SlsLin>(lines);
             }).Wait();
         }
 
@@ -319,12 +319,12 @@ namespace MobileAppExercise.ViewModels
         }
         void SortByOrdQty()
         {
-            SortDirection(ref ordQtySortDirection);
+            ToggleSortDirection(ref ordQtySortDirection);
 
             Task.Run(async () =>
             {
-                var temp = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "Ord", OrdQtySortDirection);
-                Transaction = new ObservableCollection<SlsLin>(temp);
+                var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "Ord", OrdQtySortDirection);
+                Transaction = new ObservableCollection<SlsLin>(lines);
             }).Wait();
         }
 
@@ -334,12 +334,12 @@ namespace MobileAppExercise.ViewModels
         }
         void SortByCaseOrdQty()
         {
-            SortDirection(ref caseOrdSortDirection);
+            ToggleSortDirection(ref caseOrdSortDirection);
 
             Task.Run(async () =>
             {
-                var temp = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "CaseOrd", CaseOrdSortDirection);
-                Transaction = new ObservableCollection<SlsLin>(temp);
+                var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "CaseOrd", CaseOrdSortDirection);
+                Transaction = new ObservableCollection<SlsLin>(lines);
             }).Wait();
         }
 
@@ -349,12 +349,12 @@ namespace MobileAppExercise.ViewModels
         }
         void SortByPrice()
         {
-            SortDirection(ref priceSortDirection);
+            ToggleSortDirection(ref priceSortDirection);
 
             Task.Run(async () =>
             {
-                var temp = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "Price", PriceSortDirection);
-                Transaction = new ObservableCollection<SlsLin>(temp);
+                var lines = await App.ItemRepo.GetSlsLinAsync(SlshdrId, "Price", PriceSortDirection);
+                Transaction = new ObservableCollection<SlsLin>(lines);
             }).Wait();
         }
     }

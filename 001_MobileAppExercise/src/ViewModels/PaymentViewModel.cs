@@ -123,13 +123,13 @@ namespace MobileAppExercise.ViewModels
             }
 
             int.TryParse(CheckNum, out int checkNumInt);
-            string display = PayAmount.ToString("C2", usCulture);
+            string payAmtDisplay = PayAmount.ToString("C2", usCulture);
             int customerId = Customer[0].CustomerId;
             int result;
 
             if (editingSlsPay != null)
             {
-                result = await App.ItemRepo.UpdateSlsPay(editingSlsPay.SlsPayId, PayType, PayAmount, DocNo, checkNumInt, display);
+                result = await App.ItemRepo.UpdateSlsPay(editingSlsPay.SlsPayId, PayType, PayAmount, DocNo, checkNumInt, payAmtDisplay);
                 if (result > 0)
                 {
                     Log.Information("Payment changed {@SlsPay} to {PayAmt}", editingSlsPay, PayAmount);
@@ -141,7 +141,7 @@ namespace MobileAppExercise.ViewModels
             {
                 var payments = await App.ItemRepo.GetSlsPayBySlshdrId(slshdrId);
                 int lineNum = payments.Count == 0 ? 1 : payments.Max(x => x.LineNum) + 1;
-                var payment = new SlsPay(slshdrId, lineNum, PayType, PayAmount, DocNo, checkNumInt, display);
+                var payment = new SlsPay(slshdrId, lineNum, PayType, PayAmount, DocNo, checkNumInt, payAmtDisplay);
                 result = await App.ItemRepo.InsertSlsPay(payment);
                 if (result > 0)
                 {

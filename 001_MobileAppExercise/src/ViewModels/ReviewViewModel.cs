@@ -272,8 +272,8 @@ namespace MobileAppExercise.ViewModels
         public async void Print()
         {
             //If control data prompts for signature and transtype is not O it shows Signature pop up and it asks for signature.
-            var getControlData = await App.ItemRepo.GetControlData();
-            if (getControlData[0].SignatureRequired && transactionType != "O")
+            var control = await App.ItemRepo.GetControlData();
+            if (control[0].SignatureRequired && transactionType != "O")
                 await PopupNavigation.Instance.PushAsync(new SignaturePopup(slshdrId, TransactionType, lineItemPage, false));
 
             //Else if control data doesn't prompt for signature.

@@ -39,23 +39,23 @@ namespace MobileAppExercise.ViewModels
             {
                 Task.Run(async () =>
                 {
-                    List<Control> c = await App.ItemRepo.GetControlData();
-                    ControlList = new ObservableCollection<Control>(c);
+                    List<Control> controls = await App.ItemRepo.GetControlData();
+                    ControlList = new ObservableCollection<Control>(controls);
                 }).Wait();
             });
         }
 
         public async void Init()
         {
-            List<Control> c = await App.ItemRepo.GetControlData();
+            List<Control> controls = await App.ItemRepo.GetControlData();
 
-            if (c.Count > 0)
+            if (controls.Count > 0)
             {
-                Control = c[0];
+                Control = controls[0];
                 TruckCode = Control.TruckCode;
                 Toggled = Control.SignatureRequired;
                 PrintLogoToggled = Control.PrintLogo;
-                if (c[0].OrderView == "ITEM")
+                if (controls[0].OrderView == "ITEM")
                 {
                     SelectedIndex = 0;
                 }
@@ -63,13 +63,13 @@ namespace MobileAppExercise.ViewModels
                 {
                     SelectedIndex = 1;
                 }
-                if (c[0].MacAddress == null || c[0].MacAddress == "")
+                if (controls[0].MacAddress == null || controls[0].MacAddress == "")
                 {
                     PrinterButtonText = "Connect Printer";
                 }
                 else
                 {
-                    PrinterButtonText = "Paired to printer:\r\n" + c[0].MacAddress;
+                    PrinterButtonText = "Paired to printer:\r\n" + controls[0].MacAddress;
                 }
             }
         }
@@ -85,7 +85,7 @@ namespace MobileAppExercise.ViewModels
                 control.SignatureRequired = Toggled;
                 control.PrintLogo = PrintLogoToggled;
                 int result;
-                List<Control> c = await App.ItemRepo.GetControlData();
+                List<Control> controls = await App.ItemRepo.GetControlData();
                 string view;
 
                 if (SelectedView == "Item View")
@@ -97,9 +97,9 @@ namespace MobileAppExercise.ViewModels
                     view = "GRID";
                 }
 
-                if (c.Count > 0)
+                if (controls.Count > 0)
                 {
-                    control = c[0];
+                    control = controls[0];
                     control.TruckCode = TruckCode;
                     control.SignatureRequired = Toggled;
                     control.PrintLogo = PrintLogoToggled;

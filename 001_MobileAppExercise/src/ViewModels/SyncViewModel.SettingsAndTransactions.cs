@@ -35,22 +35,22 @@ namespace MobileAppExercise.ViewModels
 				{
 					Status = "Loading reasons...";
 					string result = await content.ReadAsStringAsync();
-					JArray coreSettings = new JArray();
+					JArray json = new JArray();
 					try
 					{
-						coreSettings = JArray.Parse(result);
+						json = JArray.Parse(result);
 					}
 					catch (Exception e)
 					{
 						string errorMessage = e.Message;
 						result = result.Insert(0,"[");
 						result += "]";
-						coreSettings = JArray.Parse(result);
+						json = JArray.Parse(result);
 
 					}
 					
 					List<Models.Reason> reasonList = new List<Models.Reason>();
-					foreach (JObject reasonJson in coreSettings.Children<JObject>())
+					foreach (JObject reasonJson in json.Children<JObject>())
 					{
 						Models.Reason reason = new Models.Reason();
 						try
@@ -100,8 +100,8 @@ namespace MobileAppExercise.ViewModels
 					using (HttpContent content = response.Content)
 					{
 						Status = "Loading settings...";
-						string settings = await content.ReadAsStringAsync();
-						if (!settings.Equals(""))
+						string result = await content.ReadAsStringAsync();
+						if (!result.Equals(""))
 						{
 							Models.Control controlUpdate = await content.ReadAsAsync<Models.Control>();
 							controlUpdate.ControlId = control[0].ControlId;
@@ -160,21 +160,21 @@ namespace MobileAppExercise.ViewModels
 				{
 					Status = "Loading surcharges...";
 					string result = await content.ReadAsStringAsync();
-					JArray coreSettings = new JArray();
+					JArray json = new JArray();
 					try
 					{
-						coreSettings = JArray.Parse(result);
+						json = JArray.Parse(result);
 					}
 					catch (Exception e)
 					{
 						string errorMessage = e.Message;
 						result = result.Insert(0,"[");
 						result += "]";
-						coreSettings = JArray.Parse(result);
+						json = JArray.Parse(result);
 
 					}
 					List<Models.Surcharges> surchargeList = new List<Models.Surcharges>();
-					foreach (JObject surchargeJson in coreSettings.Children<JObject>())
+					foreach (JObject surchargeJson in json.Children<JObject>())
 					{
 						Models.Surcharges surcharge = new Models.Surcharges();
 						try
@@ -216,22 +216,22 @@ namespace MobileAppExercise.ViewModels
 						{
 							Log.Information("{Transactions} pulled from PC", result);
 
-							JArray coreSettings = new JArray();
+							JArray json = new JArray();
 							try
 							{
-								coreSettings = JArray.Parse(result);
+								json = JArray.Parse(result);
 							}
 							catch (Exception e)
 							{
 								string errorMessage = e.Message;
 								result = result.Insert(0,"[");
 								result += "]";
-								coreSettings = JArray.Parse(result);
+								json = JArray.Parse(result);
 
 							}
 							List<Models.SlsHdr> slshdrList = new List<Models.SlsHdr>();
 							List<Models.SlsHdrDisplay> slshdrDisplayList = new List<Models.SlsHdrDisplay>();
-							foreach (JObject slshdrJson in coreSettings.Children<JObject>())
+							foreach (JObject slshdrJson in json.Children<JObject>())
 							{
 								Models.SlsHdr slshdr = new Models.SlsHdr();
 								Models.SlsHdrDisplay slshdrDisplay = new Models.SlsHdrDisplay();
@@ -274,13 +274,11 @@ namespace MobileAppExercise.ViewModels
 											List<Models.Items> itemSelected = await App.ItemRepo.GetItemByItemIdAsync(slshdrDisplayList[i].Lines[x].ItemId);
 											if (itemSelected[0].Catch == "E")
 											{
-												var ExtPrice = (slshdrDisplayList[i].Lines[x].CaseOrdQty * slshdrDisplayList[i].Lines[x].CaseCnt + slshdrDisplayList[i].Lines[x].OrdQty) * (slshdrDisplayList[i].Lines[x].GrossPrice - slshdrDisplayList[i].Lines[x].CentsOff);
-												slshdrDisplayList[i].Lines[x].ExtPrice = ExtPrice;
+												slshdrDisplayList[i].Lines[x].ExtPrice = (slshdrDisplayList[i].Lines[x].CaseOrdQty * slshdrDisplayList[i].Lines[x].CaseCnt + slshdrDisplayList[i].Lines[x].OrdQty) * (slshdrDisplayList[i].Lines[x].GrossPrice - slshdrDisplayList[i].Lines[x].CentsOff);
 											}
 											else
 											{
-												var ExtPrice = (slshdrDisplayList[i].Lines[x].CaseOrdQty * slshdrDisplayList[i].Lines[x].CaseCnt + slshdrDisplayList[i].Lines[x].OrdQty) * (slshdrDisplayList[i].Lines[x].GrossPrice - slshdrDisplayList[i].Lines[x].CentsOff) * itemSelected[0].StdWgt;
-												slshdrDisplayList[i].Lines[x].ExtPrice = ExtPrice;
+												slshdrDisplayList[i].Lines[x].ExtPrice = (slshdrDisplayList[i].Lines[x].CaseOrdQty * slshdrDisplayList[i].Lines[x].CaseCnt + slshdrDisplayList[i].Lines[x].OrdQty) * (slshdrDisplayList[i].Lines[x].GrossPrice - slshdrDisplayList[i].Lines[x].CentsOff) * itemSelected[0].StdWgt;
 											}
 										}
 										extPrice += slshdrDisplayList[i].Lines[x].ExtPrice;
@@ -350,21 +348,21 @@ namespace MobileAppExercise.ViewModels
 				{
 					Status = "Loading truck items...";
 					string result = await content.ReadAsStringAsync();
-					JArray coreSettings = new JArray();
+					JArray json = new JArray();
 					try
 					{
-						coreSettings = JArray.Parse(result);
+						json = JArray.Parse(result);
 					}
 					catch (Exception e)
 					{
 						string errorMessage = e.Message;
 						result = result.Insert(0,"[");
 						result += "]";
-						coreSettings = JArray.Parse(result);
+						json = JArray.Parse(result);
 
 					}
 					List<Models.TruckItem> truckItemList = new List<Models.TruckItem>();
-					foreach (JObject truckItemJson in coreSettings.Children<JObject>())
+					foreach (JObject truckItemJson in json.Children<JObject>())
 					{
 						Models.TruckItem truckItem = new Models.TruckItem();
 						try

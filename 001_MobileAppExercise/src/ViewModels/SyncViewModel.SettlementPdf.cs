@@ -43,9 +43,7 @@ namespace MobileAppExercise.ViewModels
                 //Draw the text
                 text.Draw(page, new Syncfusion.Drawing.RectangleF(0, 0, page.GetClientSize().Width, 30));
 
-                DateTime CurrDate = DateTime.Now;
-                var dtDate = CurrDate.ToString("MM/dd/yyyy hh:mm tt");
-                var topRightText = new PdfTextElement(dtDate);
+                var topRightText = new PdfTextElement(DateTime.Now.ToString("MM/dd/yyyy hh:mm tt"));
                 topRightText.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 12, PdfFontStyle.Bold);
 
                 topRightText.StringFormat = new PdfStringFormat()
@@ -70,9 +68,9 @@ namespace MobileAppExercise.ViewModels
                 leftHeaderText.Draw(page, new RectangleF(10, 60, 500, 200));
 
                 //RIGHT
-                PdfTextElement topLeftHeaderText = new PdfTextElement("Contact:\nPhone: " + controlData[0].Phone + "\nFax: " + controlData[0].Fax);
-                topLeftHeaderText.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 12);
-                PdfLayoutResult headerResult = topLeftHeaderText.Draw(page, new RectangleF(page.GetClientSize().Width - 130, 60, 200, 200));
+                PdfTextElement rightHeaderText = new PdfTextElement("Contact:\nPhone: " + controlData[0].Phone + "\nFax: " + controlData[0].Fax);
+                rightHeaderText.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 12);
+                PdfLayoutResult headerResult = rightHeaderText.Draw(page, new RectangleF(page.GetClientSize().Width - 130, 60, 200, 200));
 
                 //Create the PDF table.
                 PdfGrid pdfGrid = new PdfGrid();
@@ -121,12 +119,12 @@ namespace MobileAppExercise.ViewModels
                     grid.Columns[4].Width = 60;
                     grid.Columns[4].Format.Alignment = PdfTextAlignment.Right;
 
-                    PdfGridRow Headers = grid.Headers[0];
+                    PdfGridRow headerRow = grid.Headers[0];
                     PdfGridCellStyle headerStyle = new PdfGridCellStyle();
                     headerStyle.Borders.All = new PdfPen(new PdfColor(255, 255, 255));
                     headerStyle.Borders.Bottom = new PdfPen(new PdfColor(0, 0, 0));
                     headerStyle.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 8, PdfFontStyle.Bold);
-                    Headers.ApplyStyle(headerStyle);
+                    headerRow.ApplyStyle(headerStyle);
 
                     for (int i = 0; i < grid.Rows.Count; i++)
                     {
@@ -195,12 +193,12 @@ namespace MobileAppExercise.ViewModels
                     grid.Columns[4].Width = 60;
                     grid.Columns[4].Format.Alignment = PdfTextAlignment.Right;
 
-                    PdfGridRow Headers = grid.Headers[0];
+                    PdfGridRow headerRow = grid.Headers[0];
                     PdfGridCellStyle headerStyle = new PdfGridCellStyle();
                     headerStyle.Borders.All = new PdfPen(new PdfColor(255, 255, 255));
                     headerStyle.Borders.Bottom = new PdfPen(new PdfColor(0, 0, 0));
                     headerStyle.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 8, PdfFontStyle.Bold);
-                    Headers.ApplyStyle(headerStyle);
+                    headerRow.ApplyStyle(headerStyle);
 
                     for (int i = 0; i < grid.Rows.Count; i++)
                     {
@@ -270,12 +268,12 @@ namespace MobileAppExercise.ViewModels
                     grid.Columns[4].Width = 60;
                     grid.Columns[4].Format.Alignment = PdfTextAlignment.Right;
 
-                    PdfGridRow Headers = grid.Headers[0];
+                    PdfGridRow headerRow = grid.Headers[0];
                     PdfGridCellStyle headerStyle = new PdfGridCellStyle();
                     headerStyle.Borders.All = new PdfPen(new PdfColor(255, 255, 255));
                     headerStyle.Borders.Bottom = new PdfPen(new PdfColor(0, 0, 0));
                     headerStyle.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 8, PdfFontStyle.Bold);
-                    Headers.ApplyStyle(headerStyle);
+                    headerRow.ApplyStyle(headerStyle);
 
                     for (int i = 0; i < grid.Rows.Count; i++)
                     {
@@ -323,7 +321,7 @@ namespace MobileAppExercise.ViewModels
                 paymentTable.Columns.Add("Apply To");
                 paymentTable.Columns.Add("Amount");
 
-                double totalCheck = 0;
+                double totalPayments = 0;
                 //Assign check payments, later payments
                 var paymentResult = await App.ItemRepo.GetAllCheckPayments();
                 double totalCheckVal = 0;
@@ -334,7 +332,7 @@ namespace MobileAppExercise.ViewModels
                         paymentTable.Rows.Add(new object[] { payment.RefNo, payment.ShipDate, payment.CustomerCode, payment.Name, payment.CheckNum, payment.DocNo, string.Format("{0:C2}", payment.PayAmt) });
                         totalCheckVal += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
 
-                        totalCheck += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
+                        totalPayments += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
                     }
                 }
 
@@ -347,7 +345,7 @@ namespace MobileAppExercise.ViewModels
                         paymentTable.Rows.Add(new object[] { payment.RefNo, payment.ShipDate, payment.CustomerCode, payment.Name, "", payment.DocNo, string.Format("{0:C2}", payment.PayAmt) });
                         totalCashVal += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
 
-                        totalCheck += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
+                        totalPayments += Convert.ToDouble(payment.PayAmt.Replace("$", string.Empty));
                     }
                 }
 
@@ -372,12 +370,12 @@ namespace MobileAppExercise.ViewModels
                     pdfGrid.Columns[6].Format.Alignment = PdfTextAlignment.Right;
 
 
-                    PdfGridRow Headers1 = pdfGrid.Headers[0];
-                    PdfGridCellStyle headerStyle1 = new PdfGridCellStyle();
-                    headerStyle1.Borders.All = new PdfPen(new PdfColor(255, 255, 255));
-                    headerStyle1.Borders.Bottom = new PdfPen(new PdfColor(0, 0, 0));
-                    headerStyle1.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 8, PdfFontStyle.Bold);
-                    Headers1.ApplyStyle(headerStyle1);
+                    PdfGridRow headerRow = pdfGrid.Headers[0];
+                    PdfGridCellStyle headerStyle = new PdfGridCellStyle();
+                    headerStyle.Borders.All = new PdfPen(new PdfColor(255, 255, 255));
+                    headerStyle.Borders.Bottom = new PdfPen(new PdfColor(0, 0, 0));
+                    headerStyle.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 8, PdfFontStyle.Bold);
+                    headerRow.ApplyStyle(headerStyle);
 
                     for (int i = 0; i < pdfGrid.Rows.Count; i++)
                     {
@@ -403,7 +401,7 @@ namespace MobileAppExercise.ViewModels
                     totalPaymentsText.Draw(headerResult.Page, new RectangleF(360, headerResult.Bounds.Bottom + 10, 100, 15));
 
 
-                    PdfTextElement value = new PdfTextElement(string.Format("{0:C2}", totalCheck));
+                    PdfTextElement value = new PdfTextElement(string.Format("{0:C2}", totalPayments));
                     value.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 10, PdfFontStyle.Bold);
                     value.StringFormat = new PdfStringFormat()
                     {
@@ -446,12 +444,12 @@ namespace MobileAppExercise.ViewModels
                     grid.Columns[4].Width = 60;
                     grid.Columns[4].Format.Alignment = PdfTextAlignment.Right;
 
-                    PdfGridRow Headers = grid.Headers[0];
+                    PdfGridRow headerRow = grid.Headers[0];
                     PdfGridCellStyle headerStyle = new PdfGridCellStyle();
                     headerStyle.Borders.All = new PdfPen(new PdfColor(255, 255, 255));
                     headerStyle.Borders.Bottom = new PdfPen(new PdfColor(0, 0, 0));
                     headerStyle.Font = new PdfStandardFont(PdfFontFamily.TimesRoman, 8, PdfFontStyle.Bold);
-                    Headers.ApplyStyle(headerStyle);
+                    headerRow.ApplyStyle(headerStyle);
 
                     for (int i = 0; i < grid.Rows.Count; i++)
                     {

@@ -435,10 +435,10 @@ namespace MobileAppExercise.ViewModels
                 message.Subject = $"Settlement Report {control[0].TruckCode} {DateTime.Now:MM/dd/yyyy}";
 
                 var fullPath = "";
-                DirectoryInfo d = new DirectoryInfo(DownloadsFolder);
-                if (d.Exists)
+                DirectoryInfo downloads = new DirectoryInfo(DownloadsFolder);
+                if (downloads.Exists)
                 {
-                    foreach (var file in d.GetFiles())
+                    foreach (var file in downloads.GetFiles())
                     {
                         if (file.FullName.Contains(filename))
                         {
@@ -1129,11 +1129,11 @@ namespace MobileAppExercise.ViewModels
 
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            Models.InvoiceStylesJSON.Root temp = new Models.InvoiceStylesJSON.Root();
+                            Models.InvoiceStylesJSON.Root invoiceStyle = new Models.InvoiceStylesJSON.Root();
                             try
                             {
-                                temp = obj.ToObject<Models.InvoiceStylesJSON.Root>();
-                                jsonList.Add(temp);
+                                invoiceStyle = obj.ToObject<Models.InvoiceStylesJSON.Root>();
+                                jsonList.Add(invoiceStyle);
                             }
                             catch (Exception e1)
                             {
@@ -1229,11 +1229,11 @@ namespace MobileAppExercise.ViewModels
                         List<Items> result = new List<Items>();
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            Items temp = new Items();
+                            Items item = new Items();
                             try
                             {
-                                temp = obj.ToObject<Items>();
-                                result.Add(temp);
+                                item = obj.ToObject<Items>();
+                                result.Add(item);
                             }
                             catch (Exception e1)
                             {
@@ -1248,11 +1248,11 @@ namespace MobileAppExercise.ViewModels
 
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            Models.ItemsDisplay temp = new Models.ItemsDisplay();
+                            Models.ItemsDisplay itemDisplay = new Models.ItemsDisplay();
                             try
                             {
-                                temp = obj.ToObject<Models.ItemsDisplay>();
-                                itemsDisplayResult.Add(temp);
+                                itemDisplay = obj.ToObject<Models.ItemsDisplay>();
+                                itemsDisplayResult.Add(itemDisplay);
                             }
                             catch (Exception e1)
                             {
@@ -1309,11 +1309,11 @@ namespace MobileAppExercise.ViewModels
 
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            ItemPricing temp = new ItemPricing();
+                            ItemPricing itemPricing = new ItemPricing();
                             try
                             {
-                                temp = obj.ToObject<ItemPricing>();
-                                jsonList.Add(temp);
+                                itemPricing = obj.ToObject<ItemPricing>();
+                                jsonList.Add(itemPricing);
                             }
                             catch (Exception e1)
                             {
@@ -1368,11 +1368,11 @@ namespace MobileAppExercise.ViewModels
                         List<ItemCategories> result = new List<ItemCategories>();
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            ItemCategories temp = new ItemCategories();
+                            ItemCategories category = new ItemCategories();
                             try
                             {
-                                temp = obj.ToObject<ItemCategories>();
-                                result.Add(temp);
+                                category = obj.ToObject<ItemCategories>();
+                                result.Add(category);
                             }
                             catch (Exception e1)
                             {
@@ -1427,11 +1427,11 @@ namespace MobileAppExercise.ViewModels
                         List<Chains> result = new List<Chains>();
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            Chains temp = new Chains();
+                            Chains chain = new Chains();
                             try
                             {
-                                temp = obj.ToObject<Chains>();
-                                result.Add(temp);
+                                chain = obj.ToObject<Chains>();
+                                result.Add(chain);
                             }
                             catch (Exception e1)
                             {
@@ -1484,11 +1484,11 @@ namespace MobileAppExercise.ViewModels
                         List<ChainItems> result = new List<ChainItems>();
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            ChainItems temp = new ChainItems();
+                            ChainItems chainItem = new ChainItems();
                             try
                             {
-                                temp = obj.ToObject<ChainItems>();
-                                result.Add(temp);
+                                chainItem = obj.ToObject<ChainItems>();
+                                result.Add(chainItem);
                             }
                             catch (Exception e1)
                             {
@@ -1541,11 +1541,11 @@ namespace MobileAppExercise.ViewModels
                         List<Depts> result = new List<Depts>();
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            Depts temp = new Depts();
+                            Depts dept = new Depts();
                             try
                             {
-                                temp = obj.ToObject<Depts>();
-                                result.Add(temp);
+                                dept = obj.ToObject<Depts>();
+                                result.Add(dept);
                             }
                             catch (Exception e1)
                             {
@@ -1598,11 +1598,11 @@ namespace MobileAppExercise.ViewModels
                         List<OpenAR> result = new List<OpenAR>();
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            OpenAR temp = new OpenAR();
+                            OpenAR openAR = new OpenAR();
                             try
                             {
-                                temp = obj.ToObject<OpenAR>();
-                                result.Add(temp);
+                                openAR = obj.ToObject<OpenAR>();
+                                result.Add(openAR);
                             }
                             catch (Exception e1)
                             {
@@ -1624,8 +1624,8 @@ namespace MobileAppExercise.ViewModels
             IsProcessing(true);
             Status = "Connecting to Galtaro API...";
 
-            List<Control> tempResult = await App.ItemRepo.GetControlData();
-            if (tempResult.Count > 0)
+            List<Control> control = await App.ItemRepo.GetControlData();
+            if (control.Count > 0)
             {
                 using (var client = new HttpClient())
                 {
@@ -1696,14 +1696,14 @@ namespace MobileAppExercise.ViewModels
                                     {
                                         if (slshdrDisplayList[i].Lines[j].ExtPrice == 0)
                                         {
-                                            List<Items> ii = await App.ItemRepo.GetItemByItemIdAsync(slshdrDisplayList[i].Lines[j].ItemId);
-                                            if (ii[0].Catch == "E")
+                                            List<Items> itemSelected = await App.ItemRepo.GetItemByItemIdAsync(slshdrDisplayList[i].Lines[j].ItemId);
+                                            if (itemSelected[0].Catch == "E")
                                             {
                                                 slshdrDisplayList[i].Lines[j].ExtPrice = (slshdrDisplayList[i].Lines[j].CaseOrdQty * slshdrDisplayList[i].Lines[j].CaseCnt + slshdrDisplayList[i].Lines[j].OrdQty) * (slshdrDisplayList[i].Lines[j].GrossPrice - slshdrDisplayList[i].Lines[j].CentsOff);
                                             }
                                             else
                                             {
-                                                slshdrDisplayList[i].Lines[j].ExtPrice = (slshdrDisplayList[i].Lines[j].CaseOrdQty * slshdrDisplayList[i].Lines[j].CaseCnt + slshdrDisplayList[i].Lines[j].OrdQty) * (slshdrDisplayList[i].Lines[j].GrossPrice - slshdrDisplayList[i].Lines[j].CentsOff) * ii[0].StdWgt;
+                                                slshdrDisplayList[i].Lines[j].ExtPrice = (slshdrDisplayList[i].Lines[j].CaseOrdQty * slshdrDisplayList[i].Lines[j].CaseCnt + slshdrDisplayList[i].Lines[j].OrdQty) * (slshdrDisplayList[i].Lines[j].GrossPrice - slshdrDisplayList[i].Lines[j].CentsOff) * itemSelected[0].StdWgt;
                                             }
                                         }
                                         extPrice += slshdrDisplayList[i].Lines[j].ExtPrice;
@@ -1715,10 +1715,10 @@ namespace MobileAppExercise.ViewModels
 
                                 for (var i = 0; i < slshdrDisplayList.Count; i++)
                                 {
-                                    List<SlsHdr> result2 = await App.ItemRepo.GetSlsHdrId(slshdrList[i].RefNo);
+                                    List<SlsHdr> headers = await App.ItemRepo.GetSlsHdrId(slshdrList[i].RefNo);
                                     for (var j = 0; j < slshdrDisplayList[i].Lines.Count; j++)
                                     {
-                                        slshdrDisplayList[i].Lines[j].SlsHdrId = result2[0].SlsHdrId;
+                                        slshdrDisplayList[i].Lines[j].SlsHdrId = headers[0].SlsHdrId;
                                     }
                                 }
 
@@ -1777,11 +1777,11 @@ namespace MobileAppExercise.ViewModels
                         List<Promotions> result = new List<Promotions>();
                         foreach (JObject obj in json.Children<JObject>())
                         {
-                            Promotions temp = new Promotions();
+                            Promotions promotion = new Promotions();
                             try
                             {
-                                temp = obj.ToObject<Promotions>();
-                                result.Add(temp);
+                                promotion = obj.ToObject<Promotions>();
+                                result.Add(promotion);
                             }
                             catch (Exception e1)
                             {

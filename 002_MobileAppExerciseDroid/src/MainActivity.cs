@@ -308,10 +308,6 @@ namespace MobileAppExercise.Droid
             // Home is the toolbar up button; both branches leave the handling to the base class.
             if (item.ItemId == Android.Resource.Id.Home)
             {
-               
-                 var page =
-                    Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() as MobileAppExercise.Views.LineItemPage;
-
                 return base.OnOptionsItemSelected(item);
             }
             else

@@ -22,7 +22,7 @@ namespace MobileAppExercise.Views
             BindingContext = this.viewModel = new BHItemsViewModel();
         }
 
-        private async void itemsList_ItemSelected(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
+        private async void itemsList_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             var row = e.ItemData as Models.ItemsDisplay;
             if (row == null)

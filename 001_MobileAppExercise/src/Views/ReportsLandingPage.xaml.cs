@@ -19,7 +19,7 @@ namespace MobileAppExercise.Views
             BindingContext = viewModel = new ReportsViewModel(this);
             ReportsListView.SelectedItems.Clear();
         }
-        private async void Item_Clicked(object sender, ItemSelectionChangedEventArgs e)
+        private async void ReportsListView_SelectionChanged(object sender, ItemSelectionChangedEventArgs e)
         {
 
             int select_index = ReportsListView.DataSource.DisplayItems.IndexOf(this.ReportsListView.SelectedItem);
